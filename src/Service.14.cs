@@ -229,7 +229,7 @@ namespace BradaBex
                 PdfContentByte under = stamper.GetUnderContent(i + 1);
                 BaseFont bf = BaseFont.CreateFont(BaseFont.COURIER_BOLD, BaseFont.CP1252, true);
                 under.BeginText();
-                under.SetColorFill(BaseColor.LIGHT_GRAY);
+                under.SetColorFill(BaseColor.LightGray);
                 under.SetFontAndSize(bf, 35);
                 under.ShowTextAligned(Element.ALIGN_CENTER, Partner, x, y, 45);
                 under.EndText();
