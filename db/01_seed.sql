@@ -1,0 +1,19 @@
+-- What a first log-in needs: company 001 with its SMS and SMTP settings (the stand-ins on this machine),
+-- its POS configuration and one administrator (password Admin@123, stored as MibeviaCryptoEngine.Encrypt(.., true)).
+
+INSERT IGNORE INTO Company (AdminCode, AdminName, CompanyType, Email, Mobile)
+VALUES ('001', 'Bradabex Demo Ltd', 'Retail', 'info@bradabex.test', '0700000001');
+
+INSERT IGNORE INTO SMSSetting (Company, Status, APIKey, SenderID, UserName, SMSURL)
+VALUES ('001', 'Active', 'local-api-key', 'BRADABEX', 'bradabex', 'http://127.0.0.1:8091/sms/send');
+
+INSERT IGNORE INTO SMTPServer (Company, Status, ServerName, Port, Sender, Password, UserName, Url, SentEmails)
+VALUES ('001', 'Active', '127.0.0.1', '2525', 'noreply@bradabex.test', '', '', 'http://127.0.0.1:8080/', 'sent@bradabex.test');
+
+INSERT IGNORE INTO POSConfiguration (Company, POSType, InvoiceCondition1, InvoiceCondition2, InvoiceCondition3, ReportsThemeColor)
+VALUES ('001', 'Retail', 'Goods once sold are not returnable', 'Payment is due within 30 days', 'Prices include VAT', '#1F4E79');
+
+INSERT IGNORE INTO `User` (UserName, Company, Branch, Description, Email, MobileNo, IDNo, UserGroup, Password, IsActive, ImmediateChange, UpdatedDate, LoginTrials)
+VALUES ('admin', '001', 'HQ', 'System Administrator', 'admin@bradabex.test', '0712345678', '10000001', 'ADMIN', 'iQpiXXbefV+KNQGjjPHYvQ==', 1, 0, NOW(), 0);
+
+INSERT IGNORE INTO Approvers (Approver, Process) VALUES ('admin', 'All Transactions'), ('admin', 'Invoice Reviewal');

@@ -1,0 +1,28 @@
+#!/usr/bin/env bash
+# Starts the service with all it needs: MariaDB with the database built afresh from db/, the SQL Server
+# stand-in (stubs/SqlServer), the SMS gateway stand-in (stubs/sms), the SMTP receiver (aiosmtpd), then the
+# service itself under Mono at http://127.0.0.1:8080/Service.svc/.
+# Runs until stopped (Ctrl-C); with --background it returns once the service answers (scripts/stop.sh stops all).
+set -euo pipefail
+cd "$(dirname "$0")/.."
+bash scripts/setup.sh
+bash scripts/stop.sh
+bash scripts/mariadb.sh
+dotnet build -v q -nologo src/BradaBex.csproj
+mkdir -p run/mail run/Documents/Logos
+: > run/sms.jsonl
+: > run/pids
+launch() { local log=$1; shift; nohup "$@" > "run/$log.log" 2>&1 & echo $! >> run/pids; }
+launch mail /usr/bin/python3 -m aiosmtpd -n -l 127.0.0.1:2525 -c aiosmtpd.handlers.Mailbox run/mail
+export TZ=Africa/Nairobi MONO_IOMAP=all
+launch service mono src/bin/Debug/net48/BradaBex.exe
+for i in $(seq 1 60); do
+  curl -sf "http://127.0.0.1:8080/Service.svc/GetData?value=1" >/dev/null && break
+  sleep 1
+done
+curl -sf "http://127.0.0.1:8080/Service.svc/GetData?value=1" >/dev/null || { cat run/service.log; exit 1; }
+echo "BradaBex service at http://127.0.0.1:8080/Service.svc/ (logs in run/)"
+if [ "${1:-}" != "--background" ]; then
+  trap 'bash scripts/stop.sh' INT TERM
+  wait
+fi
