@@ -9,10 +9,11 @@ bash scripts/setup.sh
 bash scripts/stop.sh
 bash scripts/mariadb.sh
 dotnet build -v q -nologo src/BradaBex.csproj
-mkdir -p run/mail run/Documents/Logos
+mkdir -p run/mail/tmp run/mail/new run/mail/cur run/Documents/Logos
 : > run/sms.jsonl
 : > run/pids
 launch() { local log=$1; shift; nohup "$@" > "run/$log.log" 2>&1 & echo $! >> run/pids; }
+launch sms /usr/bin/python3 stubs/sms/sms_gateway.py 8091 run/sms.jsonl
 launch mail /usr/bin/python3 -m aiosmtpd -n -l 127.0.0.1:2525 -c aiosmtpd.handlers.Mailbox run/mail
 export TZ=Africa/Nairobi MONO_IOMAP=all
 launch service mono src/bin/Debug/net48/BradaBex.exe

@@ -6,7 +6,6 @@ using System.Linq;
 using System.Net;
 using System.Net.Mail;
 using System.Security.Cryptography;
-using System.ServiceModel.Web;
 using BradaBex.Models;
 
 namespace BradaBex
@@ -35,7 +34,6 @@ namespace BradaBex
         }
 
         // As Service.LogError: a line in Error.yyyy-MM-dd.log beside the program and a row through Security.SaveError.
-        // SaveError only runs inside a request, since it retries itself without end when it cannot read the request.
         public static void LogError(string function, string error)
         {
             try
@@ -45,15 +43,12 @@ namespace BradaBex
 
                 File.AppendAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, string.Format("Error.{0:yyyy-MM-dd}.log", DateTime.Now)), error + Environment.NewLine);
 
-                if (WebOperationContext.Current != null)
+                Security security = new Security()
                 {
-                    Security security = new Security()
-                    {
-                        ErrorDesscription = error,
-                        ErrorModule = function
-                    };
-                    security.SaveError();
-                }
+                    ErrorDesscription = error,
+                    ErrorModule = function
+                };
+                security.SaveError();
             }
             catch (Exception ex)
             {
