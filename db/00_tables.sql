@@ -11,7 +11,7 @@ CREATE TABLE IF NOT EXISTS `User` (
   MobileNo VARCHAR(30),
   IDNo VARCHAR(30),
   UserGroup VARCHAR(50),
-  Password VARCHAR(200),
+  Password VARCHAR(200) COLLATE utf8mb4_bin,
   IsActive TINYINT(1),
   ImmediateChange TINYINT(1),
   UpdatedDate DATETIME,
@@ -49,7 +49,7 @@ CREATE TABLE IF NOT EXISTS SMTPServer (
   ServerName VARCHAR(200),
   Port VARCHAR(10),
   Sender VARCHAR(200),
-  Password VARCHAR(200),
+  Password VARCHAR(200) COLLATE utf8mb4_bin,
   UserName VARCHAR(200),
   Url VARCHAR(300),
   SentEmails VARCHAR(200)
@@ -58,7 +58,7 @@ CREATE TABLE IF NOT EXISTS SMTPServer (
 CREATE TABLE IF NOT EXISTS Leads (
   LeadsID INT AUTO_INCREMENT PRIMARY KEY,
   Email VARCHAR(200) NOT NULL UNIQUE,
-  Password VARCHAR(200),
+  Password VARCHAR(200) COLLATE utf8mb4_bin,
   Status VARCHAR(20) NOT NULL DEFAULT 'Active',
   Username VARCHAR(200),
   CompanyName VARCHAR(200),

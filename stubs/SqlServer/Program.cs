@@ -145,7 +145,9 @@ sealed class Session
 
     void Flush()
     {
+        if (w.Ms.Length == 0) return;
         byte[] data = w.Ms.ToArray();
+        Program.Log("HEX " + Convert.ToHexString(data.AsSpan(0, Math.Min(200, data.Length))));
         w = new TokenWriter();
         lastDone = -1;
         int offset = 0, id = 1;
