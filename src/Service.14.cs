@@ -157,7 +157,7 @@ namespace BradaBex
 
                     string dirpath = documentsPath + "Logos";
 
-                    string rfilename = dirpath + "\\" + x.Company + "#logo.png";
+                    string rfilename = dirpath + "\\" + x.Company + "#logo.tiff";
                     if (File.Exists(rfilename))
                     {
                         logo2 = rfilename;
@@ -165,7 +165,7 @@ namespace BradaBex
                     else
                     {
 
-                        logo2 = dirpath + "\\" + MainCompany + "#logo.png";
+                        logo2 = dirpath + "\\" + MainCompany + "#logo.tiff";
                     }
                     Response response2 = new Response()
                     {

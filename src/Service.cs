@@ -660,8 +660,8 @@ namespace BradaBex
                     {
                         smsDetailsList MenuList1 = new smsDetailsList()
                         {
-                            Company = ds.Tables["Data"].Rows[0]["Company"].ToString(),
-                            DocNo = ds.Tables["Data"].Rows[0]["DocNo"].ToString(),
+                            Company = ds.Tables["Data"].Rows[i]["Company"].ToString(),
+                            DocNo = ds.Tables["Data"].Rows[i]["DocNo"].ToString(),
                             MobileNo = ds.Tables["Data"].Rows[i]["PhoneNo"].ToString(),
                             responsecode = ds.Tables["Data"].Rows[i]["responsecode"].ToString(),
                             responsedescription = ds.Tables["Data"].Rows[i]["responsedescription"].ToString(),
@@ -719,6 +719,8 @@ namespace BradaBex
 
                         }
                     }
+
+                    SaveSMSResponse(DataList);
                 }
 
             }
