@@ -26,7 +26,7 @@ namespace BradaBex.Models
     [Table("Tokens")]
     public class Token
     {
-        [Key]
+        [Key, MaxLength(2000)]
         public string Text { get; set; }
         public string UserName { get; set; }
         public DateTime? CreatedDate { get; set; }
@@ -126,7 +126,7 @@ namespace BradaBex.Models
     [Table("TokenLeads")]
     public class TokenLeads
     {
-        [Key]
+        [Key, MaxLength(2000)]
         public string Text { get; set; }
         public string Email { get; set; }
         public DateTime? CreatedDate { get; set; }

@@ -51,7 +51,7 @@ static class Program
 // The column types this stand-in sends (all of them the nullable TDS types).
 enum Kind { Bit, Int1, Int2, Int4, Int8, Real, Float, Decimal, DateTime2, NVarChar, NVarCharMax, VarBinaryMax }
 
-record Column(string Name, Kind Kind, int Scale = 0, bool Nullable = true);
+record Column(string Name, Kind Kind, int Scale = 0);
 
 record Param(string Name, int Ordinal, bool Output, object Value);
 
@@ -147,7 +147,6 @@ sealed class Session
     {
         if (w.Ms.Length == 0) return;
         byte[] data = w.Ms.ToArray();
-        Program.Log("HEX " + Convert.ToHexString(data.AsSpan(0, Math.Min(200, data.Length))));
         w = new TokenWriter();
         lastDone = -1;
         int offset = 0, id = 1;
@@ -443,7 +442,7 @@ sealed class Session
             var schema = reader.GetColumnSchema();
             var columns = schema.Select((c, i) => new Column(c.ColumnName,
                 bitColumns.Contains(c.ColumnName) ? Kind.Bit : KindOf(reader.GetFieldType(i), c.ColumnSize ?? 0),
-                Math.Clamp(c.NumericScale ?? 4, 0, 28), c.AllowDBNull ?? true)).ToArray();
+                Math.Clamp(c.NumericScale ?? 4, 0, 28))).ToArray();
             WriteColumns(columns);
             long rows = 0;
             while (reader.Read())
@@ -497,7 +496,7 @@ sealed class Session
         foreach (var c in columns)
         {
             w.U32(0); // user type
-            w.U16(c.Nullable ? 1 : 0);
+            w.U16(1); // nullable: SqlClient reads the row data of a column without this flag in the fixed-length format
             WriteTypeInfo(c);
             w.BVarChar(c.Name.Length > 128 ? c.Name[..128] : c.Name);
         }
