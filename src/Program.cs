@@ -1,5 +1,6 @@
 using System;
 using System.Configuration;
+using System.ServiceModel;
 using System.ServiceModel.Description;
 using System.ServiceModel.Web;
 using System.Threading;
@@ -13,6 +14,8 @@ namespace BradaBex
         public static void Main()
         {
             var host = new WebServiceHost(typeof(Service), new Uri(ConfigurationManager.AppSettings["BaseAddress"]));
+            // A new Service for every call, as the home host gives a service whose binding has no session.
+            host.Description.Behaviors.Find<ServiceBehaviorAttribute>().InstanceContextMode = InstanceContextMode.PerCall;
             var endpoint = host.AddServiceEndpoint(typeof(IService), new System.ServiceModel.WebHttpBinding(), "");
             endpoint.Behaviors.Add(new WebHttpBehavior { DefaultOutgoingResponseFormat = System.ServiceModel.Web.WebMessageFormat.Json });
             host.Open();
