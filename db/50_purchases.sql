@@ -107,7 +107,8 @@ proc: BEGIN
   END IF;
   SET vSupplier = (SELECT s.SupplierCode FROM Suppliers s WHERE s.Company = Company
                       AND (s.SupplierCode = TRIM(Supplier) OR s.SupplierName = TRIM(Supplier)) LIMIT 1);
-  IF vSupplier IS NULL THEN SELECT CONCAT('Unknown supplier ', COALESCE(Supplier, '')) AS Results; LEAVE proc; END IF;
+  IF TRIM(COALESCE(Supplier, '')) = '' THEN SELECT 'Supplier is required' AS Results; LEAVE proc; END IF;
+  IF vSupplier IS NULL THEN SELECT CONCAT('Unknown supplier ', Supplier) AS Results; LEAVE proc; END IF;
   SELECT i.ItemCode, i.UOM, IF(i.IsTaxable = 1, i.VATPerc, 0) INTO vItem, vUOM, vItemVAT
     FROM Items i WHERE i.Company = Company AND (i.ItemCode = ItemCode OR i.PartNumber = ItemCode)
    ORDER BY (i.ItemCode = ItemCode) DESC LIMIT 1;
@@ -270,12 +271,15 @@ proc: BEGIN
 END $$
 
 -- DashboardSalesChart (Service.11.cs): sales less returns per month of @Year and of @Year - 1, for @Branch or
--- all branches (@AllBranches, or @Branch empty); one row, 24 non-NULL totals and a Header.
+-- all branches (@AllBranches, or @Branch empty); one row, 24 non-NULL totals and a Header. No row for an unknown
+-- company or branch (the service then answers no chart).
 DROP PROCEDURE IF EXISTS spGetDashBoardSalesBarGraph $$
 CREATE PROCEDURE spGetDashBoardSalesBarGraph(Company VARCHAR(20), Branch VARCHAR(20), AllBranches TINYINT(1), `Year` BIGINT, UserID VARCHAR(100))
 BEGIN
   DECLARE vAll INT DEFAULT IF(COALESCE(AllBranches, 0) = 1 OR TRIM(COALESCE(Branch, '')) = '', 1, 0);
   DECLARE vYear INT DEFAULT COALESCE(`Year`, YEAR(NOW()));
+  DECLARE vKnown INT DEFAULT IF(EXISTS (SELECT 1 FROM Company c WHERE c.AdminCode = Company)
+                                AND (vAll = 1 OR EXISTS (SELECT 1 FROM Branches b WHERE b.Company = Company AND b.BranchCode = Branch)), 1, 0);
   SELECT
     SUM(IF(m.Y = vYear AND m.M = 1, m.Amt, 0)) AS JanTotal,   SUM(IF(m.Y = vYear - 1 AND m.M = 1, m.Amt, 0)) AS JanTotalPrev,
     SUM(IF(m.Y = vYear AND m.M = 2, m.Amt, 0)) AS FebTotal,   SUM(IF(m.Y = vYear - 1 AND m.M = 2, m.Amt, 0)) AS FebTotalPrev,
@@ -298,7 +302,8 @@ BEGIN
          WHERE s.Company = Company AND (vAll = 1 OR s.Branch = Branch) AND YEAR(s.TransDate) IN (vYear, vYear - 1)
         UNION ALL
         SELECT YEAR(r.TransDate), MONTH(r.TransDate), -r.Amount FROM SaleReturns r
-         WHERE r.Company = Company AND (vAll = 1 OR r.Branch = Branch) AND YEAR(r.TransDate) IN (vYear, vYear - 1)) m;
+         WHERE r.Company = Company AND (vAll = 1 OR r.Branch = Branch) AND YEAR(r.TransDate) IN (vYear, vYear - 1)) m
+  HAVING vKnown = 1;
 END $$
 
 DELIMITER ;

@@ -11,6 +11,7 @@ if ! mysqladmin ping --silent >/dev/null 2>&1; then
 fi
 mysql -uroot <<'SQL'
 SET GLOBAL time_zone = "+03:00";
+SET GLOBAL max_connections = 2000;
 DROP DATABASE IF EXISTS BradaBex;
 CREATE DATABASE BradaBex CHARACTER SET utf8mb4 COLLATE utf8mb4_general_ci;
 CREATE USER IF NOT EXISTS 'bradabex'@'localhost' IDENTIFIED BY 'bradabex';
