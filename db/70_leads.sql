@@ -16,6 +16,16 @@ CREATE TABLE IF NOT EXISTS RandomNumberItems (
   PaidDate DATETIME
 );
 
+-- Companies whose users pay for each log-in: every OTP issued to one of their users gets a payable item
+-- (trigger trRandomNumbersLoginCharge below), paid by M-Pesa to PaybillNo/AccountNo before the OTP validates.
+CREATE TABLE IF NOT EXISTS LoginCharges (
+  Company VARCHAR(20) NOT NULL PRIMARY KEY,
+  Description VARCHAR(200),
+  Amount DECIMAL(18,2) NOT NULL,
+  PaybillNo VARCHAR(20),
+  AccountNo VARCHAR(50)
+);
+
 CREATE TABLE IF NOT EXISTS MpesaC2BPayments (
   MpesaTransactionId VARCHAR(50) NOT NULL PRIMARY KEY,
   TransactionType VARCHAR(50),
@@ -31,6 +41,15 @@ CREATE TABLE IF NOT EXISTS MpesaC2BPayments (
   RandomNumber BIGINT NOT NULL,
   CreatedDate DATETIME NOT NULL
 );
+
+-- A company that pays per log-in (KES 50 to paybill 400200, account 002) and its one user (password Admin@123).
+INSERT IGNORE INTO Company (AdminCode, AdminName, CompanyType, Email, Mobile)
+VALUES ('002', 'Paygo Traders', 'Retail', 'info@paygo.test', '0700000002');
+INSERT IGNORE INTO POSConfiguration (Company, POSType) VALUES ('002', 'Retail');
+INSERT IGNORE INTO LoginCharges (Company, Description, Amount, PaybillNo, AccountNo)
+VALUES ('002', 'Log-in charge', 50, '400200', '002');
+INSERT IGNORE INTO `User` (UserName, Company, Branch, Description, Email, MobileNo, IDNo, UserGroup, Password, IsActive, ImmediateChange, UpdatedDate, LoginTrials)
+VALUES ('paygo', '002', 'MAIN', 'Paygo Cashier', 'paygo@paygo.test', '0733000070', '10000070', 'CASHIER', 'iQpiXXbefV+KNQGjjPHYvQ==', 1, 0, NOW(), 0);
 
 ALTER TABLE Leads ADD COLUMN IF NOT EXISTS Country VARCHAR(100);
 
@@ -99,6 +118,24 @@ INSERT IGNORE INTO LeadsHostingPrices (HostingType, HostingPaymode, Amount) VALU
   ('Cloud', 'Monthly', 2500), ('Cloud', 'Annually', 25000), ('OnPremise', 'Monthly', 1500), ('OnPremise', 'Annually', 15000);
 
 DELIMITER $$
+
+-- Authentification/ResendOTP (EF) issue an OTP: for a company in LoginCharges it becomes payable. A resent OTP
+-- takes over the unpaid item of the one it replaces (ResendOTP has just marked that one 'Resend'), paid part and all.
+DROP TRIGGER IF EXISTS trRandomNumbersLoginCharge $$
+CREATE TRIGGER trRandomNumbersLoginCharge AFTER INSERT ON RandomNumbers FOR EACH ROW
+BEGIN
+  DECLARE vItem INT;
+  SET vItem = (SELECT MAX(i.ID) FROM RandomNumberItems i
+               JOIN RandomNumbers r ON r.RandomNumber = i.RandomNumber AND r.UserName = i.UserName
+               WHERE i.UserName = NEW.UserName AND i.Status <> 'Paid' AND r.VStatus = 'Resend');
+  IF vItem IS NOT NULL THEN
+    UPDATE RandomNumberItems i SET i.RandomNumber = NEW.RandomNumber WHERE i.ID = vItem;
+  ELSE
+    INSERT INTO RandomNumberItems (RandomNumber, UserName, Company, Description, Amount, PaybillNo, AccountNo, Status, CreatedDate)
+    SELECT NEW.RandomNumber, NEW.UserName, NEW.Company, c.Description, c.Amount, c.PaybillNo, c.AccountNo, 'Unpaid', NEW.CreatedDate
+    FROM LoginCharges c WHERE c.Company = NEW.Company AND c.Amount > 0;
+  END IF;
+END $$
 
 -- AddMPesaPaymentUsingOTP (Service.12.cs): records the payment of an OTP item; when the item is paid in
 -- full it answers with the phone number and SMS text that give the user the code
