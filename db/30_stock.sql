@@ -75,7 +75,7 @@ CREATE TABLE IF NOT EXISTS StockAdjustments (
 
 -- Seed: a storekeeper at BR2 (same password as admin), so that a transfer to BR2 has a receiver to notify.
 INSERT IGNORE INTO `User` (UserName, Company, Branch, Description, Email, MobileNo, IDNo, UserGroup, Password, IsActive, ImmediateChange, UpdatedDate, LoginTrials)
-VALUES ('br2store', '001', 'BR2', 'Second Branch Storekeeper', 'br2store@bradabex.test', '0722000002', '10000002', 'ADMIN', 'iQpiXXbefV+KNQGjjPHYvQ==', 1, 0, NOW(), 0);
+VALUES ('br2store', '001', 'BR2', 'Second Branch Storekeeper', 'br2store@bradabex.test', '0722000004', '10000004', 'ADMIN', 'iQpiXXbefV+KNQGjjPHYvQ==', 1, 0, NOW(), 0);
 
 DELIMITER $$
 
