@@ -65,7 +65,7 @@ CREATE TABLE IF NOT EXISTS GroupRoles (
 );
 
 -- SMS outbox: messages queued by the procedures (Status 'Queued'), sent by SentSMS,
--- the gateway's replies stored by spSaveSMSResponse (Status 'Sent').
+-- the gateway's replies stored by spSaveSMSResponse (Status 'Sent' or 'Failed', as the reply says).
 CREATE TABLE IF NOT EXISTS SMSOutbox (
   ID INT AUTO_INCREMENT PRIMARY KEY,
   Company VARCHAR(20) NOT NULL,
@@ -426,19 +426,16 @@ BEGIN
   ORDER BY m.SortOrder, s.SortOrder;
 END $$
 
--- SentSMS (Service.cs): the queued messages of one document (the oldest queued), with the SMS settings of its
--- company (or of company 001); the C# takes Company, DocNo and the settings from the first row.
+-- SentSMS (Service.cs): the queued messages of one company (the company of the oldest queued message), with
+-- the SMS settings of that company (or of company 001); each row carries its own Company and DocNo, the C# takes
+-- the settings from the first row.
 DROP PROCEDURE IF EXISTS spGetSMSPhoneNumbers $$
 CREATE PROCEDURE spGetSMSPhoneNumbers(TransDate DATETIME)
 BEGIN
-  DECLARE v_id INT;
   DECLARE v_company VARCHAR(20);
-  DECLARE v_doc VARCHAR(50);
   DECLARE v_setting VARCHAR(20);
-  SET v_id = (SELECT o.ID FROM SMSOutbox o WHERE o.Status = 'Queued' AND o.TransDate <= COALESCE(TransDate, NOW())
-              ORDER BY o.ID LIMIT 1);
-  SET v_company = (SELECT o.Company FROM SMSOutbox o WHERE o.ID = v_id);
-  SET v_doc = (SELECT o.DocNo FROM SMSOutbox o WHERE o.ID = v_id);
+  SET v_company = (SELECT o.Company FROM SMSOutbox o WHERE o.Status = 'Queued' AND o.TransDate <= COALESCE(TransDate, NOW())
+                   ORDER BY o.ID LIMIT 1);
   SET v_setting = IF(EXISTS (SELECT 1 FROM SMSSetting s WHERE s.Company = v_company AND s.Status = 'Active'),
                      v_company, '001');
   SELECT o.Company, o.DocNo, o.PhoneNo, o.SMSText, COALESCE(o.TransactionType, '') AS TransactionType, o.TransDate,
@@ -448,11 +445,12 @@ BEGIN
          COALESCE(s.UserName, '') AS SMsUserName, COALESCE(s.APIKey, '') AS SMsAPIKey, COALESCE(s.SMSURL, '') AS SMSURL
   FROM SMSOutbox o
   LEFT JOIN SMSSetting s ON s.Company = v_setting AND s.Status = 'Active'
-  WHERE o.Company = v_company AND o.DocNo = v_doc AND o.Status = 'Queued'
+  WHERE o.Company = v_company AND o.Status = 'Queued' AND o.TransDate <= COALESCE(TransDate, NOW())
   ORDER BY o.ID;
 END $$
 
--- SaveSMSResponse (Service.cs), once per message: stores the gateway's reply and marks the message sent.
+-- SaveSMSResponse (Service.cs), once per message: stores the gateway's reply on the message, which takes the
+-- reply's status ('Sent' or 'Failed'); a message without a reply (the gateway was not called) stays 'Queued'.
 DROP PROCEDURE IF EXISTS spSaveSMSResponse $$
 CREATE PROCEDURE spSaveSMSResponse(
   Company VARCHAR(20), DocNo VARCHAR(50), PhoneNo VARCHAR(30), responsecode VARCHAR(50),
@@ -460,14 +458,15 @@ CREATE PROCEDURE spSaveSMSResponse(
   responsemessageid VARCHAR(100), responsenetworkid VARCHAR(50), TransactionType VARCHAR(50),
   TransactionDate DATETIME)
 BEGIN
+  DECLARE v_status VARCHAR(20) DEFAULT COALESCE(NULLIF(TRIM(responsestatus), ''), 'Queued');
   IF NOT EXISTS (SELECT 1 FROM SMSOutbox o WHERE o.Company = Company AND o.DocNo = DocNo AND o.PhoneNo = PhoneNo) THEN
     SELECT 'Message not found' AS Result;
   ELSE
     UPDATE SMSOutbox o
-    SET o.responsecode = responsecode, o.responsedescription = responsedescription,
-        o.responsemobile = responsemobile, o.responsestatus = responsestatus,
-        o.responsemessageid = responsemessageid, o.responsenetworkid = responsenetworkid,
-        o.ResponseDate = COALESCE(TransactionDate, NOW()), o.Status = 'Sent'
+    SET o.responsecode = NULLIF(responsecode, ''), o.responsedescription = NULLIF(responsedescription, ''),
+        o.responsemobile = NULLIF(responsemobile, ''), o.responsestatus = NULLIF(responsestatus, ''),
+        o.responsemessageid = NULLIF(responsemessageid, ''), o.responsenetworkid = NULLIF(responsenetworkid, ''),
+        o.ResponseDate = IF(v_status = 'Queued', NULL, COALESCE(TransactionDate, NOW())), o.Status = v_status
     WHERE o.Company = Company AND o.DocNo = DocNo AND o.PhoneNo = PhoneNo;
     SELECT '1' AS Result;
   END IF;
@@ -526,7 +525,8 @@ BEGIN
 END $$
 
 -- SaveUser (Service.2.cs): a new user of the caller's company (the C# then mails him a new password through
--- EF in SendNotificationToUserOnRegistration). @UserGroup is a GroupCode of sp_GetSecurityGroups.
+-- EF in SendNotificationToUserOnRegistration). @UserGroup is a GroupCode of sp_GetSecurityGroups, @Branch a branch of
+-- the company.
 DROP PROCEDURE IF EXISTS sp_SaveUsers $$
 CREATE PROCEDURE sp_SaveUsers(
   Company VARCHAR(20), Branch VARCHAR(20), MobileNo VARCHAR(30), Email VARCHAR(200), UserName VARCHAR(100),
@@ -541,6 +541,8 @@ BEGIN
     SELECT 'Email already registered to another user' AS Result;
   ELSEIF NOT EXISTS (SELECT 1 FROM SecurityGroups g WHERE g.GroupCode = UserGroup) THEN
     SELECT 'Unknown security group' AS Result;
+  ELSEIF NOT EXISTS (SELECT 1 FROM Branches b WHERE b.Company = Company AND b.BranchCode = Branch) THEN
+    SELECT 'Unknown branch' AS Result;
   ELSE
     INSERT INTO `User` (UserName, Company, Branch, Description, Email, MobileNo, IDNo, UserGroup, Password,
                         IsActive, ImmediateChange, UpdatedDate, LoginTrials, CreatedDate)

@@ -46,8 +46,11 @@ namespace BradaBex.DraranixBusiness
 
             using (var dc = new AppDbContext())
             {
-                dc.Tokens.Add(new Token { UserName = creds.Username, Text = token, CreatedDate = now, LastTimeUsed = now });
-                dc.SaveChanges();
+                if (!dc.Tokens.Any(t => t.Text == token))
+                {
+                    dc.Tokens.Add(new Token { UserName = creds.Username, Text = token, CreatedDate = now, LastTimeUsed = now });
+                    dc.SaveChanges();
+                }
             }
             return token;
         }
