@@ -544,15 +544,24 @@ BEGIN
                 FROM SetCodes u WHERE u.Category = 'UOM'), '[]') AS uoms;
 END $$
 
--- DeleteItem (Service.5.cs): only an item without stock movements or transfers.
+-- DeleteItem (Service.5.cs): only an item without stock movements, documents, or lines waiting in a
+-- sales cart, stock-transfer or purchase buffer (tables of the stock, sales and purchases areas).
 DROP PROCEDURE IF EXISTS sp_DeleteItem $$
 CREATE PROCEDURE sp_DeleteItem(CompCode VARCHAR(20), ItemCode VARCHAR(30), UserID VARCHAR(100), WorkStation VARCHAR(100))
 proc: BEGIN
   IF NOT EXISTS (SELECT 1 FROM Items i WHERE i.Company = CompCode AND i.ItemCode = ItemCode) THEN
     SELECT CONCAT('Unknown item ', COALESCE(ItemCode, '')) AS Result; LEAVE proc;
   END IF;
-  IF EXISTS (SELECT 1 FROM StockLedger l WHERE l.Company = CompCode AND l.ItemCode = ItemCode) THEN
+  IF EXISTS (SELECT 1 FROM StockLedger l WHERE l.Company = CompCode AND l.ItemCode = ItemCode)
+     OR EXISTS (SELECT 1 FROM SalesLines x WHERE x.Company = CompCode AND x.ItemCode = ItemCode)
+     OR EXISTS (SELECT 1 FROM PurchaseReceiptLines x WHERE x.Company = CompCode AND x.ItemCode = ItemCode)
+     OR EXISTS (SELECT 1 FROM StockTransferLines x WHERE x.Company = CompCode AND x.ItemCode = ItemCode) THEN
     SELECT CONCAT('Item ', ItemCode, ' has stock transactions and cannot be deleted; deactivate it instead') AS Result; LEAVE proc;
+  END IF;
+  IF EXISTS (SELECT 1 FROM SalesBuffer x WHERE x.Company = CompCode AND x.ItemCode = ItemCode)
+     OR EXISTS (SELECT 1 FROM StockTransferBuffer x WHERE x.Company = CompCode AND x.ItemCode = ItemCode)
+     OR EXISTS (SELECT 1 FROM PurchaseReceiptBuffer x WHERE x.Company = CompCode AND x.ItemCode = ItemCode) THEN
+    SELECT CONCAT('Item ', ItemCode, ' is in an unsaved sale, transfer or purchase and cannot be deleted') AS Result; LEAVE proc;
   END IF;
   DELETE p FROM ItemBranchPrices p WHERE p.Company = CompCode AND p.ItemCode = ItemCode;
   DELETE i FROM Items i WHERE i.Company = CompCode AND i.ItemCode = ItemCode;

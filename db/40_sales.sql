@@ -300,6 +300,7 @@ proc: BEGIN
   DECLARE vCustPin VARCHAR(50);
   DECLARE vDate DATETIME;
   DECLARE vDocNo VARCHAR(30);
+  DECLARE vLastNo BIGINT;
   DECLARE vShort VARCHAR(500);
   DECLARE vCycle INT DEFAULT 0;
   DECLARE vLines DECIMAL(18,2);
@@ -345,8 +346,12 @@ proc: BEGIN
   SET vCycle = IF(EXISTS (SELECT 1 FROM SalesBuffer b JOIN Items i ON i.Company = b.Company AND i.ItemCode = b.ItemCode
                            WHERE b.Company = Company AND b.UserName = UserID AND i.IsCycleSale = 1), 1, 0);
   START TRANSACTION;
-  SELECT CONCAT('RCT', LPAD(COALESCE(MAX(CAST(SUBSTRING(s.DocNo, 4) AS UNSIGNED)), 0) + 1, 6, '0')) INTO vDocNo
+  -- The next number after every receipt ever posted (a deleted receipt keeps its SALE rows in the ledger).
+  SELECT COALESCE(MAX(CAST(SUBSTRING(s.DocNo, 4) AS UNSIGNED)), 0) INTO vLastNo
     FROM Sales s WHERE s.DocNo REGEXP '^RCT[0-9]+$' FOR UPDATE;
+  SET vLastNo = GREATEST(vLastNo, COALESCE((SELECT MAX(CAST(SUBSTRING(l.DocNo, 4) AS UNSIGNED)) FROM StockLedger l
+                                             WHERE l.DocType = 'SALE' AND l.DocNo REGEXP '^RCT[0-9]+$'), 0));
+  SET vDocNo = CONCAT('RCT', LPAD(vLastNo + 1, 6, '0'));
   INSERT INTO SalesLines (DocNo, ItemCode, UOM, Company, PartNumber, ItemDescription, Quantity, SellingPrice, SpotDiscount, TotalSale, Tax, UnitCost)
   SELECT vDocNo, b.ItemCode, b.UOM, Company, b.PartNumber, p.ItemDescription, b.Quantity, b.SellingPrice, b.SpotDiscount,
          b.Quantity * b.SellingPrice - b.SpotDiscount,
@@ -631,7 +636,8 @@ BEGIN
 END $$
 
 -- AddSaleReturns (Service.10.cs): returns @Quantity (text) of item @ItemCode (or its part number) of receipt
--- @RefNo; at most what was sold less what was returned before; stock back into the sale's branch.
+-- @RefNo; at most what was sold less what was returned before; stock back into the sale's branch. Amount = what
+-- the customer paid for that quantity (the line's total after its discount, per unit).
 DROP PROCEDURE IF EXISTS spSaveSaleReturns $$
 CREATE PROCEDURE spSaveSaleReturns(Company VARCHAR(20), Branch VARCHAR(20), RefNo VARCHAR(30), TransDate DATETIME,
   ItemCode VARCHAR(50), Quantity VARCHAR(50), UOM VARCHAR(20), UserID VARCHAR(100), DateDone DATETIME)
@@ -642,6 +648,7 @@ proc: BEGIN
   DECLARE vPrice DECIMAL(18,2);
   DECLARE vCost DECIMAL(18,2);
   DECLARE vSold DECIMAL(18,2);
+  DECLARE vPaidEach DECIMAL(18,6);
   DECLARE vLeft DECIMAL(18,2);
   DECLARE vQty DECIMAL(18,2);
   DECLARE vMsg VARCHAR(500);
@@ -658,7 +665,7 @@ proc: BEGIN
   SET vBranch = (SELECT s.Branch FROM Sales s WHERE s.Company = Company AND s.DocNo = RefNo
                     AND (TRIM(COALESCE(Branch, '')) = '' OR s.Branch = Branch));
   IF vBranch IS NULL THEN SELECT CONCAT('Sale receipt ', COALESCE(RefNo, ''), ' not found') AS Result; LEAVE proc; END IF;
-  SELECT l.ItemCode, l.UOM, l.SellingPrice, l.UnitCost, l.Quantity INTO vItem, vUOM, vPrice, vCost, vSold
+  SELECT l.ItemCode, l.UOM, l.SellingPrice, l.UnitCost, l.Quantity, l.TotalSale / l.Quantity INTO vItem, vUOM, vPrice, vCost, vSold, vPaidEach
     FROM SalesLines l WHERE l.DocNo = RefNo AND (l.ItemCode = ItemCode OR l.PartNumber = ItemCode)
      AND (TRIM(COALESCE(UOM, '')) = '' OR l.UOM = UOM) LIMIT 1;
   IF vItem IS NULL THEN
@@ -671,7 +678,7 @@ proc: BEGIN
   END IF;
   START TRANSACTION;
   INSERT INTO SaleReturns (Company, Branch, RefNo, ItemCode, UOM, Quantity, SellingPrice, Amount, TransDate, UserID, DateDone)
-  VALUES (Company, vBranch, RefNo, vItem, vUOM, vQty, vPrice, vQty * vPrice, COALESCE(TransDate, NOW()), UserID, COALESCE(DateDone, NOW()));
+  VALUES (Company, vBranch, RefNo, vItem, vUOM, vQty, vPrice, ROUND(vQty * vPaidEach, 2), COALESCE(TransDate, NOW()), UserID, COALESCE(DateDone, NOW()));
   INSERT INTO StockLedger (Company, Branch, ItemCode, UOM, TransDate, DocType, DocNo, QtyIn, QtyOut, UnitCost, UnitPrice, Description, UserName)
   VALUES (Company, vBranch, vItem, vUOM, COALESCE(TransDate, NOW()), 'SALE-RETURN', RefNo, vQty, 0, vCost, vPrice,
           CONCAT('Return on sale ', RefNo), UserID);
