@@ -10,6 +10,7 @@ bash scripts/stop.sh
 bash scripts/mariadb.sh
 dotnet build -v q -nologo src/BradaBex.csproj
 dotnet build -v q -nologo stubs/SqlServer/SqlServer.csproj
+rm -rf run/mail
 mkdir -p run/mail/tmp run/mail/new run/mail/cur run/Documents/Logos
 : > run/sms.jsonl
 : > run/pids

@@ -4,4 +4,4 @@ set -euo pipefail
 cd "$(dirname "$0")/.."
 trap 'bash scripts/stop.sh' EXIT
 bash scripts/start.sh --background
-dotnet test tests/BradaBex.Tests/BradaBex.Tests.csproj -nologo -v q
+dotnet test tests/BradaBex.Tests/BradaBex.Tests.csproj -nologo -v q --logger "console;verbosity=minimal"

@@ -73,6 +73,8 @@ namespace BradaBex
                     mail.Subject = subject;
                     mail.Body = body;
                     mail.IsBodyHtml = true;
+                    // UTF-8 bodies go out in base64, wrapped, so that long lines (an embedded logo) pass SMTP.
+                    mail.BodyEncoding = System.Text.Encoding.UTF8;
                     if (attachment != null)
                         mail.Attachments.Add(new Attachment(new MemoryStream(attachment), attachmentName));
 

@@ -157,7 +157,7 @@ namespace BradaBex
 
                     string dirpath = documentsPath + "Logos";
 
-                    string rfilename = dirpath + "\\" + x.Company + "#logo.tiff";
+                    string rfilename = Path.Combine(dirpath, x.Company + "#logo.tiff");
                     if (File.Exists(rfilename))
                     {
                         logo2 = rfilename;
@@ -165,7 +165,7 @@ namespace BradaBex
                     else
                     {
 
-                        logo2 = dirpath + "\\" + MainCompany + "#logo.tiff";
+                        logo2 = Path.Combine(dirpath, MainCompany + "#logo.tiff");
                     }
                     Response response2 = new Response()
                     {

@@ -338,7 +338,7 @@ namespace BradaBex
                             Directory.CreateDirectory(path);
                         }
                         // combine the path and filename to create an absolute path
-                        var combinedPath = path + "\\" + filename4;
+                        var combinedPath = Path.Combine(path, filename4);
                         // check file does not exist before writing it
                         if (!File.Exists(combinedPath))
                         {

@@ -116,6 +116,8 @@ namespace BradaBex.Tests
             Assert.True(logo.LastWriteTimeUtc >= before);
             string magic = Encoding.ASCII.GetString(File.ReadAllBytes(logo.FullName), 0, 4);
             Assert.Contains(magic, new[] { "II*\0", "MM\0*" });
+            Assert.Equal("data:image/png;base64," + Convert.ToBase64String(File.ReadAllBytes(logo.FullName)),
+                (string)Api.Get("SMSEmailAndCompanyDetails/001", Admin.Value)["logourl"]);
 
             Fails(Upload(Encoding.ASCII.GetBytes("not a multipart body"), "application/octet-stream"), "Failed");
         }

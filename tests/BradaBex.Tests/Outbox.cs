@@ -33,7 +33,7 @@ namespace BradaBex.Tests
         static string Decode(string mail)
         {
             var text = new StringBuilder(mail);
-            foreach (Match part in Regex.Matches(mail, @"Content-Transfer-Encoding: base64\r?\n(?:.+\r?\n)*\r?\n([A-Za-z0-9+/=\r\n]+)"))
+            foreach (Match part in Regex.Matches(mail, @"Content-Transfer-Encoding: base64\r?\n(?:.+\r?\n)*\r?\n([A-Za-z0-9+/=\r\n]+)", RegexOptions.IgnoreCase))
                 text.Append(Encoding.UTF8.GetString(Convert.FromBase64String(part.Groups[1].Value.Replace("\r", "").Replace("\n", ""))));
             return Regex.Replace(text.ToString(), "=\r?\n", "");
         }
