@@ -16,4 +16,9 @@ VALUES ('001', 'Retail', 'Goods once sold are not returnable', 'Payment is due w
 INSERT IGNORE INTO `User` (UserName, Company, Branch, Description, Email, MobileNo, IDNo, UserGroup, Password, IsActive, ImmediateChange, UpdatedDate, LoginTrials)
 VALUES ('admin', '001', 'HQ', 'System Administrator', 'admin@bradabex.test', '0712345678', '10000001', 'ADMIN', 'iQpiXXbefV+KNQGjjPHYvQ==', 1, 0, NOW(), 0);
 
-INSERT IGNORE INTO Approvers (Approver, Process) VALUES ('admin', 'All Transactions'), ('admin', 'Invoice Reviewal');
+-- A second active user who approves, so that notifications sent by the administrator have someone to reach.
+INSERT IGNORE INTO `User` (UserName, Company, Branch, Description, Email, MobileNo, IDNo, UserGroup, IsActive, ImmediateChange, LoginTrials)
+VALUES ('manager', '001', 'HQ', 'Branch Manager', 'manager@bradabex.test', '0722000002', '10000003', 'ADMIN', 1, 0, 0);
+
+INSERT IGNORE INTO Approvers (Approver, Process)
+VALUES ('admin', 'All Transactions'), ('admin', 'Invoice Reviewal'), ('manager', 'All Transactions'), ('manager', 'Invoice Reviewal');

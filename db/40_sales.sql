@@ -155,9 +155,8 @@ CREATE TABLE IF NOT EXISTS AgencyLogos (
   UpdatedDate DATETIME DEFAULT CURRENT_TIMESTAMP
 );
 
--- Seed: a customer, a bank account, the invoice conditions of POSConfiguration plus a footer, a cycle item
--- (motorcycle) with opening stock at HQ for cycle sales, and a second active user of company 001 who reviews
--- cycle invoices (SendInvoiceCycleNotification mails the approvers other than the seller).
+-- Seed: a customer, a bank account, the invoice conditions of POSConfiguration plus a footer, and a cycle item
+-- (motorcycle) with opening stock at HQ for cycle sales.
 INSERT IGNORE INTO Customers (Company, CustomerNo, CustomerName, MobileNo, Email, PinNo, IDNo, PhysicalAddress, County, CustomerType, CreatedBy)
 VALUES ('001', 'C00001', 'Jane Wanjiku', '0711000001', 'jane.wanjiku@customer.test', 'A000000001Z', '20000001', 'Moi Avenue, Nairobi', 'Nairobi', 'Individual', 'admin');
 
@@ -181,9 +180,6 @@ INSERT INTO StockLedger (Company, Branch, ItemCode, UOM, TransDate, DocType, Doc
 SELECT '001', 'HQ', 'MCY00001', 'UNIT', '2024-01-01', 'OPENING', 'OPENING', 5, 0, 95000, 125000, 'Opening stock', 'admin' FROM DUAL
 WHERE NOT EXISTS (SELECT 1 FROM StockLedger l WHERE l.Company = '001' AND l.ItemCode = 'MCY00001' AND l.DocType = 'OPENING');
 
-INSERT IGNORE INTO `User` (UserName, Company, Branch, Description, Email, MobileNo, IDNo, UserGroup, IsActive, ImmediateChange, LoginTrials)
-VALUES ('manager', '001', 'HQ', 'Branch Manager', 'manager@bradabex.test', '0722000002', '10000003', 'ADMIN', 1, 0, 0);
-INSERT IGNORE INTO Approvers (Approver, Process) VALUES ('manager', 'Invoice Reviewal');
 
 DELIMITER $$
 

@@ -75,12 +75,6 @@ INSERT IGNORE INTO ExpenseAccounts (Company, AccountCode, AccountName) VALUES
   ('001', '6004', 'Cleaning'),
   ('001', '6005', 'Postage and Courier');
 
--- A second active user of company 001 who receives the petty cash allocation notifications (the same row as in
--- 40_sales.sql, which comes first).
-INSERT IGNORE INTO `User` (UserName, Company, Branch, Description, Email, MobileNo, IDNo, UserGroup, IsActive, ImmediateChange, LoginTrials)
-VALUES ('manager', '001', 'HQ', 'Branch Manager', 'manager@bradabex.test', '0722000002', '10000003', 'ADMIN', 1, 0, 0);
-INSERT IGNORE INTO Approvers (Approver, Process) VALUES ('manager', 'All Transactions');
-
 DELIMITER $$
 
 -- helper: an ISO date text ('YYYY-MM-DD[ HH:MM[:SS]]') as DATETIME, NULL when it is not one

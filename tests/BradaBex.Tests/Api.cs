@@ -30,6 +30,26 @@ namespace BradaBex.Tests
             return text.Length == 0 ? null : JsonNode.Parse(text);
         }
 
+        public static JsonNode Ok(JsonNode reply)
+        {
+            Xunit.Assert.True((string)reply["ResponseCode"] == "1", (string)reply["ResponseDesc"]);
+            return reply;
+        }
+
+        public static void Fails(JsonNode reply, string message)
+        {
+            Xunit.Assert.Equal("200", (string)reply["ResponseCode"]);
+            Xunit.Assert.Contains(message, (string)reply["ResponseDesc"]);
+        }
+
+        // The rows of a reply whose ResponseDesc is a JSON table.
+        public static JsonArray Rows(JsonNode reply) => JsonNode.Parse((string)Ok(reply)["ResponseDesc"]).AsArray();
+
+        // The GeneralParameters body: its Paragm1 is a JSON object.
+        public static object P(object values) => new { Paragm1 = JsonSerializer.Serialize(values) };
+
+        public static string Suffix() => DateTime.Now.ToString("HHmmssfff");
+
         // The payload of a JWT the service signs its answers with.
         public static JsonNode Jwt(string jwt)
         {

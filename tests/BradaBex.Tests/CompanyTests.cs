@@ -7,6 +7,7 @@ using System.Text;
 using System.Text.Json.Nodes;
 using System.Threading;
 using Xunit;
+using static BradaBex.Tests.Api;
 
 namespace BradaBex.Tests
 {
@@ -14,30 +15,8 @@ namespace BradaBex.Tests
     public class CompanyTests
     {
         static readonly Lazy<string> Admin = new Lazy<string>(() => LoginTests.Token(), LazyThreadSafetyMode.PublicationOnly);
-        static readonly string Run = Environment.GetEnvironmentVariable("BRADABEX_RUN") ?? FindRun();
 
-        static string FindRun()
-        {
-            var dir = new DirectoryInfo(AppContext.BaseDirectory);
-            while (dir != null && !File.Exists(Path.Combine(dir.FullName, "scripts", "start.sh")))
-                dir = dir.Parent;
-            return Path.Combine(dir.FullName, "run");
-        }
-
-        static string Suffix() => DateTime.Now.ToString("HHmmssfff");
         static JsonNode Post(string op, object body) => Api.Post(op, body, Admin.Value);
-
-        static JsonNode Ok(JsonNode reply)
-        {
-            Assert.True((string)reply["ResponseCode"] == "1", (string)reply["ResponseDesc"]);
-            return reply;
-        }
-
-        static void Fails(JsonNode reply, string message)
-        {
-            Assert.Equal("200", (string)reply["ResponseCode"]);
-            Assert.Contains(message, (string)reply["ResponseDesc"]);
-        }
 
         static JsonArray BankAccounts() =>
             JsonNode.Parse((string)Ok(Api.Get("GetPOSDropdownValues", Admin.Value))["bankaccounts"]).AsArray();
@@ -111,7 +90,7 @@ namespace BradaBex.Tests
             DateTime before = DateTime.UtcNow.AddSeconds(-2);
             Ok(Upload(Multipart(boundary, "logo.png", png), "multipart/form-data; boundary=" + boundary));
 
-            var logo = new FileInfo(Path.Combine(Run, "Documents", "Logos", "001#logo.tiff"));
+            var logo = new FileInfo(Path.Combine(Outbox.Run, "Documents", "Logos", "001#logo.tiff"));
             Assert.True(logo.Exists, logo.FullName);
             Assert.True(logo.LastWriteTimeUtc >= before);
             string magic = Encoding.ASCII.GetString(File.ReadAllBytes(logo.FullName), 0, 4);

@@ -10,7 +10,7 @@ namespace BradaBex.Tests
     // What the SMS gateway stand-in and the mail receiver kept (run/sms.jsonl, the Maildir run/mail).
     public static class Outbox
     {
-        static readonly string Run = Environment.GetEnvironmentVariable("BRADABEX_RUN") ?? FindRun();
+        public static readonly string Run = Environment.GetEnvironmentVariable("BRADABEX_RUN") ?? FindRun();
 
         static string FindRun()
         {

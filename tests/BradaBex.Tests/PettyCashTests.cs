@@ -4,6 +4,7 @@ using System.Linq;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using Xunit;
+using static BradaBex.Tests.Api;
 
 namespace BradaBex.Tests
 {
@@ -24,8 +25,6 @@ namespace BradaBex.Tests
         JsonNode Get(string path) => Api.Get(path, token);
 
         JsonNode Post(string path, object body) => Api.Post(path, body, token);
-
-        static void Ok(JsonNode reply) => Assert.True((string)reply["ResponseCode"] == "1", (string)reply["ResponseDesc"]);
 
         static void Refused(JsonNode reply, string message)
         {

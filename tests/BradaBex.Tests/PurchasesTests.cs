@@ -4,6 +4,7 @@ using System.Linq;
 using System.Text.Json.Nodes;
 using System.Threading;
 using Xunit;
+using static BradaBex.Tests.Api;
 
 namespace BradaBex.Tests
 {
@@ -25,8 +26,6 @@ namespace BradaBex.Tests
         static string NewOrder() => $"PO{DateTime.UtcNow.Ticks}-{Interlocked.Increment(ref orders)}";
 
         JsonNode Post(string path, object body) => Api.Post(path, body, token);
-
-        static void Ok(JsonNode reply) => Assert.True((string)reply["ResponseCode"] == "1", (string)reply["ResponseDesc"]);
 
         static void Refused(JsonNode reply, string message)
         {

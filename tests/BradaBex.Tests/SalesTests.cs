@@ -9,6 +9,7 @@ using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
 using System.Threading;
 using Xunit;
+using static BradaBex.Tests.Api;
 
 namespace BradaBex.Tests
 {
@@ -22,23 +23,7 @@ namespace BradaBex.Tests
         static readonly Lazy<string> Admin = new Lazy<string>(() => LoginTests.Token(), LazyThreadSafetyMode.PublicationOnly);
 
         static string Today => DateTime.Today.ToString("yyyy-MM-dd");
-        static string Suffix() => DateTime.Now.ToString("HHmmssfff");
         static JsonNode Post(string op, object body, string token = null) => Api.Post(op, body, token ?? Admin.Value);
-        static object P(object args) => new { Paragm1 = JsonSerializer.Serialize(args) };
-
-        static JsonNode Ok(JsonNode reply)
-        {
-            Assert.True((string)reply["ResponseCode"] == "1", (string)reply["ResponseDesc"]);
-            return reply;
-        }
-
-        static void Fails(JsonNode reply, string message)
-        {
-            Assert.Equal("200", (string)reply["ResponseCode"]);
-            Assert.Contains(message, (string)reply["ResponseDesc"]);
-        }
-
-        static JsonArray Rows(JsonNode reply) => JsonNode.Parse((string)Ok(reply)["ResponseDesc"]).AsArray();
 
         static JsonNode[] Cart(string part) =>
             Rows(Api.Get("GetSalesMntBuffer", Admin.Value)).Where(r => (string)r["PartNumber"] == part).ToArray();

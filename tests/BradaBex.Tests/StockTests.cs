@@ -8,6 +8,7 @@ using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
 using System.Threading;
 using Xunit;
+using static BradaBex.Tests.Api;
 
 namespace BradaBex.Tests
 {
@@ -22,21 +23,6 @@ namespace BradaBex.Tests
 
         static string Day(int offset = 0) => DateTime.Today.AddDays(offset).ToString("yyyy-MM-dd");
         static JsonNode Post(string op, object body, string token = null) => Api.Post(op, body, token ?? Admin.Value);
-        static object P(object args) => new { Paragm1 = JsonSerializer.Serialize(args) };
-
-        static JsonNode Ok(JsonNode reply)
-        {
-            Assert.True((string)reply["ResponseCode"] == "1", (string)reply["ResponseDesc"]);
-            return reply;
-        }
-
-        static void Fails(JsonNode reply, string message)
-        {
-            Assert.Equal("200", (string)reply["ResponseCode"]);
-            Assert.Contains(message, (string)reply["ResponseDesc"]);
-        }
-
-        static JsonArray Rows(JsonNode reply) => JsonNode.Parse((string)Ok(reply)["ResponseDesc"]).AsArray();
 
         static JsonNode Row(JsonNode reply, string key, string value) => Rows(reply).Single(r => (string)r[key] == value);
 

@@ -5,6 +5,7 @@ using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
 using Xunit;
+using static BradaBex.Tests.Api;
 
 namespace BradaBex.Tests
 {
@@ -20,8 +21,6 @@ namespace BradaBex.Tests
             lock (typeof(UsersTests))
                 return (last = Math.Max(last + 1, DateTime.UtcNow.Ticks / 10000 % 100000000)).ToString("D8");
         }
-
-        static object P(object values) => new { Paragm1 = JsonSerializer.Serialize(values) };
 
         static string Code(JsonNode reply) => (string)reply["ResponseCode"];
 
