@@ -183,27 +183,6 @@ WHERE NOT EXISTS (SELECT 1 FROM StockLedger l WHERE l.Company = '001' AND l.Item
 
 DELIMITER $$
 
--- Internal helpers (not called by the C#).
--- Text date from the client ('YYYY-MM-DD[ HH:MM[:SS]]', or with 'T'); NULL when empty or not of that form.
-DROP FUNCTION IF EXISTS fnSalesParseDate $$
-CREATE FUNCTION fnSalesParseDate(s VARCHAR(50)) RETURNS DATETIME DETERMINISTIC
-BEGIN
-  DECLARE t VARCHAR(50) DEFAULT REPLACE(TRIM(COALESCE(s, '')), 'T', ' ');
-  IF t REGEXP '^[0-9]{4}-[0-9]{2}-[0-9]{2}( [0-9]{2}:[0-9]{2}(:[0-9]{2})?)?' THEN
-    RETURN CAST(LEFT(t, 19) AS DATETIME);
-  END IF;
-  RETURN NULL;
-END $$
-
--- Stock balance of an item in a branch.
-DROP FUNCTION IF EXISTS fnSalesStock $$
-CREATE FUNCTION fnSalesStock(pCompany VARCHAR(20), pBranch VARCHAR(20), pItemCode VARCHAR(30)) RETURNS DECIMAL(18,2)
-READS SQL DATA
-BEGIN
-  RETURN COALESCE((SELECT SUM(l.QtyIn) - SUM(l.QtyOut) FROM StockLedger l
-                    WHERE l.Company = pCompany AND l.Branch = pBranch AND l.ItemCode = pItemCode), 0);
-END $$
-
 -- GetSalesMntBuffer (Service.8.cs): the caller's cart lines (JSON to the client). Total = Qty x SellingPrice
 -- - SpotDiscount, GrossPrice = Qty x SellingPrice, NetPrice = Total less its VAT (Tax).
 DROP PROCEDURE IF EXISTS spGetSalesMntBufferMain $$
@@ -254,13 +233,13 @@ proc: BEGIN
   END IF;
   SET vQty = CAST(Quantity AS DECIMAL(18,2)) + COALESCE((SELECT b.Quantity FROM SalesBuffer b WHERE b.Company = Company
                AND b.UserName = UserName AND b.PartNumber = vPart AND b.UOM = vUOM), 0);
-  SET vStock = fnSalesStock(Company, Branch, vItemCode);
+  SET vStock = fnStockBalance(Company, Branch, vItemCode, NULL);
   IF vQty > vStock THEN
     SELECT CONCAT('Insufficient stock of ', vDesc, ' in branch ', Branch, ' (available ', vStock, ')') AS Result; LEAVE proc;
   END IF;
   INSERT INTO SalesBuffer (Company, UserName, PartNumber, UOM, ItemCode, Branch, Customer, Quantity, SellingPrice, SpotDiscount, TransDate, CreatedDate)
   VALUES (Company, UserName, vPart, vUOM, vItemCode, Branch, NULLIF(TRIM(COALESCE(Customer, '')), ''), vQty, SellingPrice,
-          COALESCE(SpotDiscount, 0), COALESCE(fnSalesParseDate(TransDate), NOW()), NOW())
+          COALESCE(SpotDiscount, 0), COALESCE(fnItemsParseDate(TransDate), NOW()), NOW())
   ON DUPLICATE KEY UPDATE Quantity = vQty, SellingPrice = VALUES(SellingPrice), SpotDiscount = VALUES(SpotDiscount),
           Branch = VALUES(Branch), Customer = COALESCE(VALUES(Customer), SalesBuffer.Customer), TransDate = VALUES(TransDate);
   SELECT '1' AS Result;
@@ -332,13 +311,13 @@ proc: BEGIN
   IF TRIM(COALESCE(BankAccount, '')) <> '' AND NOT EXISTS (SELECT 1 FROM BankAccounts a WHERE a.Company = Company AND a.AccNumber = TRIM(BankAccount)) THEN
     SELECT CONCAT('Unknown bank account ', BankAccount) AS Result, '' AS DocNo, 0 AS IsCycleSale; LEAVE proc;
   END IF;
-  SET vShort = (SELECT GROUP_CONCAT(CONCAT(i.ItemDescription, ' (available ', fnSalesStock(Company, Branch, b.ItemCode), ')') SEPARATOR ', ')
+  SET vShort = (SELECT GROUP_CONCAT(CONCAT(i.ItemDescription, ' (available ', fnStockBalance(Company, Branch, b.ItemCode, NULL), ')') SEPARATOR ', ')
                   FROM SalesBuffer b JOIN Items i ON i.Company = b.Company AND i.ItemCode = b.ItemCode
-                 WHERE b.Company = Company AND b.UserName = UserID AND b.Quantity > fnSalesStock(Company, Branch, b.ItemCode));
+                 WHERE b.Company = Company AND b.UserName = UserID AND b.Quantity > fnStockBalance(Company, Branch, b.ItemCode, NULL));
   IF vShort IS NOT NULL THEN
     SELECT CONCAT('Insufficient stock in branch ', Branch, ': ', vShort) AS Result, '' AS DocNo, 0 AS IsCycleSale; LEAVE proc;
   END IF;
-  SET vDate = COALESCE(fnSalesParseDate(TransDate), DateDone, NOW());
+  SET vDate = COALESCE(fnItemsParseDate(TransDate), DateDone, NOW());
   SET vCycle = IF(EXISTS (SELECT 1 FROM SalesBuffer b JOIN Items i ON i.Company = b.Company AND i.ItemCode = b.ItemCode
                            WHERE b.Company = Company AND b.UserName = UserID AND i.IsCycleSale = 1), 1, 0);
   START TRANSACTION;
@@ -363,7 +342,7 @@ proc: BEGIN
   VALUES (vDocNo, Company, Branch, vCustomer, RefNo, vDate, IF(COALESCE(IsCreditSale, 0) = 1, 'Credit', 'Cash'), vMode,
           NULLIF(TRIM(COALESCE(BankAccount, '')), ''), COALESCE(IsCreditSale, 0), COALESCE(SpotDiscount, 0), vTotal, vTax, vPaid,
           COALESCE(CashAmount, 0), IF(COALESCE(IsCreditSale, 0) = 1, GREATEST(vTotal - vPaid, 0), 0),
-          IF(COALESCE(IsCreditSale, 0) = 1, fnSalesParseDate(InvoiceDueDate), NULL), vCycle, MYear, Make, ChasisNo,
+          IF(COALESCE(IsCreditSale, 0) = 1, fnItemsParseDate(InvoiceDueDate), NULL), vCycle, MYear, Make, ChasisNo,
           OdometerReading, RegistrationNo, Color, EngineNo, Model, CycleCustomer, CycleCustomerID, CycleCustomerPinNo,
           CycleCustomerTelNo, PhysicalAddress, COALESCE(LogBkTranferFee, 0), COALESCE(ServiceFee, 0), Financier, UserID,
           WorkStation, COALESCE(DateDone, NOW()), NOW());

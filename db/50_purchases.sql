@@ -123,7 +123,7 @@ proc: BEGIN
                  vExt * COALESCE(Discount, 0) / 100, COALESCE(Discount, 0));
   SET vNet = vExt - vDisc - COALESCE(SpotDiscount, 0);
   IF vNet < 0 THEN SELECT 'Discounts exceed the cost of the line' AS Results; LEAVE proc; END IF;
-  SET vDate = COALESCE(fnSalesParseDate(TransDate), NOW());
+  SET vDate = COALESCE(fnItemsParseDate(TransDate), NOW());
   INSERT INTO PurchaseReceiptBuffer (Company, OrderNo, ItemCode, UOM, Branch, BatchNo, Supplier, TransDate, Quantity, UnitCost, Amount,
          DiscountType, Discount, DiscountAmount, SpotDiscount, VATPerc, ExtendedCost, NetCost, TotalTax, TotalCost, UserID, WorkStation, CreatedDate)
   VALUES (Company, vOrder, vItem, vUOM, Branch, BatchNo, vSupplier, vDate, Quantity, COALESCE(UnitCost, 0), COALESCE(Amount, 0),
@@ -190,7 +190,7 @@ proc: BEGIN
   IF NOT EXISTS (SELECT 1 FROM Branches b WHERE b.Company = Company AND b.BranchCode = vBranch) THEN
     SELECT CONCAT('Unknown branch ', COALESCE(Branch, '')) AS Results; LEAVE proc;
   END IF;
-  SET vDate = COALESCE(fnSalesParseDate(TransDate), (SELECT MAX(b.TransDate) FROM PurchaseReceiptBuffer b WHERE b.Company = Company AND b.OrderNo = vOrder),
+  SET vDate = COALESCE(fnItemsParseDate(TransDate), (SELECT MAX(b.TransDate) FROM PurchaseReceiptBuffer b WHERE b.Company = Company AND b.OrderNo = vOrder),
                        DateDone, NOW());
   START TRANSACTION;
   INSERT INTO PurchaseReceiptLines (Company, InvoiceNo, ItemCode, UOM, PartNumber, ItemDescription, Quantity, UnitCost, DiscountType, Discount,
@@ -204,7 +204,7 @@ proc: BEGIN
   INSERT INTO PurchaseReceipts (Company, InvoiceNo, Branch, Supplier, InvoiceDate, InvoiceDueDate, IsCash, TransportationFee, NetCost,
          TotalTax, TotalCost, AmountPaid, ApprovalStatus, UserID, WorkStation, DateDone, CreatedDate)
   SELECT Company, vOrder, vBranch, (SELECT b.Supplier FROM PurchaseReceiptBuffer b WHERE b.Company = Company AND b.OrderNo = vOrder LIMIT 1),
-         vDate, COALESCE(fnSalesParseDate(InvoiceDueDate), vDate), COALESCE(IsCash, 0), COALESCE(TransportationFee, 0),
+         vDate, COALESCE(fnItemsParseDate(InvoiceDueDate), vDate), COALESCE(IsCash, 0), COALESCE(TransportationFee, 0),
          SUM(l.NetCost), SUM(l.TotalTax), vTotal, IF(COALESCE(IsCash, 0) = 1, vTotal, 0), 'Approved', UserID, WorkStation,
          COALESCE(DateDone, NOW()), NOW()
     FROM PurchaseReceiptLines l WHERE l.Company = Company AND l.InvoiceNo = vOrder;

@@ -77,17 +77,6 @@ INSERT IGNORE INTO ExpenseAccounts (Company, AccountCode, AccountName) VALUES
 
 DELIMITER $$
 
--- helper: an ISO date text ('YYYY-MM-DD[ HH:MM[:SS]]') as DATETIME, NULL when it is not one
-DROP FUNCTION IF EXISTS fnPettyCashDate $$
-CREATE FUNCTION fnPettyCashDate(pText VARCHAR(30)) RETURNS DATETIME DETERMINISTIC
-BEGIN
-  DECLARE EXIT HANDLER FOR SQLEXCEPTION RETURN NULL;
-  IF TRIM(pText) NOT REGEXP '^[0-9]{4}-[0-9]{2}-[0-9]{2}([ T][0-9]{2}:[0-9]{2}(:[0-9]{2})?)?$' THEN
-    RETURN NULL;
-  END IF;
-  RETURN CAST(REPLACE(TRIM(pText), 'T', ' ') AS DATETIME);
-END $$
-
 -- helper: petty cash balance of a branch up to and including a day
 DROP FUNCTION IF EXISTS fnPettyCashBalance $$
 CREATE FUNCTION fnPettyCashBalance(pCompany VARCHAR(20), pBranch VARCHAR(20), pToDate DATE) RETURNS DECIMAL(18,2)
@@ -201,7 +190,7 @@ DROP PROCEDURE IF EXISTS spSavePettyCashEntery $$
 CREATE PROCEDURE spSavePettyCashEntery(IN Company VARCHAR(20), IN Branch VARCHAR(20), IN TransDate VARCHAR(30),
   IN Descriptions VARCHAR(500), IN UserID VARCHAR(100), IN WorkStation VARCHAR(100))
 BEGIN
-  DECLARE vDate DATETIME DEFAULT fnPettyCashDate(TransDate);
+  DECLARE vDate DATETIME DEFAULT fnItemsParseDate(TransDate);
   DECLARE vRefNo VARCHAR(20);
   DECLARE vTotal DECIMAL(18,2);
   SELECT SUM(b.Amount) INTO vTotal FROM PettyCashBuffer b WHERE b.Company = Company AND b.UserName = UserID;
@@ -254,7 +243,7 @@ DROP PROCEDURE IF EXISTS spSavePettyCashAllocation $$
 CREATE PROCEDURE spSavePettyCashAllocation(IN Company VARCHAR(20), IN Branch VARCHAR(20), IN TransDate VARCHAR(30),
   IN Amount DECIMAL(18,2), IN UserID VARCHAR(100), IN WorkStation VARCHAR(100))
 BEGIN
-  DECLARE vDate DATETIME DEFAULT fnPettyCashDate(TransDate);
+  DECLARE vDate DATETIME DEFAULT fnItemsParseDate(TransDate);
   DECLARE vRefNo VARCHAR(20);
   IF NOT EXISTS (SELECT 1 FROM Branches b WHERE b.Company = Company AND b.BranchCode = Branch) THEN
     SELECT 'Unknown branch' AS Result, '' AS RefNo;
