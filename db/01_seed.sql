@@ -22,3 +22,15 @@ VALUES ('manager', '001', 'HQ', 'Branch Manager', 'manager@bradabex.test', '0722
 
 INSERT IGNORE INTO Approvers (Approver, Process)
 VALUES ('admin', 'All Transactions'), ('admin', 'Invoice Reviewal'), ('manager', 'All Transactions'), ('manager', 'Invoice Reviewal');
+
+-- Company 003, with no POS configuration and no SMS or SMTP settings of its own (it uses company 001's):
+-- 'other' works there, 'otherapprover' approves its invoices; both log in with the administrator's password.
+INSERT IGNORE INTO Company (AdminCode, AdminName, CompanyType, Email, Mobile)
+VALUES ('003', 'Second Demo Ltd', 'Retail', 'info@second.test', '0700000003');
+
+INSERT IGNORE INTO `User` (UserName, Company, Branch, Description, Email, MobileNo, IDNo, UserGroup, Password, IsActive, ImmediateChange, UpdatedDate, LoginTrials)
+VALUES ('other', '003', 'HQ', 'Other Clerk', 'other@second.test', '0733000003', '10000004', 'ADMIN', 'iQpiXXbefV+KNQGjjPHYvQ==', 1, 0, NOW(), 0),
+       ('otherapprover', '003', 'HQ', 'Other Approver', 'otherapprover@second.test', '0733000004', '10000005', 'ADMIN', 'iQpiXXbefV+KNQGjjPHYvQ==', 1, 0, NOW(), 0);
+
+INSERT IGNORE INTO Approvers (Approver, Process)
+VALUES ('otherapprover', 'Invoice Reviewal');

@@ -48,9 +48,9 @@ namespace BradaBex
         {
             try
             {
-                SqlConnection MInsureconn = new SqlConnection();
-                SqlDataAdapter MInsureDat = new SqlDataAdapter();
-                SqlCommand MInsureComm = new SqlCommand();
+                using SqlConnection MInsureconn = new SqlConnection();
+                using SqlDataAdapter MInsureDat = new SqlDataAdapter();
+                using SqlCommand MInsureComm = new SqlCommand();
                 MInsureconn.ConnectionString = GetConnectionString();
                 MInsureconn.Open();
                 DataSet ds = new DataSet("CommSettings");

@@ -39,7 +39,6 @@ namespace BradaBex.DraranixBusiness
             string token = Jose.JWT.Encode(new Dictionary<string, object>
             {
                 { "user", creds.Username },
-                { "pass", creds.Password },
                 { "key", systemKey },
                 { "iat", ((int)DateTime.UtcNow.Subtract(new DateTime(1970, 1, 1)).TotalSeconds).ToString() },
             }, Convert.FromBase64String(key), Jose.JwsAlgorithm.HS256);

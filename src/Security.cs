@@ -277,9 +277,17 @@ namespace BradaBex
             }
             catch (Exception ex)
             {
+                if (ErrorModule == "Security")
+                {
+                    return;
+                }
                 ErrorDesscription = ex.Message;
                 ErrorModule = "Security";
                 SaveError();
+            }
+            finally
+            {
+                Minsureconn2.Close();
             }
         }
 
@@ -314,6 +322,10 @@ namespace BradaBex
                 SaveError();
                 return false;
             }
+            finally
+            {
+                Minsureconn2.Close();
+            }
         }
         public bool SaveUserGroup()
         {
@@ -345,6 +357,10 @@ namespace BradaBex
                 ErrorModule = "saving user group";
                 SaveError();
                 return false;
+            }
+            finally
+            {
+                Minsureconn2.Close();
             }
         }
 
@@ -379,6 +395,10 @@ namespace BradaBex
                 SaveError();
                 return false;
             }
+            finally
+            {
+                Minsureconn2.Close();
+            }
         }
 
         public bool RevokeRole()
@@ -411,6 +431,10 @@ namespace BradaBex
                 ErrorModule = "Revoking user role";
                 SaveError();
                 return false;
+            }
+            finally
+            {
+                Minsureconn2.Close();
             }
         }
 
@@ -445,6 +469,10 @@ namespace BradaBex
                 SaveError();
                 return false;
             }
+            finally
+            {
+                Minsureconn2.Close();
+            }
         }
         public DataSet SearchSubscriber()
         {
@@ -476,6 +504,10 @@ namespace BradaBex
                 SaveError();
                 return null;
             }
+            finally
+            {
+                Minsureconn2.Close();
+            }
         }
 
         public DataSet GetSecurityGroups()
@@ -494,6 +526,7 @@ namespace BradaBex
                 MInsureComm.Connection = Minsureconn2;
                 MInsureComm.CommandType = CommandType.StoredProcedure;
                 MInsureComm.CommandText = "sp_SelectUserGroups";
+                MInsureComm.Parameters.Clear();
                 MInsureDat.SelectCommand = MInsureComm;
                 MInsureDat.Fill(ds, "SecurityGroups");
 
@@ -505,6 +538,10 @@ namespace BradaBex
                 ErrorModule = "Retrieving security groups";
                 SaveError();
                 return null;
+            }
+            finally
+            {
+                Minsureconn2.Close();
             }
         }
         public DataSet GetSystemRoles()
@@ -523,6 +560,7 @@ namespace BradaBex
                 MInsureComm.Connection = Minsureconn2;
                 MInsureComm.CommandType = CommandType.StoredProcedure;
                 MInsureComm.CommandText = "sp_SelectRoles";
+                MInsureComm.Parameters.Clear();
                 MInsureDat.SelectCommand = MInsureComm;
                 MInsureDat.Fill(ds, "SystemRoles");
 
@@ -534,6 +572,10 @@ namespace BradaBex
                 ErrorModule = "Retrieving system roles";
                 SaveError();
                 return null;
+            }
+            finally
+            {
+                Minsureconn2.Close();
             }
         }
 
@@ -553,6 +595,7 @@ namespace BradaBex
                 MInsureComm.Connection = Minsureconn2;
                 MInsureComm.CommandType = CommandType.StoredProcedure;
                 MInsureComm.CommandText = "sp_SelectGroupUsers";
+                MInsureComm.Parameters.Clear();
                 MInsureDat.SelectCommand = MInsureComm;
                 MInsureDat.Fill(ds, "GroupUsers");
 
@@ -564,6 +607,10 @@ namespace BradaBex
                 ErrorModule = "Retrieving group users";
                 SaveError();
                 return null;
+            }
+            finally
+            {
+                Minsureconn2.Close();
             }
         }
         public DataSet GetUserRoles()
@@ -597,6 +644,10 @@ namespace BradaBex
                 SaveError();
                 return null;
             }
+            finally
+            {
+                Minsureconn2.Close();
+            }
         }
         public DataSet GetGroupPermissions()
         {
@@ -628,6 +679,10 @@ namespace BradaBex
                 SaveError();
                 return null;
             }
+            finally
+            {
+                Minsureconn2.Close();
+            }
         }
         public DataSet GetRegistrationDetails()
         {
@@ -656,6 +711,11 @@ namespace BradaBex
                 ErrorModule = "Retrieving registration details";
                 SaveError();
                 ThreshHoldExceeded = false;
+                return null;
+            }
+            finally
+            {
+                Minsureconn2.Close();
             }
             return ds;
         }

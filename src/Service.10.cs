@@ -82,12 +82,12 @@ namespace BradaBex
 
 
 
-                    if (approverList == null)
+                    if (approverList == null || approverList.Count == 0)
                     {
                         throw new ArgumentException("Approver for the Process Invoice Reviewal is not set.");
                     }
 
-                    var getinvioceDetails = context.Cycles.Where(u => u.DocNo == body.ReceiptNo).FirstOrDefault();
+                    var getinvioceDetails = context.Cycles.Where(u => u.DocNo == body.ReceiptNo && u.Company == userDetails.Company).FirstOrDefault();
 
                     if (getinvioceDetails == null)
                     {
@@ -477,6 +477,7 @@ namespace BradaBex
                 LogError("AddSaveSaleReturns", ex.Message);
                 resp.ResponseCode = "200";
                 resp.ResponseDesc = ex.Message;
+                return resp;
             }
 
 

@@ -334,6 +334,17 @@ namespace BradaBex
 
         #region Dashboard
 
+        // Whether the Token header names the user, of the company, that a dashboard request asks for.
+        bool CallerIs(string company, string userName)
+        {
+            using (var context = new AppDbContext())
+            {
+                string token = WebOperationContext.Current.IncomingRequest.Headers["Token"];
+                var caller = token == null ? null : context.Tokens.Where(u => u.Text == token).FirstOrDefault();
+                var user = caller == null ? null : context.User.Where(u => u.UserName == caller.UserName).FirstOrDefault();
+                return user != null && string.Equals(user.Company, company, StringComparison.OrdinalIgnoreCase) && string.Equals(user.UserName, userName, StringComparison.OrdinalIgnoreCase);
+            }
+        }
 
 
         public DashboardList GetDashboard(DashboardParameters body)
@@ -344,6 +355,11 @@ namespace BradaBex
             {
                 using (var context = new AppDbContext())
                 {
+                    if (!CallerIs(body.Company, body.UserName))
+                    {
+                        throw new ArgumentException("UnAuthorized");
+                    }
+
                     //Run Procedure
                     using (SqlConnection connection = new SqlConnection(ConfigurationManager.ConnectionStrings["conStr"].ConnectionString))
                     using (SqlCommand command = new SqlCommand("spGetDashboard", connection))
@@ -440,6 +456,11 @@ namespace BradaBex
 
             try
             {
+                if (!CallerIs(body.Company, body.UserName))
+                {
+                    throw new ArgumentException("UnAuthorized");
+                }
+
                 DashboardList dashboardSalesWeeks = new DashboardList();
                 DashboardParameters dashboardParametersSales = new DashboardParameters()
                 {

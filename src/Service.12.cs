@@ -79,6 +79,11 @@ namespace BradaBex
                             }
                         }
                     }
+                    else
+                    {
+                        response.ResponseCode = "200";
+                        response.ResponseDesc = "User not found";
+                    }
                 }
             }
             catch (Exception ex)
@@ -129,6 +134,10 @@ namespace BradaBex
                         };
                         SMSHandler smsHandler = new SMSHandler();
                         smsHandler.sendsms(list);
+                    }
+                    else
+                    {
+                        throw new ArgumentException("SMS settings are not set");
                     }
                     response.ResponseCode = "1";
                     response.ResponseDesc = SuccessMessage;
@@ -187,6 +196,11 @@ namespace BradaBex
                             {
                                 response.ResponseCode = "1";
                                 response.ResponseDesc = JsonConvert.SerializeObject(ds.Tables["Data"]);
+                            }
+                            else
+                            {
+                                response.ResponseCode = "1";
+                                response.ResponseDesc = "[]";
                             }
 
                         }

@@ -313,7 +313,7 @@ namespace BradaBex
                 string jinfo1 = JsonConvert.SerializeObject(info1);
                 string fcode = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(jinfo1));
 
-                URLfinalStep = TransactionConfirmationLink + "?id=" + fcode + "&transaction=" + g;
+                URLfinalStep = TransactionConfirmationLink + "?id=" + Uri.EscapeDataString(fcode) + "&transaction=" + Uri.EscapeDataString(g);
 
 
                 URLConfirmationIds info = new URLConfirmationIds
@@ -329,7 +329,7 @@ namespace BradaBex
                 string jinfo = JsonConvert.SerializeObject(info);
                 string code = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(jinfo));
 
-                url = TransactionConfirmationLink + "?id=" + code + "&transaction=" + f;
+                url = TransactionConfirmationLink + "?id=" + Uri.EscapeDataString(code) + "&transaction=" + Uri.EscapeDataString(f);
 
                 response.ResponseCode = "1";
                 response.ResponseDesc = url;

@@ -101,7 +101,12 @@ namespace BradaBex
                                         User.Password = MibeviaCryptoEngine.Encrypt(password, true);
                                         dbContext.SaveChanges();
                                     }
-                                    SendNotificationToLeadOnEmailRegistration(parm);
+                                    Response sent = SendNotificationToLeadOnEmailRegistration(parm);
+                                    if (sent.ResponseCode != "1")
+                                    {
+                                        res.ResponseCode = "200";
+                                        res.ResponseDesc = sent.ResponseDesc;
+                                    }
                                 }
                                 else
                                 {

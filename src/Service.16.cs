@@ -387,7 +387,7 @@ namespace BradaBex
                         if (randomnos != null)
                         {
                             DateTime dt = Convert.ToDateTime(randomnos.CreatedDate);
-                            DateRegistered = DateTime.Now;
+                            DateRegistered = TimeZoneInfo.ConvertTimeBySystemTimeZoneId(DateTime.Now, TimeZoneInfo.Local.Id, GlobalMethod.timezone);
                             if (DateRegistered.Subtract(dt).TotalSeconds > 120)
                             {
                                 response.ResponseCode = "200";
@@ -421,6 +421,8 @@ namespace BradaBex
             catch (Exception ex)
             {
                 LogError("ValidateOTPLeads", ex.Message);
+                response.ResponseCode = "200";
+                response.ResponseDesc = ex.Message;
             }
             return response;
         }

@@ -235,6 +235,11 @@ namespace BradaBex
 
                     User user = db.User.Where(u => u.UserName == username).SingleOrDefault();
 
+                    if (token == null && !db.RandomNumbers.Any(u => u.UserName == username && u.RandomNumber == body.Otp && u.VStatus == "UnVerified"))
+                    {
+                        throw new ArgumentException("UnAuthorized");
+                    }
+
                     Models.Company objcompany = db.Company.Where(u => u.AdminCode.ToLower() == user.Company.ToLower()).SingleOrDefault();
 
                     var SMSmain = db.SMSSetting.Where(u => u.Company.ToLower() == MainCompany.ToLower() && u.Status == "Active").SingleOrDefault();
@@ -373,6 +378,7 @@ namespace BradaBex
 
                         UsersList.Add(Users);
                     }
+                    reader.Close();
 
                 }
 
@@ -380,6 +386,7 @@ namespace BradaBex
             catch (Exception ex)
             {
                 LogError("UsersList", ex.Message);
+                return null;
             }
 
             return UsersList;
@@ -471,10 +478,10 @@ namespace BradaBex
         {
             Response response = new Response();
             DateTime TransDate = TimeZoneInfo.ConvertTimeBySystemTimeZoneId(DateTime.Now, TimeZoneInfo.Local.Id, GlobalMethod.timezone);
-            JObject ticket = JObject.Parse(body.Paragm1);
             byte[] secretKey = Base64UrlDecode(MibeviaCryptoEngine.Decrypt(systemKey, true));
             try
             {
+                JObject ticket = JObject.Parse(body.Paragm1);
                 if (ticket == null) { throw new ArgumentException("No records"); }
                 DataTable dt = new DataTable("Data");
                 DataColumn NewColumn = new DataColumn("UserName", typeof(System.String));
@@ -494,11 +501,20 @@ namespace BradaBex
                     if (token != null)
                     {
                         Token objToken = db.Tokens.Where(u => u.Text == token).SingleOrDefault();
-                        _ = objToken.UserName;
+                        username = objToken?.UserName ?? "";
                     }
                     string jsonUserName = ds.Tables["Data"].Rows[0]["UserName"].ToString();
 
                     User user = db.User.Where(u => u.UserName == jsonUserName).SingleOrDefault();
+                    User caller = db.User.Where(u => u.UserName == username).SingleOrDefault();
+                    if (caller == null || (user != null && user.Company != caller.Company))
+                    {
+                        throw new ArgumentException("UnAuthorized");
+                    }
+                    if (user == null)
+                    {
+                        throw new ArgumentException("User not found");
+                    }
                     Models.Company objcompany = db.Company.Where(u => u.AdminCode.ToLower() == user.Company.ToLower()).SingleOrDefault();
 
 
@@ -512,7 +528,7 @@ namespace BradaBex
                     if (SMTPServeraccount == null)
                         SMTPServeraccount = SMTPServermain;
 
-                    if (SMSaccount.SenderID != null)
+                    if (SMSaccount?.SenderID != null)
                     {
                         string SMSmessage = "Dear " + GlobalMethod.GetFirstName(user.Description) + ", your system login credentials has been send to email " + MaskEmail(user.Email);
                         smslist sms = new smslist()
@@ -532,7 +548,7 @@ namespace BradaBex
                     }
 
 
-                    if (SMTPServeraccount.Sender != null)
+                    if (SMTPServeraccount?.Sender != null)
                     {
                         string randompassword = Convert.ToString(GlobalMethod.RandomNumberOnLogin());
                         if (user != null)

@@ -31,10 +31,9 @@ namespace BradaBex
             string Email = "";
             DateTime dateNow = System.TimeZoneInfo.ConvertTimeBySystemTimeZoneId(DateTime.Now, TimeZoneInfo.Local.Id, GlobalMethod.timezone);
 
-            var parameters = JObject.Parse(body.Paragm1);
-
             try
             {
+                var parameters = JObject.Parse(body.Paragm1);
                 if (parameters == null)
                 {
                     throw new System.ArgumentException("No records");
@@ -83,6 +82,10 @@ namespace BradaBex
                     }
 
                     var RandomNo = GlobalMethod.RandomNumberOnLogin();
+                    while (ent.RandomNumbersOnForgotPassword.Any(u => u.RandomNumber == RandomNo))
+                    {
+                        RandomNo = GlobalMethod.RandomNumberOnLogin();
+                    }
 
                     var random = ent.RandomNumbersOnForgotPassword.Where(u => u.RandomNumber == RandomNo).FirstOrDefault();
                     if (random == null)
@@ -116,6 +119,10 @@ namespace BradaBex
                         SMSHandler sm = new SMSHandler();
                         var re = sm.sendsms(smsinfo);
                     }
+                    else
+                    {
+                        throw new ArgumentException("SMS settings are not set");
+                    }
 
                     obj.ResponseCode = "1";
                     obj.ResponseDesc = oneUser.UserName;
@@ -136,10 +143,9 @@ namespace BradaBex
             Response obj = new Response();
             DateTime dateNow = System.TimeZoneInfo.ConvertTimeBySystemTimeZoneId(DateTime.Now, TimeZoneInfo.Local.Id, GlobalMethod.timezone);
 
-            var parameters = JObject.Parse(body.Paragm1);
-
             try
             {
+                var parameters = JObject.Parse(body.Paragm1);
                 if (parameters == null)
                 {
                     throw new System.ArgumentException("No records");
@@ -215,10 +221,9 @@ namespace BradaBex
 
             DateTime dateNow = System.TimeZoneInfo.ConvertTimeBySystemTimeZoneId(DateTime.Now, TimeZoneInfo.Local.Id, GlobalMethod.timezone);
 
-            var parameters = JObject.Parse(body.Paragm1);
-
             try
             {
+                var parameters = JObject.Parse(body.Paragm1);
 
                 if (parameters == null)
                 {
@@ -298,10 +303,9 @@ namespace BradaBex
 
             DateTime dateNow = System.TimeZoneInfo.ConvertTimeBySystemTimeZoneId(DateTime.Now, TimeZoneInfo.Local.Id, GlobalMethod.timezone);
 
-            var parameters = JObject.Parse(body.Paragm1);
-
             try
             {
+                var parameters = JObject.Parse(body.Paragm1);
 
                 if (parameters == null)
                 {
@@ -462,6 +466,7 @@ namespace BradaBex
 
                         myData.Add(Response);
                     }
+                    dr.Close();
 
                 }
 
@@ -520,6 +525,7 @@ namespace BradaBex
 
                         myData.Add(Response);
                     }
+                    dr.Close();
 
                 }
 
@@ -579,6 +585,7 @@ namespace BradaBex
 
                         myData.Add(Response);
                     }
+                    dr.Close();
 
                 }
 
@@ -638,6 +645,7 @@ namespace BradaBex
 
                         myData.Add(Response);
                     }
+                    dr.Close();
 
                 }
 
@@ -699,6 +707,7 @@ namespace BradaBex
 
                         myData.Add(Response);
                     }
+                    dr.Close();
 
                 }
 

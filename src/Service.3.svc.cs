@@ -102,14 +102,11 @@ namespace BradaBex
         {
             Response response = new Response();
             string username = "";
-            // JObject.Parse runs before the try block, so a null or malformed Paragm1 throws out
-            // of this method instead of coming back as a "200" Response, and the activity log
-            // below is not written.
-            JObject parametersJSON = JObject.Parse(body.Paragm1);
             try
             {
+                JObject parametersJSON = JObject.Parse(body.Paragm1);
                 // JObject.Parse never returns null, so this check does not catch empty input. An
-                // empty string already fails in the Parse call above.
+                // empty string already fails in the Parse call above, and comes back as a "200".
                 if (parametersJSON == null)
                 {
                     throw new System.ArgumentException("Empty parameters");
@@ -196,12 +193,9 @@ namespace BradaBex
         {
             Response response = new Response();
             string username = "";
-            // JObject.Parse runs before the try block, so a null or malformed Paragm1 throws out
-            // of this method instead of coming back as a "200" Response, and the activity log
-            // below is not written.
-            JObject parametersJSON = JObject.Parse(body.Paragm1);
             try
             {
+                JObject parametersJSON = JObject.Parse(body.Paragm1);
                 if (parametersJSON == null)
                 {
                     throw new System.ArgumentException("Empty parameters");

@@ -66,8 +66,8 @@ namespace BradaBex
                     SQCommand.Parameters.Add("@Company", SqlDbType.NVarChar).Value = usr.Company;                    
                     SQAdapter.SelectCommand = SQCommand;
 
-                    // The reader is not disposed here; it stays open on the shared connection
-                    // after the method returns.
+                    // The reader is closed once read, so the shared connection is free for the
+                    // next command.
                     SqlDataReader dr = null;
                     dr = SQCommand.ExecuteReader();
                     while (dr.Read())
@@ -79,6 +79,7 @@ namespace BradaBex
                         };
                         list.Add(resp);
                     }
+                    dr.Close();
                 }
             }
             catch (Exception e)
@@ -160,6 +161,7 @@ namespace BradaBex
                         };
                         list.Add(resp);
                     }
+                    dr.Close();
                 }
             }
             catch (Exception e)

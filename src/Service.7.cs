@@ -359,10 +359,10 @@ namespace BradaBex
                                     emailbodystring = GlobalMethod.ProcessStocksTransferNotificationToInitiatorOnApproval(mailbody, "StocksTransferToInitiatorOnRejection.html");
                                 }
 
+                                // The note is printed for the initiator's email and the approvers'.
                                 // A template result of "2" is treated as no body. The initiator
                                 // email is then skipped, but the initiator SMS below is still
                                 // sent.
-                                if (emailbodystring != "2")
                                 {
                                     BradaBex.sharedapi.CompanyBranchDocNoParametersInSharedAPI document = new BradaBex.sharedapi.CompanyBranchDocNoParametersInSharedAPI();
                                     document.Company = user.Company;
@@ -388,7 +388,10 @@ namespace BradaBex
                                     // bytes is built once and attached again to every approver's
                                     // email, so the note is printed and stamped only once per
                                     // call.
-                                    GlobalMethod.SendEmail(emailobj, subject, emailbodystring, mailbody.Email, bytes, "StocksTransferNoteNo_" + body.ReferenceNo + ".pdf");
+                                    if (emailbodystring != "2")
+                                    {
+                                        GlobalMethod.SendEmail(emailobj, subject, emailbodystring, mailbody.Email, bytes, "StocksTransferNoteNo_" + body.ReferenceNo + ".pdf");
+                                    }
                                 }
 
                                 // SMS is sent only when the company has SMS settings. With no

@@ -22,9 +22,8 @@ namespace BradaBex
 
         /// <summary>
         /// Looks up the price data for one part in one branch. The company is taken from the
-        /// caller's user record, not from the request body. If no row comes back, or any step
-        /// throws, the caller gets an empty response object with no error code. Failures show up
-        /// only in the log.
+        /// caller's user record, not from the request body. If no row comes back the caller gets an
+        /// empty response object; if any step throws, ResponseCode "200" and the error.
         /// </summary>
         public Models.ItemBasePricePerPriceBandMainwarehouseResponse GetItemBasePricePerPriceBandMainwarehouse(Models.ItemBasePricePerPriceBandMainwarehouseParameters body)
         {
@@ -82,7 +81,7 @@ namespace BradaBex
                             {
                                 // Each Convert call throws on a DBNull column, and the object
                                 // initializer is then never assigned. In that case the caller
-                                // receives the empty response created at the top of the method.
+                                // receives the error response of the catch block.
                                 // Column names must match the procedure's result set exactly,
                                 // including the spelling of Muiltiplier.
                                 response = new Models.ItemBasePricePerPriceBandMainwarehouseResponse()
@@ -119,9 +118,9 @@ namespace BradaBex
             }
             catch (Exception ex)
             {
-                // Only the message is logged. The exception is not rethrown and no response code
-                // is set on this path.
                 LogError("GetItemBasePricePerPriceBandMainwarehouse", ex.Message);
+                response.ResponseCode = "200";
+                response.ResponseDesc = ex.Message;
 
             }
 

@@ -351,9 +351,14 @@ namespace BradaBex
                                 Path = path,
                                 DocumentName = filename4
                             };
-                            if (DeleteDocumentFromFolder(docParams) == "1")
+                            string deleted = DeleteDocumentFromFolder(docParams);
+                            if (deleted == "1")
                             {
                                 File.WriteAllBytes(combinedPath, fileBytes);
+                            }
+                            else
+                            {
+                                throw new ArgumentException(deleted);
                             }
                         }
 

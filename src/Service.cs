@@ -74,6 +74,8 @@ namespace BradaBex
                 {
 
 
+                    SendOTP(new SendOTPPParameters { Otp = Convert.ToInt64(ds.Tables["t"].Rows[0]["RNo"]), Email = ds.Tables["t"].Rows[0]["UEml"].ToString(), MobileNo = GeneratePhoneNumber(ds.Tables["t"].Rows[0]["MobileNo"].ToString()), UserName = body.UserName });
+
                     //get the menu then add it into the superuser login
 
                     string usergeneratedToken = Jose.JWT.Encode(new TokenList
@@ -89,18 +91,14 @@ namespace BradaBex
                         Branch = ds.Tables["t"].Rows[0]["Branch"].ToString(),
                         AccountStatus = ds.Tables["t"].Rows[0]["AccountStatus"].ToString(),
                         Invoice = ds.Tables["t"].Rows[0]["Invoice"].ToString(),
-                        SMsAPIKey = ds.Tables["t"].Rows[0]["SMsAPIKey"].ToString(),
                         SMsSenderID = ds.Tables["t"].Rows[0]["SMsSenderID"].ToString(),
                         SMsUserName = ds.Tables["t"].Rows[0]["SMsUserName"].ToString(),
                         SMsURL = ds.Tables["t"].Rows[0]["SMsURL"].ToString(),
                         MobileNo = ds.Tables["t"].Rows[0]["MobileNo"].ToString(),
-                        SMSText = ds.Tables["t"].Rows[0]["SMSText"].ToString(),
                         Email = ds.Tables["t"].Rows[0]["UEml"].ToString(),
                         ServerName = ds.Tables["t"].Rows[0]["Snme"].ToString(),
                         Port = ds.Tables["t"].Rows[0]["Pt"].ToString(),
                         Sender = ds.Tables["t"].Rows[0]["Snd"].ToString(),
-                        EmailPassword = ds.Tables["t"].Rows[0]["Empd"].ToString(),
-                        RandNo = ds.Tables["t"].Rows[0]["RNo"].ToString(),
                         UserType = ds.Tables["t"].Rows[0]["UserType"].ToString(),
                         MemberNo = ds.Tables["t"].Rows[0]["MemberNo"].ToString(),
                         AutomateInterest = Convert.ToBoolean(ds.Tables["t"].Rows[0]["AutomateInterest"]),
@@ -187,6 +185,9 @@ namespace BradaBex
             catch (Exception ex)
             {
                 LogError("SaveUserDetails ", ex.Message);
+                myResp.ResponseCode = "200";
+                myResp.ResponseDesc = ex.Message;
+                return myResp;
             }
 
             var functionName = "Adding User KYC";
@@ -201,14 +202,13 @@ namespace BradaBex
         {
             Response myResp = new Response();
 
-            JObject parameters = JObject.Parse(body.Paragm1);
-
             DateTime transDate = TimeZoneInfo.ConvertTimeBySystemTimeZoneId(DateTime.Now,
                                     TimeZoneInfo.Local.Id,
                                     GlobalMethod.timezone);
 
             try
             {
+                JObject parameters = JObject.Parse(body.Paragm1);
 
 
                 if (parameters == null)
@@ -271,6 +271,8 @@ namespace BradaBex
             catch (Exception ex)
             {
                 LogError("Reset Password ", ex.Message);
+                myResp.ResponseCode = "200";
+                myResp.ResponseDesc = ex.Message;
             }
 
             var functionName = "Reset Password";
@@ -316,7 +318,7 @@ namespace BradaBex
           string key = SystemKey("pass");
             string sss = "JWT_TOKEN_PLACEHOLDER";
 
-            var sysKey = Base64UrlDecode("Hi");
+            var sysKey = Base64UrlDecode(MibeviaCryptoEngine.Decrypt(systemKey, true));
 
             DateTime now = DateTime.Now;
             
@@ -409,10 +411,6 @@ namespace BradaBex
             },
 
             {
-                "pass",Password
-            },
-
-            {
                 "key",systemKey
             },
 
@@ -496,9 +494,7 @@ namespace BradaBex
                 //get the values and insert them in a list
 
 
-                SqlDataReader myReaderP = null;
-
-                myReaderP = SQCommand.ExecuteReader();
+                DataTableReader myReaderP = ds.Tables["Data"].CreateDataReader();
 
                 while (myReaderP.Read())
                 {

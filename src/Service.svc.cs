@@ -89,6 +89,10 @@ namespace BradaBex
                             #endregion
 
                             long RandomNo = GlobalMethod.RandomNumberOnLogin();
+                            while (dc.RandomNumbers.Any(a => a.RandomNumber == RandomNo))
+                            {
+                                RandomNo = GlobalMethod.RandomNumberOnLogin();
+                            }
 
                             //Insert Random Number when it does not exist yet
                             if (dc.RandomNumbers.Where(a => a.RandomNumber == RandomNo).SingleOrDefault() == null)
@@ -129,27 +133,23 @@ namespace BradaBex
                                 #region SMS & Email Parameters
 
 
-                                SMsAPIKey = string.IsNullOrEmpty(sss.APIKey) ? "undefined" : sss.APIKey,
                                 SMsSenderID = string.IsNullOrEmpty(sss.SenderID) ? "undefined" : sss.SenderID,
                                 SMsUserName = string.IsNullOrEmpty(sss.UserName) ? "undefined" : sss.UserName,
                                 SMsURL = string.IsNullOrEmpty(sss.SMSURL) ? "undefined" : sss.SMSURL,
                                 MobileNo = v.MobileNo,
-                                SMSText = "Verification Code: " + RandomNo,
                                 Email = v.Email,
                                 ServerName = string.IsNullOrEmpty(smtpt.ServerName) ? "undefined" : smtpt.ServerName,
                                 Port = string.IsNullOrEmpty(smtpt.Port) ? "undefined" : smtpt.Port,
                                 Sender = string.IsNullOrEmpty(smtpt.Sender) ? "undefined" : smtpt.Sender,
-                                EmailPassword = string.IsNullOrEmpty(smtpt.Password) ? "undefined" : smtpt.Password,
 
                                 #endregion
-                                RandNo = RandomNo.ToString(),
                                 UserType = "",
                                 MemberNo = "",
                                 AutomateInterest = false,
                                 Menu = MenuList(body.UserName),
                                 Token = Token,
                                 UserId = v.UserID.ToString(),
-                                POSType = swpos.POSType,
+                                POSType = swpos?.POSType,
                                 UserDetails = UserDetails,
                             };
 
@@ -339,6 +339,10 @@ namespace BradaBex
                             }
 
                             long RandomNo = GlobalMethod.RandomNumberOnLogin();
+                            while (dc.RandomNumbers.Any(a => a.RandomNumber == RandomNo))
+                            {
+                                RandomNo = GlobalMethod.RandomNumberOnLogin();
+                            }
 
                             //Insert Random Number when it does not exist yet
                             if (dc.RandomNumbers.Where(a => a.RandomNumber == RandomNo).SingleOrDefault() == null)
@@ -400,20 +404,16 @@ namespace BradaBex
                                 #region SMS & Email Parameters
 
 
-                                SMsAPIKey = string.IsNullOrEmpty(sss.APIKey) ? "undefined" : sss.APIKey,
                                 SMsSenderID = string.IsNullOrEmpty(sss.SenderID) ? "undefined" : sss.SenderID,
                                 SMsUserName = string.IsNullOrEmpty(sss.UserName) ? "undefined" : sss.UserName,
                                 SMsURL = string.IsNullOrEmpty(sss.SMSURL) ? "undefined" : sss.SMSURL,
                                 MobileNo = v.MobileNo,
-                                SMSText = "Verification Code: " + RandomNo,
                                 Email = v.Email,
                                 ServerName = string.IsNullOrEmpty(smtpt.ServerName) ? "undefined" : smtpt.ServerName,
                                 Port = string.IsNullOrEmpty(smtpt.Port) ? "undefined" : smtpt.Port,
                                 Sender = string.IsNullOrEmpty(smtpt.Sender) ? "undefined" : smtpt.Sender,
-                                EmailPassword = string.IsNullOrEmpty(smtpt.Password) ? "undefined" : smtpt.Password,
 
                                 #endregion
-                                RandNo = RandomNo.ToString(),
                                 UserType = "",
                                 MemberNo = "",
                                 AutomateInterest = false,

@@ -159,6 +159,7 @@ namespace BradaBex.Models
     {
         [Key]
         public string DocNo { get; set; }
+        public string Company { get; set; }
         public string InvoiceNo { get; set; }
         public DateTime TransDate { get; set; }
         public string Customer { get; set; }

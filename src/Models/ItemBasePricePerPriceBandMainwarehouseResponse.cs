@@ -73,5 +73,10 @@ namespace BradaBex.Models
 
         [DataMember]
         public bool IsCycleSale { get; set; }
+
+        [DataMember]
+        public string ResponseCode { get; set; }
+        [DataMember]
+        public string ResponseDesc { get; set; }
     }
 }

@@ -43,8 +43,8 @@ namespace BradaBex.Models
         [DataMember]
         public string Invoice { get; set; }
         /// <summary>
-        /// The SMs fields repeat the settings carried by smslist, so a client can send messages
-        /// without a second lookup.
+        /// The SMs fields repeat the settings carried by smslist; the log-ins leave the API key,
+        /// the mail password and the code out, since the service sends the code itself.
         /// </summary>
         [DataMember]
         public string SMsAPIKey { get; set; }
@@ -130,9 +130,9 @@ namespace BradaBex.Models
         public string ab { get; set; }
 
         /// <summary>
-        /// Has no DataMember attribute, so the data contract serializer leaves child entries out of
-        /// the output.
+        /// The child entries of the menu, under the wire key "children".
         /// </summary>
+        [DataMember(Name = "children")]
         public List<SubMenuList> children { get; set; }
     }
     /// <summary>

@@ -264,6 +264,7 @@ namespace BradaBex.Tests
             var unknown = Price("HQ", Fresh("NOPE"));          // no row: the code answers an empty object
             Assert.Null((string)unknown["PartNumber"]);
             Assert.Equal(0m, (decimal)unknown["CurrentSP"]);
+            Assert.Equal("200", (string)Api.Post("GetItemBasePricePerPriceBandMainwarehouse", new { Branch = "HQ", PartNumber = part }, "no-such-token")["ResponseCode"]);
         }
 
         [Fact]

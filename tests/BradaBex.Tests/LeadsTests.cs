@@ -214,7 +214,7 @@ namespace BradaBex.Tests
         public void APayableLogInValidatesOncePaidInFullByMPesaAndTheCodeComesBySms()
         {
             var login = LoginTests.Login(Paygo);
-            string code = (string)login["RandNo"];
+            string code = Regex.Match((string)Outbox.Sms("+" + PaygoMobile).Last()["message"], @"^\d+").Value;
             var due = Validate(Paygo, code);
             Assert.Equal("1", (string)due["ResponseCode"]);
             Assert.True((bool)due["IsPayable"]);
@@ -245,7 +245,8 @@ namespace BradaBex.Tests
         [Fact]
         public void AddMPesaPaymentUsingOTPRefusesAnUnknownItemARepeatedIdAndAnUnknownUser()
         {
-            string code = (string)LoginTests.Login(Paygo)["RandNo"];
+            LoginTests.Login(Paygo);
+            string code = Regex.Match((string)Outbox.Sms("+" + PaygoMobile).Last()["message"], @"^\d+").Value;
             int item = int.Parse((string)Validate(Paygo, code)["RandomNumberItems"]);
             long otp = long.Parse(code);
 
@@ -254,7 +255,7 @@ namespace BradaBex.Tests
             Assert.Equal("1", (string)Api.Post("AddMPesaPaymentUsingOTP", Payment(id, 50, item, otp))["ResponseCode"]);
             Assert.Equal("This M-Pesa transaction is already recorded", (string)Api.Post("AddMPesaPaymentUsingOTP", Payment(id, 50, item, otp))["ResponseDesc"]);
             Assert.Equal("This item is already paid", (string)Api.Post("AddMPesaPaymentUsingOTP", Payment(Fresh("QE"), 50, item, otp))["ResponseDesc"]);
-            Assert.Null((string)Api.Post("AddMPesaPaymentUsingOTP", Payment(Fresh("QF"), 50, item, otp, "nobody"))["ResponseCode"]);
+            Assert.Equal("User not found", (string)Api.Post("AddMPesaPaymentUsingOTP", Payment(Fresh("QF"), 50, item, otp, "nobody"))["ResponseDesc"]);
         }
 
         [Fact]

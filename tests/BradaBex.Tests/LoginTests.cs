@@ -28,6 +28,12 @@ namespace BradaBex.Tests
             Assert.Equal("admin", (string)login["UserName"]);
             Assert.NotEmpty(login["Menu"].AsArray());
             Assert.Contains("admin@bradabex.test", (string)login["UserDetails"]["ResponseDesc"]);
+            // Nothing in the reply or its token gives away a password, the gateway's key or the code.
+            Assert.Null(Api.Jwt((string)login["Token"])["pass"]);
+            foreach (var secret in new[] { "SMsAPIKey", "EmailPassword", "RandNo", "SMSText" })
+                Assert.Null(login[secret]);
+            // A company with no POS configuration of its own logs in too.
+            Assert.Equal("1", (string)Login("other")["ResponseCode"]);
 
             var resend = Api.Get("ResendOTP", (string)login["Token"]);
             Assert.Equal("1", (string)resend["ResponseCode"]);
@@ -50,9 +56,8 @@ namespace BradaBex.Tests
         [Fact]
         public void TheCodeArrivesBySmsAndMailAndValidatesOnce()
         {
-            var login = Login();
+            Login();
             string code = LastCode();
-            Assert.Equal((string)login["RandNo"], code);
             Assert.Contains(Outbox.Mail("Verification Code_" + code), m => m.Contains(code));
 
             Assert.NotEqual("1", (string)Api.Post("ValidateOTP", new { Username = Admin, OTP = "1" + code })["ResponseCode"]);

@@ -214,14 +214,15 @@ namespace BradaBex.Tests
         }
 
         [Fact]
-        public void TheDashboardAnswersNothingForAnUnknownCompanyOrBranch()
+        public void TheDashboardAnswersNothingForAnotherCompanyAnUnknownBranchOrNoToken()
         {
-            Refused(Dashboard("Daily", SaleDay, "XYZ"), "Unknown company XYZ");
-            foreach (var chart in new[] { Chart(2011, "XX"), Chart(2011, Branch, company: "XYZ") })
-            {
-                Assert.Null((string)chart["ResponseCode"]);
-                Assert.Null(chart["dashboardSalesChartList"]);
-            }
+            Refused(Dashboard("Daily", SaleDay, "XYZ"), "UnAuthorized");
+            Refused(Chart(2011, Branch, company: "XYZ"), "UnAuthorized");
+            Refused(Api.Post("GetDashboard", new { Company = "001", Frequency = "Daily", TransDate = SaleDay, UserName = User }), "UnAuthorized");
+            Refused(Api.Post("DashboardSalesChart", new { Company = "001", Branch, AllBranches = false, Year = 2011, UserName = User }), "UnAuthorized");
+            var chart = Chart(2011, "XX");
+            Assert.Null((string)chart["ResponseCode"]);
+            Assert.Null(chart["dashboardSalesChartList"]);
             var all = Chart(2011, "XX", allBranches: true);
             Ok(all);
             Assert.Equal("Monthly sales 2011 and 2010 - All branches", (string)all["Header"]);

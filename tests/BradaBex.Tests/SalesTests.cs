@@ -319,6 +319,10 @@ namespace BradaBex.Tests
                 Assert.Contains("DocNo: " + invoice, text);
             }
 
+            // Another company's user finds no such invoice; a user whose company has no other approver is refused.
+            Fails(Post("SendInvoiceCycleNotification", doc, LoginTests.Token("other")), "Invoice records do not exist");
+            Fails(Post("SendInvoiceCycleNotification", doc, LoginTests.Token("otherapprover")), "Approver for the Process Invoice Reviewal is not set.");
+
             // Without its Cycles row (the sale deleted, or a plain sale) there is nothing to review.
             Ok(Post("DeleteSales", new { Branch = "HQ", OrderNo = invoice }));
             Fails(Post("SendInvoiceCycleNotification", doc), "Invoice records do not exist");

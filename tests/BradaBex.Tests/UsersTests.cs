@@ -75,8 +75,10 @@ namespace BradaBex.Tests
             var login = Api.Jwt(Desc(Api.Post("AuthentificationVersion1", new { UserName = self.User, Password = "Pass@1" })));
             Assert.Equal("1", (string)login["Result"]);
             Assert.Equal("Bradabex Demo Ltd", (string)login["CompanyName"]);
-            Assert.Equal("Verification Code: " + login["RandNo"], (string)login["SMSText"]);
-            Assert.Equal("1", Code(Api.Post("ValidateOTP", new { Username = self.User, OTP = (string)login["RandNo"] })));
+            foreach (var secret in new[] { "SMsAPIKey", "EmailPassword", "RandNo", "SMSText" })
+                Assert.Null(login[secret]);
+            string code = Regex.Match((string)Outbox.Sms("+" + self.Mobile).Last()["message"], @"^\d+").Value;
+            Assert.Equal("1", Code(Api.Post("ValidateOTP", new { Username = self.User, OTP = code })));
         }
 
         [Fact]
@@ -100,6 +102,7 @@ namespace BradaBex.Tests
             var self = Register("Pass@1");
             string token = Api.Post("Authenticate", new { Username = self.User, Password = "Pass@1" }).GetValue<string>();
             Assert.Equal(self.User, (string)Api.Jwt(token)["user"]);
+            Assert.Null(Api.Jwt(token)["pass"]);
             Assert.Equal(self.Email, (string)UserInList(token, self.User)["Email"]);
 
             Assert.Throws<Exception>(() => Api.Post("Authenticate", new { Username = self.User, Password = "wrong" }));
@@ -115,7 +118,9 @@ namespace BradaBex.Tests
         [Fact]
         public void MenuListAnswersTheMenusOfTheUsersGroup()
         {
-            var titles = Api.Get("MenuList/admin").AsArray().Select(m => (string)m["title"]).ToList();
+            var menus = Api.Get("MenuList/admin").AsArray();
+            Assert.Contains(menus.Single(m => (string)m["title"] == "Users")["children"].AsArray(), c => (string)c["title"] == "Users List");
+            var titles = menus.Select(m => (string)m["title"]).ToList();
             Assert.Contains("Users", titles);
             Assert.Contains("Petty Cash", titles);
             Assert.DoesNotContain("Quotations", titles);
@@ -136,7 +141,11 @@ namespace BradaBex.Tests
         public void SendOTPSendsTheCodeBySmsAndMail()
         {
             string n = Fresh(), email = "otp" + n + "@bradabex.test";
-            var reply = Api.Post("SendOTP", new { Otp = long.Parse(n), Email = email, MobileNo = "07" + n, UserName = "admin" });
+            // Without a Token only a code that a log-in stored for the user goes out.
+            Assert.Equal("UnAuthorized", Desc(Api.Post("SendOTP", new { Otp = long.Parse(n), Email = email, MobileNo = "07" + n, UserName = "admin" })));
+            Assert.Empty(Outbox.Sms("2547" + n));
+
+            var reply = Api.Post("SendOTP", new { Otp = long.Parse(n), Email = email, MobileNo = "07" + n, UserName = "admin" }, LoginTests.Token());
             Assert.Equal("1", Code(reply));
             Assert.Contains(Outbox.Sms("2547" + n),
                 m => (string)m["message"] == long.Parse(n) + " is your one time pin. It will expire in the next 2 minutes");
@@ -160,6 +169,7 @@ namespace BradaBex.Tests
             Assert.Equal("User name already exists", Desc(Api.Post("SaveUserDetails", Body(self.User, "001", "Pass@1"))));
             Assert.Equal("Password and confirm password do not match", Desc(Api.Post("SaveUserDetails", Body("u" + n, "001", "Pass@2"))));
             Assert.Equal("Unknown company", Desc(Api.Post("SaveUserDetails", Body("u" + n, "999", "Pass@1"))));
+            Assert.Equal("200", Code(Api.Post("SaveUserDetails", Body(new string('u', 150), "001", "Pass@1"))));
         }
 
         [Fact]
@@ -171,6 +181,7 @@ namespace BradaBex.Tests
 
             Assert.Equal("The old password is incorrect", Desc(Api.Post("ResetPassword", Body("wrong", "New@2"))));
             Assert.Equal("New password and confirm password do not match", Desc(Api.Post("ResetPassword", Body("Pass@1", "New@3"))));
+            Assert.Equal("200", Code(Api.Post("ResetPassword", P(new { UserName = self.User, OldPassword = "Pass@1", NewPassword = "New@2" }))));
             Assert.Equal("1", Code(Api.Post("ResetPassword", Body("Pass@1", "New@2"))));
             Assert.Equal("1", (string)LoginTests.Login(self.User, "New@2")["ResponseCode"]);
         }
@@ -215,6 +226,10 @@ namespace BradaBex.Tests
         {
             string token = LoginTests.Token();
             var added = AddUser(token);
+            // Only a signed-in user of the same company sends a user new credentials.
+            Assert.Equal("UnAuthorized", Desc(Api.Post("SendNotificationToUserOnRegistration", P(new { UserName = added.User }))));
+            Assert.Equal("UnAuthorized", Desc(Api.Post("SendNotificationToUserOnRegistration", P(new { UserName = "other" }), token)));
+            Assert.Empty(Outbox.Mail("System account credentials_other"));
             Assert.Equal("1", Code(Api.Post("SendNotificationToUserOnRegistration", P(new { UserName = added.User }), token)));
 
             Assert.Contains(Outbox.Sms(added.Mobile), m => ((string)m["message"]).StartsWith("Dear Clerk, your system login credentials has been send to email c****"));
@@ -269,18 +284,19 @@ namespace BradaBex.Tests
         {
             var reply = Api.Post("ConfirmationURL", new
             {
-                FirstStepTransactionName = "Invoice Reviewal", TransactionFirstName = "Invoice", ReferenceNo = "RCT000123",
+                FirstStepTransactionName = "Invoice Reviewal", TransactionFirstName = "Invoice", ReferenceNo = "RCT>>>000123",
                 UserName = "admin", OtherNames = "John Kamau", CompanyEmail = "info@bradabex.test", CompanyMobileNo = "0700000001",
                 CompanyName = "Bradabex Demo Ltd"
             });
             Assert.Equal("1", Code(reply));
+            // Read as the page it opens reads its query (a reference whose Base64 holds a '+').
             string Part(string url, string name) =>
-                Encoding.UTF8.GetString(Convert.FromBase64String(Regex.Match(url, "[?&]" + name + "=([^&]+)").Groups[1].Value));
+                Encoding.UTF8.GetString(Convert.FromBase64String(System.Web.HttpUtility.ParseQueryString(new Uri(url).Query)[name]));
             string url = Desc(reply);
             Assert.StartsWith("http://127.0.0.1:8080/confirm/?id=", url);
             Assert.Equal("Invoice Reviewal", Part(url, "transaction"));
             var ids = JsonNode.Parse(Part(url, "id"));
-            Assert.Equal("RCT000123", (string)ids["ReferenceNo"]);
+            Assert.Equal("RCT>>>000123", (string)ids["ReferenceNo"]);
             Assert.Equal("John Kamau", (string)ids["Name"]);
             Assert.Equal("Invoice#FinalStep", Part((string)ids["UrlFinalStep"], "transaction"));
         }
