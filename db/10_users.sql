@@ -472,7 +472,7 @@ BEGIN
   END IF;
 END $$
 
--- ValidateOTP (Service.2.cs): the user's 'UnVerified' RandomNumbers row with that OTP, at most 2 minutes old
+-- ValidateOTP (Service.OTPAndUsers.cs): the user's 'UnVerified' RandomNumbers row with that OTP, at most 2 minutes old
 -- (or 2 minutes from the payment of its item), becomes 'Verified'. Not payable by default: only when an
 -- unpaid RandomNumberItems row (70_leads.sql) is tied to the OTP, the answer is IsPayable 1 with that item
 -- (its ID, paybill, account and the amount still due) and the OTP stays 'UnVerified' until it is paid.
@@ -514,7 +514,7 @@ BEGIN
   END IF;
 END $$
 
--- UsersList (Service.2.cs): the users of the caller's company.
+-- UsersList (Service.OTPAndUsers.cs): the users of the caller's company.
 DROP PROCEDURE IF EXISTS spGetUsers $$
 CREATE PROCEDURE spGetUsers(Company VARCHAR(20))
 BEGIN
@@ -524,7 +524,7 @@ BEGIN
   FROM `User` u WHERE u.Company = Company ORDER BY u.UserName;
 END $$
 
--- SaveUser (Service.2.cs): a new user of the caller's company (the C# then mails him a new password through
+-- SaveUser (Service.OTPAndUsers.cs): a new user of the caller's company (the C# then mails him a new password through
 -- EF in SendNotificationToUserOnRegistration). @UserGroup is a GroupCode of sp_GetSecurityGroups, @Branch a branch of
 -- the company.
 DROP PROCEDURE IF EXISTS sp_SaveUsers $$
@@ -552,7 +552,7 @@ BEGIN
   END IF;
 END $$
 
--- ValidateOTPOnForgotPassword (Service.3.cs): the RandomNumbersOnForgotPassword row, at most 5 minutes old.
+-- ValidateOTPOnForgotPassword (Service.UserAccountsAndLookups.cs): the RandomNumbersOnForgotPassword row, at most 5 minutes old.
 DROP PROCEDURE IF EXISTS spValidateOTPOnForgotPassword $$
 CREATE PROCEDURE spValidateOTPOnForgotPassword(UserName VARCHAR(100), RandomNumber VARCHAR(100), TransDate DATETIME)
 BEGIN
@@ -575,7 +575,7 @@ BEGIN
   END IF;
 END $$
 
--- ActivateUserAccount (Service.3.cs): a user of the caller's (@DoneBy) company.
+-- ActivateUserAccount (Service.UserAccountsAndLookups.cs): a user of the caller's (@DoneBy) company.
 DROP PROCEDURE IF EXISTS spActivateUserAccount $$
 CREATE PROCEDURE spActivateUserAccount(UserName VARCHAR(100), DoneBy VARCHAR(100), DateDone DATETIME)
 BEGIN
@@ -590,7 +590,7 @@ BEGIN
   END IF;
 END $$
 
--- InActivateUserAccount (Service.3.cs)
+-- InActivateUserAccount (Service.UserAccountsAndLookups.cs)
 DROP PROCEDURE IF EXISTS spInActivateUserAccount $$
 CREATE PROCEDURE spInActivateUserAccount(UserName VARCHAR(100), DoneBy VARCHAR(100), DateDone DATETIME)
 BEGIN
@@ -605,7 +605,7 @@ BEGIN
   END IF;
 END $$
 
--- GetUserDetails (Service.3.cs), part of the log-in token: the user's profile (JSON-serialised by the C#).
+-- GetUserDetails (Service.UserAccountsAndLookups.cs), part of the log-in token: the user's profile (JSON-serialised by the C#).
 DROP PROCEDURE IF EXISTS spGetUserDetails $$
 CREATE PROCEDURE spGetUserDetails(UserName VARCHAR(100))
 BEGIN
@@ -620,7 +620,7 @@ BEGIN
   WHERE u.UserName = UserName;
 END $$
 
--- LoadSecurityGroupsbyCode (Service.3.cs): the groups a user can be given (the leads' own group left out).
+-- LoadSecurityGroupsbyCode (Service.UserAccountsAndLookups.cs): the groups a user can be given (the leads' own group left out).
 DROP PROCEDURE IF EXISTS sp_GetSecurityGroups $$
 CREATE PROCEDURE sp_GetSecurityGroups(UserID VARCHAR(100), WorkStation VARCHAR(100))
 BEGIN

@@ -339,35 +339,35 @@ BEGIN
                       AND (pAsOf IS NULL OR l.TransDate <= pAsOf)), 0);
 END $$
 
--- LoadItemCategories (Service.3.cs)
+-- LoadItemCategories (Service.UserAccountsAndLookups.cs)
 DROP PROCEDURE IF EXISTS spGetItemCategories $$
 CREATE PROCEDURE spGetItemCategories(Company VARCHAR(20))
 BEGIN
   SELECT c.Category FROM ItemCategories c WHERE c.Company = Company ORDER BY c.Category;
 END $$
 
--- LoadItemSubCategories (Service.3.cs)
+-- LoadItemSubCategories (Service.UserAccountsAndLookups.cs)
 DROP PROCEDURE IF EXISTS spGetItemSubCategories $$
 CREATE PROCEDURE spGetItemSubCategories(Company VARCHAR(20), Category VARCHAR(100))
 BEGIN
   SELECT s.SubCategory FROM ItemSubCategories s WHERE s.Company = Company AND s.Category = Category ORDER BY s.SubCategory;
 END $$
 
--- LoadSupplierCodes (Service.3.cs)
+-- LoadSupplierCodes (Service.UserAccountsAndLookups.cs)
 DROP PROCEDURE IF EXISTS Sp_GetSupplierCode $$
 CREATE PROCEDURE Sp_GetSupplierCode(Company VARCHAR(20))
 BEGIN
   SELECT s.SupplierCode, s.SupplierName FROM Suppliers s WHERE s.Company = Company AND s.IsActive = 1 ORDER BY s.SupplierName;
 END $$
 
--- LoadSetCodesPerCategory (Service.3.cs)
+-- LoadSetCodesPerCategory (Service.UserAccountsAndLookups.cs)
 DROP PROCEDURE IF EXISTS sp_REBGetSetCodesPerCategory $$
 CREATE PROCEDURE sp_REBGetSetCodesPerCategory(Category VARCHAR(50), UserID VARCHAR(100), WorkStation VARCHAR(100))
 BEGIN
   SELECT s.Code, s.Description FROM SetCodes s WHERE s.Category = Category ORDER BY s.SortOrder, s.Description;
 END $$
 
--- LoadStoreBranches (Service.4.cs)
+-- LoadStoreBranches (Service.ItemsAndCategories.cs)
 DROP PROCEDURE IF EXISTS Sp_GetStoreBranchCode $$
 CREATE PROCEDURE Sp_GetStoreBranchCode(Company VARCHAR(20))
 BEGIN
@@ -376,7 +376,7 @@ BEGIN
    ORDER BY b.IsMainWarehouse DESC, b.BranchCode;
 END $$
 
--- LoadItemCodes (Service.4.cs): active items; Company = the item's supplier name.
+-- LoadItemCodes (Service.ItemsAndCategories.cs): active items; Company = the item's supplier name.
 DROP PROCEDURE IF EXISTS Sp_GetItemCodes $$
 CREATE PROCEDURE Sp_GetItemCodes(Company VARCHAR(20))
 BEGIN
@@ -387,7 +387,7 @@ BEGIN
    ORDER BY i.ItemDescription;
 END $$
 
--- SaveItem (Service.4.cs): new item with a generated ItemCode (ITMnnnnn); PartNumber = @BarCode (the new
+-- SaveItem (Service.ItemsAndCategories.cs): new item with a generated ItemCode (ITMnnnnn); PartNumber = @BarCode (the new
 -- ItemCode when empty); the category comes from the sub-category; @PrymarySupplier = a supplier code or name.
 DROP PROCEDURE IF EXISTS sp_SaveItem $$
 CREATE PROCEDURE sp_SaveItem(Agency VARCHAR(20), ItemDescription VARCHAR(200), SubCategory VARCHAR(100),
@@ -418,7 +418,7 @@ proc: BEGIN
   SELECT '1' AS Result, vItemCode AS ItemCode;
 END $$
 
--- UPDateItem (Service.4.cs): item master details, and the item's prices and levels in @Branch
+-- UPDateItem (Service.ItemsAndCategories.cs): item master details, and the item's prices and levels in @Branch
 -- (the main warehouse when empty; the main warehouse's prices are the master's).
 DROP PROCEDURE IF EXISTS sp_UPDateItem $$
 CREATE PROCEDURE sp_UPDateItem(Agency VARCHAR(20), Branch VARCHAR(20), ItemCode VARCHAR(30), ItemDescription VARCHAR(200),
@@ -458,7 +458,7 @@ proc: BEGIN
   SELECT '1' AS Result;
 END $$
 
--- SaveItemCategories (Service.4.cs)
+-- SaveItemCategories (Service.ItemsAndCategories.cs)
 DROP PROCEDURE IF EXISTS spSaveItemCategories $$
 CREATE PROCEDURE spSaveItemCategories(Company VARCHAR(20), Category VARCHAR(100), UserID VARCHAR(100), WorkStation VARCHAR(100))
 proc: BEGIN
@@ -470,7 +470,7 @@ proc: BEGIN
   SELECT '1' AS Result;
 END $$
 
--- DeleteItemCategories (Service.4.cs)
+-- DeleteItemCategories (Service.ItemsAndCategories.cs)
 DROP PROCEDURE IF EXISTS spDeleteItemCategories $$
 CREATE PROCEDURE spDeleteItemCategories(Company VARCHAR(20), Category VARCHAR(100), UserID VARCHAR(100), WorkStation VARCHAR(100))
 proc: BEGIN
@@ -485,14 +485,14 @@ proc: BEGIN
   SELECT '1' AS Result;
 END $$
 
--- SelectAllItemCategories (Service.4.cs)
+-- SelectAllItemCategories (Service.ItemsAndCategories.cs)
 DROP PROCEDURE IF EXISTS spSelectAllItemCategories $$
 CREATE PROCEDURE spSelectAllItemCategories(Company VARCHAR(20), UserID VARCHAR(100), WorkStation VARCHAR(100))
 BEGIN
   SELECT c.Company, c.Category FROM ItemCategories c WHERE c.Company = Company ORDER BY c.Category;
 END $$
 
--- SaveItemSubCategories (Service.5.cs)
+-- SaveItemSubCategories (Service.ItemMasterAndStockTransfers.cs)
 DROP PROCEDURE IF EXISTS spSaveItemSubCategories $$
 CREATE PROCEDURE spSaveItemSubCategories(Company VARCHAR(20), Category VARCHAR(100), SubCategory VARCHAR(100),
   UserID VARCHAR(100), WorkStation VARCHAR(100))
@@ -509,7 +509,7 @@ proc: BEGIN
   SELECT '1' AS Result;
 END $$
 
--- DeleteItemSubCategories (Service.5.cs)
+-- DeleteItemSubCategories (Service.ItemMasterAndStockTransfers.cs)
 DROP PROCEDURE IF EXISTS spDeleteItemSubCategories $$
 CREATE PROCEDURE spDeleteItemSubCategories(Company VARCHAR(20), Category VARCHAR(100), SubCategory VARCHAR(100),
   UserID VARCHAR(100), WorkStation VARCHAR(100))
@@ -524,14 +524,14 @@ proc: BEGIN
   SELECT '1' AS Result;
 END $$
 
--- SelectAllItemSubCategories (Service.5.cs)
+-- SelectAllItemSubCategories (Service.ItemMasterAndStockTransfers.cs)
 DROP PROCEDURE IF EXISTS spSelectAllItemSubCategories $$
 CREATE PROCEDURE spSelectAllItemSubCategories(Company VARCHAR(20), UserID VARCHAR(100), WorkStation VARCHAR(100))
 BEGIN
   SELECT s.Company, s.Category, s.SubCategory FROM ItemSubCategories s WHERE s.Company = Company ORDER BY s.Category, s.SubCategory;
 END $$
 
--- GetItemMasterDropdowns (Service.5.cs): JSON arrays of {"value","label"} for categories, suppliers and UOMs.
+-- GetItemMasterDropdowns (Service.ItemMasterAndStockTransfers.cs): JSON arrays of {"value","label"} for categories, suppliers and UOMs.
 DROP PROCEDURE IF EXISTS spGetItemMasterDropDowns $$
 CREATE PROCEDURE spGetItemMasterDropDowns(Company VARCHAR(20), UserID VARCHAR(100))
 BEGIN
@@ -544,7 +544,7 @@ BEGIN
                 FROM SetCodes u WHERE u.Category = 'UOM'), '[]') AS uoms;
 END $$
 
--- DeleteItem (Service.5.cs): only an item without stock movements, documents, or lines waiting in a
+-- DeleteItem (Service.ItemMasterAndStockTransfers.cs): only an item without stock movements, documents, or lines waiting in a
 -- sales cart, stock-transfer or purchase buffer (tables of the stock, sales and purchases areas).
 DROP PROCEDURE IF EXISTS sp_DeleteItem $$
 CREATE PROCEDURE sp_DeleteItem(CompCode VARCHAR(20), ItemCode VARCHAR(30), UserID VARCHAR(100), WorkStation VARCHAR(100))
@@ -568,7 +568,7 @@ proc: BEGIN
   SELECT '1' AS Result;
 END $$
 
--- AddItemInActivation (Service.5.cs)
+-- AddItemInActivation (Service.ItemMasterAndStockTransfers.cs)
 DROP PROCEDURE IF EXISTS spSaveItemInActivation $$
 CREATE PROCEDURE spSaveItemInActivation(Company VARCHAR(20), ItemCode VARCHAR(30), UserID VARCHAR(100))
 proc: BEGIN
@@ -582,7 +582,7 @@ proc: BEGIN
   SELECT '1' AS Result;
 END $$
 
--- AddItemImportOnlyJson (Service.6.cs), step 1 for each spreadsheet row: check the row and stage it in the
+-- AddItemImportOnlyJson (Service.ImportsAndStockTransfers.cs), step 1 for each spreadsheet row: check the row and stage it in the
 -- caller's buffer. All values arrive as text; @Supplier is the row's "Company" (supplier code or name).
 DROP PROCEDURE IF EXISTS spSaveItemMasterImportBuffer $$
 CREATE PROCEDURE spSaveItemMasterImportBuffer(Company VARCHAR(20), Supplier VARCHAR(200), PartNumber VARCHAR(100),
@@ -621,7 +621,7 @@ proc: BEGIN
   SELECT '1' AS Result;
 END $$
 
--- AddItemImportOnlyJson (Service.6.cs), step 2: the caller's staged row(s) into the item master (new part
+-- AddItemImportOnlyJson (Service.ImportsAndStockTransfers.cs), step 2: the caller's staged row(s) into the item master (new part
 -- numbers get a new ItemCode, known ones are updated) with their prices in @Branch (the main warehouse when
 -- empty); missing categories, sub-categories and suppliers are created. Empties the buffer.
 DROP PROCEDURE IF EXISTS sp_SaveItemImportOnlyMain $$
@@ -701,7 +701,7 @@ proc: BEGIN
   SELECT '1' AS Result;
 END $$
 
--- GetItemBasePricePerPriceBandMainwarehouse (Service.8.cs): price and tax data of one active item (by
+-- GetItemBasePricePerPriceBandMainwarehouse (Service.Sales.cs): price and tax data of one active item (by
 -- ItemCode or PartNumber; the caller sends the PartNumber) in @Branch (the main warehouse when empty).
 -- Band A = retail price from 1 unit, band B = wholesale price from MinDiscountQnty, WholeSale2 from MinQnty2.
 -- Tax = VAT in the retail price (VATInclusive) or on top of it; BasePrice = without VAT, ExtendedPrice = with VAT;
@@ -733,7 +733,7 @@ BEGIN
            ORDER BY (v.PartNumber = ItemCode) DESC LIMIT 1) x;
 END $$
 
--- GetItemsPricesForAdjustmentWholeSalers (Service.12.cs): the active items' prices in @Branch (the main warehouse
+-- GetItemsPricesForAdjustmentWholeSalers (Service.PaymentsPricesAndPettyCashBuffer.cs): the active items' prices in @Branch (the main warehouse
 -- when empty), with columns named as spSavePriceAdjustmentsWholeSalers takes them back (PacksCost = unit cost,
 -- PacksSP = retail price, PacksCostTax/Tax = VAT in/on them), the item's supplier as Company and its stock balance.
 DROP PROCEDURE IF EXISTS spGetItemsPricesForAdjustmentWholeSalers $$
@@ -755,7 +755,7 @@ BEGIN
    ORDER BY v.ItemDescription;
 END $$
 
--- AddPriceAdjustmentsWholeSalers (Service.12.cs): one item's prices in @Branch (cost, retail, wholesale
+-- AddPriceAdjustmentsWholeSalers (Service.PaymentsPricesAndPettyCashBuffer.cs): one item's prices in @Branch (cost, retail, wholesale
 -- tiers with their minimum quantities, reorder level), its tax flags, description and sub-category.
 -- @PacksCostTax, @Tax and @LineNumber are derived/unused values.
 DROP PROCEDURE IF EXISTS spSavePriceAdjustmentsWholeSalers $$
@@ -789,7 +789,7 @@ proc: BEGIN
   SELECT '1' AS Result;
 END $$
 
--- AddPriceAdjustmentsRetailJson (Service.12.cs): bulk price update in @Branch. @Data is the C# list serialised:
+-- AddPriceAdjustmentsRetailJson (Service.PaymentsPricesAndPettyCashBuffer.cs): bulk price update in @Branch. @Data is the C# list serialised:
 -- [{"PartNumber":"..","ItemDescription":"..","Category":"..","BP":"120","RetailPrice":"150","Taxable":"Yes",
 --   "VATInclusive":"Yes","Qnty":10,"WSalePrice":140.0,"Qnty2":50,"WSalePrice2":135.0,"Company":"..","ItemCode":".."}]
 -- An item is found by ItemCode, else PartNumber. BP/RetailPrice/ItemDescription left empty keep the current value;

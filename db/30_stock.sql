@@ -79,7 +79,7 @@ VALUES ('br2store', '001', 'BR2', 'Second Branch Storekeeper', 'br2store@bradabe
 
 DELIMITER $$
 
--- GetDropdownValuesStocksTransfer (Service.4.cs): items = [{"value":ItemCode,"label":"PartNumber - Description",
+-- GetDropdownValuesStocksTransfer (Service.ItemsAndCategories.cs): items = [{"value":ItemCode,"label":"PartNumber - Description",
 -- "PartNumber","ItemDescription","UOM"}], users = [{"value":UserName,"label":full name,"Branch"}] (active ones).
 DROP PROCEDURE IF EXISTS spGetDropdownValuesStocksTransfer $$
 CREATE PROCEDURE spGetDropdownValuesStocksTransfer(Company VARCHAR(20))
@@ -93,7 +93,7 @@ BEGIN
                 FROM `User` u WHERE u.Company = Company AND u.IsActive = 1), '[]') AS users;
 END $$
 
--- ItemsLedger (Service.4.cs): per item, the stock of @Branch (of all branches when @AllBranches or no branch)
+-- ItemsLedger (Service.ItemsAndCategories.cs): per item, the stock of @Branch (of all branches when @AllBranches or no branch)
 -- between @FromDate and @ToDate: OpeningQnty before FromDate, QtyIn/QtyOut in the period, SystemQnty at the
 -- end of ToDate, valued at the branch's cost (UnitCost) and retail price (SP). PhysicalQnty starts equal to
 -- SystemQnty (the stock-take sheet spSaveStocksAdjustmentRetailExceljson takes back).
@@ -126,7 +126,7 @@ BEGIN
    ORDER BY p.ItemDescription;
 END $$
 
--- SaveStockTransferBuffer (Service.5.cs): adds @Quantity of an item (ItemCode or PartNumber) to the caller's
+-- SaveStockTransferBuffer (Service.ItemMasterAndStockTransfers.cs): adds @Quantity of an item (ItemCode or PartNumber) to the caller's
 -- transfer list, as long as @Branch holds that much stock.
 DROP PROCEDURE IF EXISTS spSaveStockTransferBuffer $$
 CREATE PROCEDURE spSaveStockTransferBuffer(Company VARCHAR(20), Branch VARCHAR(20), ItemCode VARCHAR(50), Quantity DOUBLE,
@@ -157,7 +157,7 @@ proc: BEGIN
   SELECT '1' AS Result;
 END $$
 
--- GetStockTransferBuffer (Service.5.cs): the caller's transfer list with the stock of the sending branch.
+-- GetStockTransferBuffer (Service.ItemMasterAndStockTransfers.cs): the caller's transfer list with the stock of the sending branch.
 DROP PROCEDURE IF EXISTS spGetStockTransferBuffer $$
 CREATE PROCEDURE spGetStockTransferBuffer(Company VARCHAR(20), UserName VARCHAR(100))
 BEGIN
@@ -168,7 +168,7 @@ BEGIN
    ORDER BY t.CreatedDate;
 END $$
 
--- DeleteStockTransferBuffer (Service.5.cs): removes one line (any UOM when @UOM is empty).
+-- DeleteStockTransferBuffer (Service.ItemMasterAndStockTransfers.cs): removes one line (any UOM when @UOM is empty).
 DROP PROCEDURE IF EXISTS spDeleteStockTransferBuffer $$
 CREATE PROCEDURE spDeleteStockTransferBuffer(Company VARCHAR(20), ItemCode VARCHAR(50), UOM VARCHAR(20), UserName VARCHAR(100))
 BEGIN
@@ -181,7 +181,7 @@ BEGIN
   END IF;
 END $$
 
--- SaveStockTransferMain (Service.5.cs): the caller's transfer list becomes transfer document STnnnnnn from
+-- SaveStockTransferMain (Service.ItemMasterAndStockTransfers.cs): the caller's transfer list becomes transfer document STnnnnnn from
 -- @Branch to @ShipTo (Status Pending); the stock leaves @Branch now (TRANSFER-OUT); the list is emptied.
 -- @ReceiptNo is always NULL from the caller.
 DROP PROCEDURE IF EXISTS spSaveStockTransfers $$
@@ -232,7 +232,7 @@ proc: BEGIN
   SELECT '1' AS Result, vDocNo AS DocNo, 'Pending' AS Status;
 END $$
 
--- AddStocksAdjustmentRetailExceljson (Service.6.cs): stock take of @Branch as at the end of @ToDate. @Data is the
+-- AddStocksAdjustmentRetailExceljson (Service.ImportsAndStockTransfers.cs): stock take of @Branch as at the end of @ToDate. @Data is the
 -- C# list serialised: [{"ItemCode":"..","PartNumber":"..","ItemDescription":"..","Company":"..","PhysicalQnty":"12"}]
 -- (item found by ItemCode, else PartNumber; rows with an empty PhysicalQnty are skipped). Each counted item's
 -- variance (counted - system) is posted as an ADJUSTMENT (document ADJnnnnnn) and kept in StockAdjustments.
@@ -290,7 +290,7 @@ proc: BEGIN
   SELECT '1' AS ResponseCode, CONCAT('Stock adjustment ', vDocNo, ' saved for ', vCount, ' item(s)') AS ResponseDesc;
 END $$
 
--- GetStockTransfers (Service.6.cs): transfer lines sent from or received by @Branch (all branches when empty)
+-- GetStockTransfers (Service.ImportsAndStockTransfers.cs): transfer lines sent from or received by @Branch (all branches when empty)
 -- dated between @FromDate and @ToDate, one row per line with its document's header.
 DROP PROCEDURE IF EXISTS spGetStockTransfers $$
 CREATE PROCEDURE spGetStockTransfers(Company VARCHAR(20), Branch VARCHAR(20), FromDate DATETIME, ToDate DATETIME)
@@ -311,7 +311,7 @@ BEGIN
    ORDER BY s.TransDate DESC, s.DocNo DESC, i.ItemDescription;
 END $$
 
--- GetItemsLedgerPerItemAndAllBranches (Service.7.cs): one item (ItemCode or PartNumber) in every branch of the
+-- GetItemsLedgerPerItemAndAllBranches (Service.StockTransferApprovalAndSales.cs): one item (ItemCode or PartNumber) in every branch of the
 -- company: opening before @FromDate, in/out in the period, balance at the end of @ToDate.
 DROP PROCEDURE IF EXISTS spGetStockBalanceRetailPerItemAndAllBranches $$
 CREATE PROCEDURE spGetStockBalanceRetailPerItemAndAllBranches(Company VARCHAR(20), ItemCode VARCHAR(50), FromDate DATE, ToDate DATE)
@@ -332,7 +332,7 @@ BEGIN
    ORDER BY b.IsMainWarehouse DESC, p.Branch;
 END $$
 
--- AddStocksTransferReceivingJson (Service.7.cs): the receiving branch approves or rejects pending transfer
+-- AddStocksTransferReceivingJson (Service.StockTransferApprovalAndSales.cs): the receiving branch approves or rejects pending transfer
 -- @ReferenceNo. @ApprovalStatus: Approved/Approve/Accepted/Active/Received/Confirmed/1/true approve,
 -- Rejected/Reject/Returned/Declined/0/false reject. @Data (the client's JSON "Data") may give the quantities
 -- actually received: [{"ItemCode":"ITM00001","UOM":"PCS","ReceivedQty":5,"Comments":".."}] (ItemCode or
@@ -411,7 +411,7 @@ proc: BEGIN
   SELECT '1' AS ResponseCode, CONCAT('Transfer ', ReferenceNo, IF(vApprove = 1, ' approved', ' rejected')) AS ResponseDesc;
 END $$
 
--- SendStocksTransferNotification (service.2.svc.cs) and SendStocksTransferNotificationAfterApproval (Service.7.cs):
+-- SendStocksTransferNotification (Service.StockTransferNotification.cs) and SendStocksTransferNotificationAfterApproval (Service.StockTransferApprovalAndSales.cs):
 -- the transfer's header with branch names, the initiator's contacts and ShipToDetails = the active users of the
 -- receiving branch as {"results":[{"Email","FullName","MobileNo","UserName","BranchTo"}]}, or '200' when it has none.
 -- TransferedBy = the initiator's full name; DoneBy = the receiver's full name once received, else the initiator's.
@@ -439,7 +439,7 @@ BEGIN
    WHERE s.Company = Company AND s.DocNo = ReferenceNo;
 END $$
 
--- GetStockTransfersPerItem (service.2.svc.cs): the transfer lines of one item (@ItemCode = the client's PartNumber;
+-- GetStockTransfersPerItem (Service.StockTransferNotification.cs): the transfer lines of one item (@ItemCode = the client's PartNumber;
 -- an ItemCode works too) sent from or received by @Branch (any branch when empty) between the dates.
 DROP PROCEDURE IF EXISTS spGetStockTransfersPerItem $$
 CREATE PROCEDURE spGetStockTransfersPerItem(Company VARCHAR(20), Branch VARCHAR(20), ItemCode VARCHAR(50), FromDate DATETIME, ToDate DATETIME)

@@ -183,7 +183,7 @@ WHERE NOT EXISTS (SELECT 1 FROM StockLedger l WHERE l.Company = '001' AND l.Item
 
 DELIMITER $$
 
--- GetSalesMntBuffer (Service.8.cs): the caller's cart lines (JSON to the client). Total = Qty x SellingPrice
+-- GetSalesMntBuffer (Service.Sales.cs): the caller's cart lines (JSON to the client). Total = Qty x SellingPrice
 -- - SpotDiscount, GrossPrice = Qty x SellingPrice, NetPrice = Total less its VAT (Tax).
 DROP PROCEDURE IF EXISTS spGetSalesMntBufferMain $$
 CREATE PROCEDURE spGetSalesMntBufferMain(Company VARCHAR(20), UserName VARCHAR(100))
@@ -206,7 +206,7 @@ BEGIN
    ORDER BY x.CreatedDate, x.PartNumber;
 END $$
 
--- AddSalesBuffer (Service.8.cs): adds an item (PartNumber, or ItemCode) to the caller's cart; the same item
+-- AddSalesBuffer (Service.Sales.cs): adds an item (PartNumber, or ItemCode) to the caller's cart; the same item
 -- again adds to its quantity and takes the new price and discount. Checks branch, customer and stock.
 DROP PROCEDURE IF EXISTS spSaveSalesMntMainBuffer $$
 CREATE PROCEDURE spSaveSalesMntMainBuffer(Company VARCHAR(20), Branch VARCHAR(20), PartNumber VARCHAR(50), Customer VARCHAR(50),
@@ -245,7 +245,7 @@ proc: BEGIN
   SELECT '1' AS Result;
 END $$
 
--- DeleteSalesBuffer (Service.8.cs): removes a cart line (any UOM when @UOM is empty).
+-- DeleteSalesBuffer (Service.Sales.cs): removes a cart line (any UOM when @UOM is empty).
 DROP PROCEDURE IF EXISTS spDeleteSalesMntBufferMainBuffer $$
 CREATE PROCEDURE spDeleteSalesMntBufferMainBuffer(Company VARCHAR(20), PartNumber VARCHAR(50), UOM VARCHAR(20), UserName VARCHAR(100))
 BEGIN
@@ -255,7 +255,7 @@ BEGIN
   IF ROW_COUNT() > 0 THEN SELECT '1' AS Result; ELSE SELECT CONCAT('Item ', COALESCE(PartNumber, ''), ' is not in the cart') AS Result; END IF;
 END $$
 
--- AddSales (Service.8.cs): posts the caller's cart as sale DocNo (RCTnnnnnn) in @Branch: lines, the payment
+-- AddSales (Service.Sales.cs): posts the caller's cart as sale DocNo (RCTnnnnnn) in @Branch: lines, the payment
 -- (@PaidAmount by @PaymentMode into @BankAccount; a credit sale owes the rest by @InvoiceDueDate), stock out,
 -- an SMS to the customer when it has a mobile number, and for a cycle item the Cycles row (InvoiceNo = DocNo;
 -- buyer = @CycleCustomer* or the customer). Empties the cart. Returns Result, DocNo, IsCycleSale.
@@ -376,7 +376,7 @@ proc: BEGIN
   SELECT '1' AS Result, vDocNo AS DocNo, vCycle AS IsCycleSale;
 END $$
 
--- LoadSales (Service.7.cs): sale lines of @Branch (all branches when empty) dated @FromDate..@ToDate.
+-- LoadSales (Service.StockTransferApprovalAndSales.cs): sale lines of @Branch (all branches when empty) dated @FromDate..@ToDate.
 -- Company = the item's supplier (as in Sp_GetItemCodes); ItemCategory = the item's category, Category = its
 -- sub-category; DeleteSales = 1 for the ADMIN group.
 DROP PROCEDURE IF EXISTS spGetSalesDetailsRetail $$
@@ -399,7 +399,7 @@ BEGIN
    ORDER BY s.TransDate, s.DocNo, l.ItemCode;
 END $$
 
--- DeleteSales (Service.8.cs): reverses receipt @OrderNo of @Branch (stock back in as SALE-DELETE) and removes
+-- DeleteSales (Service.Sales.cs): reverses receipt @OrderNo of @Branch (stock back in as SALE-DELETE) and removes
 -- the sale, its payments and its Cycles row; a receipt with returns is kept.
 DROP PROCEDURE IF EXISTS sp_DeleteSaleReceipt $$
 CREATE PROCEDURE sp_DeleteSaleReceipt(Company VARCHAR(20), Branch VARCHAR(20), OrderNo VARCHAR(30), UserID VARCHAR(100), WorkStation VARCHAR(100))
@@ -431,7 +431,7 @@ proc: BEGIN
   SELECT '1' AS Result;
 END $$
 
--- GetPOSDropdownValues (Service.7.cs): bankaccounts = JSON [{value: AccNumber, label, BankCode, BankName, AccountName}].
+-- GetPOSDropdownValues (Service.StockTransferApprovalAndSales.cs): bankaccounts = JSON [{value: AccNumber, label, BankCode, BankName, AccountName}].
 DROP PROCEDURE IF EXISTS spGetDropdownValuesPOS $$
 CREATE PROCEDURE spGetDropdownValuesPOS(Company VARCHAR(20))
 BEGIN
@@ -444,7 +444,7 @@ BEGIN
                WHERE a.Company = Company), '[]') AS bankaccounts;
 END $$
 
--- AddBankAccount (Service.8.cs): @Narration = the account name; @BankCode = SetCodes 'BANK'.
+-- AddBankAccount (Service.Sales.cs): @Narration = the account name; @BankCode = SetCodes 'BANK'.
 DROP PROCEDURE IF EXISTS sp_REBSaveBankAccount $$
 CREATE PROCEDURE sp_REBSaveBankAccount(Company VARCHAR(20), Branch VARCHAR(20), BankCode VARCHAR(50), AccNumber VARCHAR(50),
   Narration VARCHAR(200), UserID VARCHAR(100), WorkStation VARCHAR(100))
@@ -461,7 +461,7 @@ proc: BEGIN
   SELECT '1' AS Result;
 END $$
 
--- DeleteBankAccount (Service.9.cs)
+-- DeleteBankAccount (Service.POSSettings.cs)
 DROP PROCEDURE IF EXISTS sp_REBDeleteBankAccount $$
 CREATE PROCEDURE sp_REBDeleteBankAccount(Company VARCHAR(20), AccNumber VARCHAR(50), UserID VARCHAR(100), WorkStation VARCHAR(100))
 BEGIN
@@ -473,7 +473,7 @@ BEGIN
   END IF;
 END $$
 
--- AddPOSConfigurations (Service.9.cs), once per position: @VisibleIndex 1-3 = invoice conditions (also kept in
+-- AddPOSConfigurations (Service.POSSettings.cs), once per position: @VisibleIndex 1-3 = invoice conditions (also kept in
 -- POSConfiguration.InvoiceCondition1-3), 5 = invoice footer.
 DROP PROCEDURE IF EXISTS spSaveInvoiceDetails $$
 CREATE PROCEDURE spSaveInvoiceDetails(Company VARCHAR(20), `Condition` VARCHAR(500), UserID VARCHAR(100), WorkStation VARCHAR(100),
@@ -491,7 +491,7 @@ BEGIN
   SELECT '1' AS Result;
 END $$
 
--- GetDropdownValuesPOSInvoiceDetails (Service.9.cs): JSON arrays for the invoice settings screen:
+-- GetDropdownValuesPOSInvoiceDetails (Service.POSSettings.cs): JSON arrays for the invoice settings screen:
 -- companyheader [{Branch, BranchName, CompanyName, DealersIn, OfficeAddress, TelNos, Email, PINNo, Currency}] of
 -- @Branch (the main warehouse when empty); currencies and counties [{value, label}] (SetCodes);
 -- invoiceConditions [{VisibleIndex, Condition}]; reportsThemeColors [{ReportsThemeColor}] (POSConfiguration);
@@ -526,7 +526,7 @@ proc: BEGIN
                 FROM SetCodes k WHERE k.Category = 'COUNTY'), '[]') AS counties;
 END $$
 
--- UPDateBranchOtherInformation (Service.9.cs): the document header of a branch.
+-- UPDateBranchOtherInformation (Service.POSSettings.cs): the document header of a branch.
 DROP PROCEDURE IF EXISTS spUPDateBranchOtherInformation $$
 CREATE PROCEDURE spUPDateBranchOtherInformation(Company VARCHAR(20), Branch VARCHAR(20), DealersIn VARCHAR(300),
   OfficeAddress VARCHAR(300), TelNos VARCHAR(100), Email VARCHAR(200), Currency VARCHAR(10), CompanyName VARCHAR(200),
@@ -546,7 +546,7 @@ proc: BEGIN
   SELECT '1' AS Result;
 END $$
 
--- AddLogo (Service.9.cs): keeps the company's logo bytes (the file itself is written to disk by the service).
+-- AddLogo (Service.POSSettings.cs): keeps the company's logo bytes (the file itself is written to disk by the service).
 DROP PROCEDURE IF EXISTS sp_SaveAgencyLogos $$
 CREATE PROCEDURE sp_SaveAgencyLogos(AdminCode VARCHAR(20), Logo LONGBLOB, UserID VARCHAR(100), WorkStation VARCHAR(100))
 BEGIN
@@ -556,7 +556,7 @@ BEGIN
   SELECT '1' AS Result;
 END $$
 
--- AddCustomer (Service.10.cs): new customer Cnnnnn; a mobile number or ID number already used is refused.
+-- AddCustomer (Service.CustomersAndReturns.cs): new customer Cnnnnn; a mobile number or ID number already used is refused.
 DROP PROCEDURE IF EXISTS spSaveCustomerClothing $$
 CREATE PROCEDURE spSaveCustomerClothing(Company VARCHAR(20), CustomerName VARCHAR(200), MobileNo VARCHAR(30), Email VARCHAR(200),
   PinNo VARCHAR(50), IDNo VARCHAR(50), PhysicalAddress VARCHAR(300), County VARCHAR(100), UserID VARCHAR(100),
@@ -579,7 +579,7 @@ proc: BEGIN
   SELECT '1' AS Result, vNo AS CustomerNo;
 END $$
 
--- UPDateCustomer (Service.9.cs)
+-- UPDateCustomer (Service.POSSettings.cs)
 DROP PROCEDURE IF EXISTS spUPDateCustomerClothing $$
 CREATE PROCEDURE spUPDateCustomerClothing(Company VARCHAR(20), CustomerNo VARCHAR(20), CustomerName VARCHAR(200), MobileNo VARCHAR(30),
   Email VARCHAR(200), UserID VARCHAR(100), WorkStation VARCHAR(100), PhysicalAddress VARCHAR(300), County VARCHAR(100))
@@ -599,7 +599,7 @@ proc: BEGIN
   SELECT '1' AS Result;
 END $$
 
--- GetCustomers (Service.10.cs): the company's customers (JSON to the client).
+-- GetCustomers (Service.CustomersAndReturns.cs): the company's customers (JSON to the client).
 DROP PROCEDURE IF EXISTS spGetCustomersClothing $$
 CREATE PROCEDURE spGetCustomersClothing(Company VARCHAR(20), IsOnline TINYINT(1))
 BEGIN
@@ -610,7 +610,7 @@ BEGIN
    ORDER BY c.CustomerName;
 END $$
 
--- AddSaleReturns (Service.10.cs): returns @Quantity (text) of item @ItemCode (or its part number) of receipt
+-- AddSaleReturns (Service.CustomersAndReturns.cs): returns @Quantity (text) of item @ItemCode (or its part number) of receipt
 -- @RefNo; at most what was sold less what was returned before; stock back into the sale's branch. Amount = what
 -- the customer paid for that quantity (the line's total after its discount, per unit).
 DROP PROCEDURE IF EXISTS spSaveSaleReturns $$
@@ -661,7 +661,7 @@ proc: BEGIN
   SELECT '1' AS Result;
 END $$
 
--- GetSaleReceiptNos (Service.10.cs): the customer's receipts, one row per line with what can still be returned
+-- GetSaleReceiptNos (Service.CustomersAndReturns.cs): the customer's receipts, one row per line with what can still be returned
 -- (JSON to the client, for AddSaleReturns).
 DROP PROCEDURE IF EXISTS spGetSaleReceiptNos $$
 CREATE PROCEDURE spGetSaleReceiptNos(Company VARCHAR(20), CustomerNo VARCHAR(20))
@@ -675,7 +675,7 @@ BEGIN
    ORDER BY s.TransDate DESC, s.DocNo DESC, l.ItemCode;
 END $$
 
--- GetReturnedSales (Service.10.cs): returns of @Branch (all when empty) dated @FromDate..@ToDate (JSON).
+-- GetReturnedSales (Service.CustomersAndReturns.cs): returns of @Branch (all when empty) dated @FromDate..@ToDate (JSON).
 DROP PROCEDURE IF EXISTS spGetReturnedSales $$
 CREATE PROCEDURE spGetReturnedSales(Company VARCHAR(20), Branch VARCHAR(20), FromDate DATETIME, ToDate DATETIME)
 BEGIN

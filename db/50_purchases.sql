@@ -80,7 +80,7 @@ CREATE TABLE IF NOT EXISTS PurchaseReceiptLines (
 
 DELIMITER $$
 
--- SavePurchaseReceiptBuffer (Service.11.cs): adds (or replaces) an item line of order @OrderNo; the order's
+-- SavePurchaseReceiptBuffer (Service.PurchasesAndDashboard.cs): adds (or replaces) an item line of order @OrderNo; the order's
 -- branch, supplier and date follow the latest line. VAT rate: 16 / 14 / 0 as flagged, else the item's own.
 DROP PROCEDURE IF EXISTS sp_SavePurchaseReceiptBufferV3 $$
 CREATE PROCEDURE sp_SavePurchaseReceiptBufferV3(Company VARCHAR(20), Branch VARCHAR(20), OrderNo VARCHAR(50), BatchNo VARCHAR(50),
@@ -138,7 +138,7 @@ proc: BEGIN
   SELECT '1' AS Results;
 END $$
 
--- LoadPurchaseReceiptBuffer (Service.11.cs): the lines of order @OrderNo.
+-- LoadPurchaseReceiptBuffer (Service.PurchasesAndDashboard.cs): the lines of order @OrderNo.
 DROP PROCEDURE IF EXISTS spGetPurchaseReceiptBuffer $$
 CREATE PROCEDURE spGetPurchaseReceiptBuffer(Company VARCHAR(20), OrderNo VARCHAR(50), UserID VARCHAR(100))
 BEGIN
@@ -150,7 +150,7 @@ BEGIN
    ORDER BY b.CreatedDate, i.PartNumber;
 END $$
 
--- DeletePurchaseReceiptBuffer (Service.11.cs): @ItemCode = item code or part number; any UOM when empty.
+-- DeletePurchaseReceiptBuffer (Service.PurchasesAndDashboard.cs): @ItemCode = item code or part number; any UOM when empty.
 DROP PROCEDURE IF EXISTS spDeletePurchaseReceiptBuffer $$
 CREATE PROCEDURE spDeletePurchaseReceiptBuffer(Company VARCHAR(20), OrderNo VARCHAR(50), ItemCode VARCHAR(50), UOM VARCHAR(20),
   UserID VARCHAR(100))
@@ -162,7 +162,7 @@ BEGIN
   ELSE SELECT CONCAT('Item ', COALESCE(ItemCode, ''), ' is not on order ', COALESCE(OrderNo, '')) AS Result; END IF;
 END $$
 
--- SavePurchaseReceipt (Service.11.cs): posts order @OrderNo as purchase receipt (InvoiceNo = OrderNo) in
+-- SavePurchaseReceipt (Service.PurchasesAndDashboard.cs): posts order @OrderNo as purchase receipt (InvoiceNo = OrderNo) in
 -- @Branch: header, lines, stock in at the net unit cost (PURCHASE); empties the order's buffer.
 DROP PROCEDURE IF EXISTS sp_SavePurchaseReceipt $$
 CREATE PROCEDURE sp_SavePurchaseReceipt(Company VARCHAR(20), Branch VARCHAR(20), OrderNo VARCHAR(50), IsCash TINYINT(1),
@@ -217,7 +217,7 @@ proc: BEGIN
   SELECT '1' AS Results;
 END $$
 
--- LoadPurchasesList (Service.10.cs): purchase receipt lines of @Branch (all when empty) dated @FromDate..@ToDate;
+-- LoadPurchasesList (Service.CustomersAndReturns.cs): purchase receipt lines of @Branch (all when empty) dated @FromDate..@ToDate;
 -- Supplier = the supplier's name, Discount = the discount amount, LastInvoiceNo = the latest receipt of the branch.
 DROP PROCEDURE IF EXISTS spGetSupplierDetailes $$
 CREATE PROCEDURE spGetSupplierDetailes(Company VARCHAR(20), Branch VARCHAR(20), FromDate DATETIME, ToDate DATETIME)
@@ -235,7 +235,7 @@ BEGIN
    ORDER BY p.InvoiceDate, p.InvoiceNo, l.ItemCode;
 END $$
 
--- GetDashboard (Service.11.cs): for the period of @Frequency (Daily, Weekly = Monday..Sunday, Monthly, Yearly;
+-- GetDashboard (Service.PurchasesAndDashboard.cs): for the period of @Frequency (Daily, Weekly = Monday..Sunday, Monthly, Yearly;
 -- Weekly when anything else) holding @TransDate: Sales = sales less returns, SalesPrev = the same for the
 -- period before, Expenses = petty cash spent, all branches; InventoryValue = stock now x unit cost;
 -- UserGroup = @UserID's group.
@@ -270,7 +270,7 @@ proc: BEGIN
     COALESCE((SELECT u.UserGroup FROM `User` u WHERE u.UserName = UserID), '') AS UserGroup;
 END $$
 
--- DashboardSalesChart (Service.11.cs): sales less returns per month of @Year and of @Year - 1, for @Branch or
+-- DashboardSalesChart (Service.PurchasesAndDashboard.cs): sales less returns per month of @Year and of @Year - 1, for @Branch or
 -- all branches (@AllBranches, or @Branch empty); one row, 24 non-NULL totals and a Header. No row for an unknown
 -- company or branch (the service then answers no chart).
 DROP PROCEDURE IF EXISTS spGetDashBoardSalesBarGraph $$

@@ -90,14 +90,14 @@ BEGIN
                    WHERE c.Company = pCompany AND c.Branch = pBranch AND DATE(c.TransDate) <= pToDate), 0);
 END $$
 
--- GetPettyCashBalance (Service.3.svc.cs)
+-- GetPettyCashBalance (Service.PettyCashConsolidationAndPrintouts.cs)
 DROP PROCEDURE IF EXISTS spGetPettyCashBalance $$
 CREATE PROCEDURE spGetPettyCashBalance(IN Company VARCHAR(20), IN Branch VARCHAR(20), IN ToDate DATETIME)
 BEGIN
   SELECT fnPettyCashBalance(Company, Branch, DATE(ToDate)) AS Balance;
 END $$
 
--- AddPettyCashConsolidation (Service.3.svc.cs)
+-- AddPettyCashConsolidation (Service.PettyCashConsolidationAndPrintouts.cs)
 DROP PROCEDURE IF EXISTS spSavePettyCashConsolidation $$
 CREATE PROCEDURE spSavePettyCashConsolidation(IN Company VARCHAR(20), IN Branch VARCHAR(20), IN CurrentBal VARCHAR(50),
   IN TransDate DATETIME, IN Remarks VARCHAR(500), IN UserID VARCHAR(100), IN WorkStation VARCHAR(100))
@@ -120,7 +120,7 @@ BEGIN
   END IF;
 END $$
 
--- DeletePettyCashConsolidation (Service.3.svc.cs)
+-- DeletePettyCashConsolidation (Service.PettyCashConsolidationAndPrintouts.cs)
 DROP PROCEDURE IF EXISTS spDeletePettyCashConsolidation $$
 CREATE PROCEDURE spDeletePettyCashConsolidation(IN Company VARCHAR(20), IN DocNo VARCHAR(20), IN UserID VARCHAR(100), IN WorkStation VARCHAR(100))
 BEGIN
@@ -132,7 +132,7 @@ BEGIN
   END IF;
 END $$
 
--- GetPettyCashConsolidation (Service.3.svc.cs)
+-- GetPettyCashConsolidation (Service.PettyCashConsolidationAndPrintouts.cs)
 DROP PROCEDURE IF EXISTS spGetPettyCashConsolidation $$
 CREATE PROCEDURE spGetPettyCashConsolidation(IN Company VARCHAR(20), IN UserID VARCHAR(100))
 BEGIN
@@ -141,14 +141,14 @@ BEGIN
     FROM PettyCashConsolidation c WHERE c.Company = Company ORDER BY c.TransDate DESC, c.DocNo DESC;
 END $$
 
--- GetExpenseAccounts (Service.12.cs)
+-- GetExpenseAccounts (Service.PaymentsPricesAndPettyCashBuffer.cs)
 DROP PROCEDURE IF EXISTS spGetExpenseAccounts $$
 CREATE PROCEDURE spGetExpenseAccounts(IN Company VARCHAR(20), IN IsOnline TINYINT(1))
 BEGIN
   SELECT e.AccountCode, e.AccountName FROM ExpenseAccounts e WHERE e.Company = Company ORDER BY e.AccountCode;
 END $$
 
--- AddPettyCashBuffer (Service.12.cs): adds or replaces the caller's line for that account
+-- AddPettyCashBuffer (Service.PaymentsPricesAndPettyCashBuffer.cs): adds or replaces the caller's line for that account
 DROP PROCEDURE IF EXISTS spSavePettyCashEnteryBuffer $$
 CREATE PROCEDURE spSavePettyCashEnteryBuffer(IN Company VARCHAR(20), IN ExpenseAccountcode VARCHAR(20), IN Amount DECIMAL(18,2), IN UserName VARCHAR(100))
 BEGIN
@@ -164,7 +164,7 @@ BEGIN
   END IF;
 END $$
 
--- DeletePettyCashBuffer (Service.12.cs)
+-- DeletePettyCashBuffer (Service.PaymentsPricesAndPettyCashBuffer.cs)
 DROP PROCEDURE IF EXISTS spDeletePettyCashEnteryBuffer $$
 CREATE PROCEDURE spDeletePettyCashEnteryBuffer(IN Company VARCHAR(20), IN Account VARCHAR(20), IN UserName VARCHAR(100))
 BEGIN
@@ -176,7 +176,7 @@ BEGIN
   END IF;
 END $$
 
--- GetPettyCashBuffer (Service.12.cs)
+-- GetPettyCashBuffer (Service.PaymentsPricesAndPettyCashBuffer.cs)
 DROP PROCEDURE IF EXISTS spGetPettyCashEnteryBuffer $$
 CREATE PROCEDURE spGetPettyCashEnteryBuffer(IN Company VARCHAR(20), IN UserName VARCHAR(100))
 BEGIN
@@ -185,7 +185,7 @@ BEGIN
    WHERE b.Company = Company AND b.UserName = UserName ORDER BY b.DateAdded, b.AccountCode;
 END $$
 
--- AddPettyCash (Service.13.cs): posts the caller's buffer as one expense document and empties the buffer
+-- AddPettyCash (Service.PettyCash.cs): posts the caller's buffer as one expense document and empties the buffer
 DROP PROCEDURE IF EXISTS spSavePettyCashEntery $$
 CREATE PROCEDURE spSavePettyCashEntery(IN Company VARCHAR(20), IN Branch VARCHAR(20), IN TransDate VARCHAR(30),
   IN Descriptions VARCHAR(500), IN UserID VARCHAR(100), IN WorkStation VARCHAR(100))
@@ -212,7 +212,7 @@ BEGIN
   END IF;
 END $$
 
--- DeletePettyCash (Service.13.cs)
+-- DeletePettyCash (Service.PettyCash.cs)
 DROP PROCEDURE IF EXISTS spDeletePettyCash $$
 CREATE PROCEDURE spDeletePettyCash(IN Company VARCHAR(20), IN RefNo VARCHAR(20), IN UserID VARCHAR(100), IN WorkStation VARCHAR(100))
 BEGIN
@@ -225,7 +225,7 @@ BEGIN
   END IF;
 END $$
 
--- GetPettyCash (Service.13.cs): one row per expense line of the documents dated FromDate..ToDate
+-- GetPettyCash (Service.PettyCash.cs): one row per expense line of the documents dated FromDate..ToDate
 DROP PROCEDURE IF EXISTS spGetPettyCash $$
 CREATE PROCEDURE spGetPettyCash(IN Company VARCHAR(20), IN FromDate DATETIME, IN ToDate DATETIME, IN UserID VARCHAR(100))
 BEGIN
@@ -238,7 +238,7 @@ BEGIN
    ORDER BY p.TransDate, p.RefNo, d.AccountCode;
 END $$
 
--- AddPettyCashAllocation (Service.13.cs): returns Result and the new RefNo
+-- AddPettyCashAllocation (Service.PettyCash.cs): returns Result and the new RefNo
 DROP PROCEDURE IF EXISTS spSavePettyCashAllocation $$
 CREATE PROCEDURE spSavePettyCashAllocation(IN Company VARCHAR(20), IN Branch VARCHAR(20), IN TransDate VARCHAR(30),
   IN Amount DECIMAL(18,2), IN UserID VARCHAR(100), IN WorkStation VARCHAR(100))
@@ -260,7 +260,7 @@ BEGIN
   END IF;
 END $$
 
--- SendPettyCashAllocationNotification (Service.13.cs): the allocation with its requester; FromDate..ToDate is
+-- SendPettyCashAllocationNotification (Service.PettyCash.cs): the allocation with its requester; FromDate..ToDate is
 -- the period since the branch's previous allocation, for the petty cash report attached to the mail
 DROP PROCEDURE IF EXISTS spGetPettyCashAllocationDetailsByRefNo $$
 CREATE PROCEDURE spGetPettyCashAllocationDetailsByRefNo(IN Company VARCHAR(20), IN ReferenceNo VARCHAR(20))
@@ -277,7 +277,7 @@ BEGIN
    WHERE a.Company = Company AND a.RefNo = ReferenceNo;
 END $$
 
--- GetPettyCashAllocation (Service.13.cs)
+-- GetPettyCashAllocation (Service.PettyCash.cs)
 DROP PROCEDURE IF EXISTS spSelectAllPettyCashAllocation $$
 CREATE PROCEDURE spSelectAllPettyCashAllocation(IN Company VARCHAR(20), IN UserID VARCHAR(100))
 BEGIN

@@ -137,7 +137,7 @@ BEGIN
   END IF;
 END $$
 
--- AddMPesaPaymentUsingOTP (Service.12.cs): records the payment of an OTP item; when the item is paid in
+-- AddMPesaPaymentUsingOTP (Service.PaymentsPricesAndPettyCashBuffer.cs): records the payment of an OTP item; when the item is paid in
 -- full it answers with the phone number and SMS text that give the user the code
 DROP PROCEDURE IF EXISTS spSaveMpesaC2BPayments $$
 CREATE PROCEDURE spSaveMpesaC2BPayments(IN TransactionType VARCHAR(50), IN MpesaTransactionId VARCHAR(50),
@@ -183,7 +183,7 @@ BEGIN
   END IF;
 END $$
 
--- AddLeadsStepOne (Service.15.cs): creates the lead; Response = '1?message?{sms json}?{smtp json}' (settings
+-- AddLeadsStepOne (Service.Leads.cs): creates the lead; Response = '1?message?{sms json}?{smtp json}' (settings
 -- of company 001; any '?' inside the JSON is written \u003f) or '0?reason'
 --   sms json:  {"smsurl","username","apikey","senderid"}
 --   smtp json: {"servername","sender","port","username","password","url","CompanyName"}
@@ -217,7 +217,7 @@ BEGIN
   END IF;
 END $$
 
--- CalculateLeadsQuote (Service.15.cs): responseDesc is the quote as JSON:
+-- CalculateLeadsQuote (Service.Leads.cs): responseDesc is the quote as JSON:
 --   {"CompanyType","BusinessType","County","Town","NoOfUsers","InstallationAmountPerUser","InstallationAmount",
 --    "TransportFee","AccomodationFeePerNight","Total" (installation + transport + one night),
 --    "HostingOptions":[{"HostingType","HostingPaymode","Amount"}]}   (amounts in KES)
@@ -250,7 +250,7 @@ BEGIN
   END IF;
 END $$
 
--- AddLeadsQuote (Service.15.cs): saves the lead's quotation (amounts as sent, hosting priced here)
+-- AddLeadsQuote (Service.Leads.cs): saves the lead's quotation (amounts as sent, hosting priced here)
 DROP PROCEDURE IF EXISTS spSaveLeadsQuote $$
 CREATE PROCEDURE spSaveLeadsQuote(IN CompanyType VARCHAR(50), IN Email VARCHAR(200), IN BusinessType VARCHAR(100),
   IN OtherBusinessType VARCHAR(100), IN County VARCHAR(50), IN OtherCounty VARCHAR(100), IN Town VARCHAR(100),
@@ -289,7 +289,7 @@ BEGIN
   END IF;
 END $$
 
--- GetDropdownValuesLeadsQuotation (Service.16.cs): companytypes = [{"CompanyType","BusinessTypes":[...]}],
+-- GetDropdownValuesLeadsQuotation (Service.LeadsLoginAndPayments.cs): companytypes = [{"CompanyType","BusinessTypes":[...]}],
 -- counties = [{"County"}]
 DROP PROCEDURE IF EXISTS spGetDropdownValuesLeadsQuotation $$
 CREATE PROCEDURE spGetDropdownValuesLeadsQuotation()
