@@ -45,7 +45,7 @@ namespace BradaBex
 
                 Security security = new Security()
                 {
-                    ErrorDesscription = error,
+                    ErrorDescription = error,
                     ErrorModule = function
                 };
                 security.SaveError();

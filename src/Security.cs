@@ -23,11 +23,11 @@ namespace BradaBex
         SqlCommand UnitTrustsComm = new SqlCommand();
         private DataSet ds;
 
-        string _ErrorDesscription;
-        public string ErrorDesscription
+        string _ErrorDescription;
+        public string ErrorDescription
         {
-            get { return _ErrorDesscription; }
-            set { _ErrorDesscription = value; }
+            get { return _ErrorDescription; }
+            set { _ErrorDescription = value; }
         }
 
         string _ErrorModule;
@@ -138,7 +138,7 @@ namespace BradaBex
 
         public string SecurityGroup { get; set; }
 
-        public string RoleDesscription
+        public string RoleDescription
         {
             get { return _RoleDescription; }
             set { _RoleDescription = value; }
@@ -224,10 +224,10 @@ namespace BradaBex
 
                     using (var context = new AppDbContext())
                     {
-                        var checker = context.Tokens.Where(u => u.Text == token).SingleOrDefault();
-                        if (checker != null)
+                        var callerToken = context.Tokens.Where(u => u.Text == token).SingleOrDefault();
+                        if (callerToken != null)
                         {
-                            username = checker.UserName;
+                            username = callerToken.UserName;
 
                         }
                         else
@@ -237,11 +237,11 @@ namespace BradaBex
                             username = "guest";
                         }
 
-                        var check = context.User.Where(u => u.UserName == username).SingleOrDefault();
-                        if (check != null)
+                        var user = context.User.Where(u => u.UserName == username).SingleOrDefault();
+                        if (user != null)
                         {
-                            Company = check.Company;
-                            Branch = check.Branch;
+                            Company = user.Company;
+                            Branch = user.Branch;
                         }
                         else
                         {
@@ -268,7 +268,7 @@ namespace BradaBex
                 MInsureComm.Parameters.Clear();
                 MInsureComm.Parameters.AddWithValue("@Company", Company);
                 MInsureComm.Parameters.AddWithValue("@Branch", Branch);
-                MInsureComm.Parameters.Add("@Errordescription", SqlDbType.NVarChar).Value = ErrorDesscription;
+                MInsureComm.Parameters.Add("@Errordescription", SqlDbType.NVarChar).Value = ErrorDescription;
                 MInsureComm.Parameters.Add("@ErrorModule", SqlDbType.NVarChar).Value = ErrorModule;
                 MInsureComm.Parameters.Add("@ErrorServer", SqlDbType.NVarChar).Value = ServerName;
                 MInsureComm.Parameters.AddWithValue("@UserName", username);
@@ -281,7 +281,7 @@ namespace BradaBex
                 {
                     return;
                 }
-                ErrorDesscription = ex.Message;
+                ErrorDescription = ex.Message;
                 ErrorModule = "Security";
                 SaveError();
             }
@@ -317,7 +317,7 @@ namespace BradaBex
             }
             catch (Exception ex)
             {
-                ErrorDesscription = ex.Message;
+                ErrorDescription = ex.Message;
                 ErrorModule = "saving security group";
                 SaveError();
                 return false;
@@ -353,7 +353,7 @@ namespace BradaBex
             }
             catch (Exception ex)
             {
-                ErrorDesscription = ex.Message;
+                ErrorDescription = ex.Message;
                 ErrorModule = "saving user group";
                 SaveError();
                 return false;
@@ -381,7 +381,7 @@ namespace BradaBex
                 MInsureComm.CommandType = CommandType.StoredProcedure;
                 MInsureComm.CommandText = "sp_GrantRole";
                 MInsureComm.Parameters.Clear();
-                MInsureComm.Parameters.Add("@RoleDescription", SqlDbType.NVarChar).Value = RoleDesscription;
+                MInsureComm.Parameters.Add("@RoleDescription", SqlDbType.NVarChar).Value = RoleDescription;
                 MInsureComm.Parameters.Add("@GroupID", SqlDbType.NVarChar).Value = Usergroup;
                 MInsureComm.Parameters.Add("@UserID", SqlDbType.NVarChar).Value = Username;
                 MInsureDat.SelectCommand = MInsureComm;
@@ -390,7 +390,7 @@ namespace BradaBex
             }
             catch (Exception ex)
             {
-                ErrorDesscription = ex.Message;
+                ErrorDescription = ex.Message;
                 ErrorModule = "Granting user role";
                 SaveError();
                 return false;
@@ -418,7 +418,7 @@ namespace BradaBex
                 MInsureComm.CommandType = CommandType.StoredProcedure;
                 MInsureComm.CommandText = "sp_RevokeRole";
                 MInsureComm.Parameters.Clear();
-                MInsureComm.Parameters.Add("@RoleDescription", SqlDbType.NVarChar).Value = RoleDesscription;
+                MInsureComm.Parameters.Add("@RoleDescription", SqlDbType.NVarChar).Value = RoleDescription;
                 MInsureComm.Parameters.Add("@GroupID", SqlDbType.NVarChar).Value = Usergroup;
                 MInsureComm.Parameters.Add("@UserID", SqlDbType.NVarChar).Value = Username;
                 MInsureDat.SelectCommand = MInsureComm;
@@ -427,7 +427,7 @@ namespace BradaBex
             }
             catch (Exception ex)
             {
-                ErrorDesscription = ex.Message;
+                ErrorDescription = ex.Message;
                 ErrorModule = "Revoking user role";
                 SaveError();
                 return false;
@@ -464,7 +464,7 @@ namespace BradaBex
             }
             catch (Exception ex)
             {
-                ErrorDesscription = ex.Message;
+                ErrorDescription = ex.Message;
                 ErrorModule = "Retrieving secured user";
                 SaveError();
                 return false;
@@ -499,7 +499,7 @@ namespace BradaBex
             }
             catch (Exception ex)
             {
-                ErrorDesscription = ex.Message;
+                ErrorDescription = ex.Message;
                 ErrorModule = "Searching subscriber";
                 SaveError();
                 return null;
@@ -534,7 +534,7 @@ namespace BradaBex
             }
             catch (Exception ex)
             {
-                ErrorDesscription = ex.Message;
+                ErrorDescription = ex.Message;
                 ErrorModule = "Retrieving security groups";
                 SaveError();
                 return null;
@@ -568,7 +568,7 @@ namespace BradaBex
             }
             catch (Exception ex)
             {
-                ErrorDesscription = ex.Message;
+                ErrorDescription = ex.Message;
                 ErrorModule = "Retrieving system roles";
                 SaveError();
                 return null;
@@ -603,7 +603,7 @@ namespace BradaBex
             }
             catch (Exception ex)
             {
-                ErrorDesscription = ex.Message;
+                ErrorDescription = ex.Message;
                 ErrorModule = "Retrieving group users";
                 SaveError();
                 return null;
@@ -639,7 +639,7 @@ namespace BradaBex
             }
             catch (Exception ex)
             {
-                ErrorDesscription = ex.Message;
+                ErrorDescription = ex.Message;
                 ErrorModule = "Retrieving group users";
                 SaveError();
                 return null;
@@ -674,7 +674,7 @@ namespace BradaBex
             }
             catch (Exception ex)
             {
-                ErrorDesscription = ex.Message;
+                ErrorDescription = ex.Message;
                 ErrorModule = "Retrieving group permissions";
                 SaveError();
                 return null;
@@ -707,7 +707,7 @@ namespace BradaBex
             }
             catch (Exception ex)
             {
-                ErrorDesscription = ex.Message;
+                ErrorDescription = ex.Message;
                 ErrorModule = "Retrieving registration details";
                 SaveError();
                 ThreshHoldExceeded = false;

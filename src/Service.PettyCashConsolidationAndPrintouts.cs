@@ -343,8 +343,7 @@ namespace BradaBex
                         DocNo=body.ReceiptNo
                     };
                     BradaBex.sharedapi.Service SharedAPIService = new BradaBex.sharedapi.Service();
-                    BradaBex.sharedapi.ReportResponseInSharedAPI reportResponseInSharedAPI=new BradaBex.sharedapi.ReportResponseInSharedAPI();
-                    reportResponseInSharedAPI = SharedAPIService.PrintSalesReceipt(SalesReceiptParametersInSharedAPI);
+                    BradaBex.sharedapi.ReportResponseInSharedAPI reportResponseInSharedAPI = SharedAPIService.PrintSalesReceipt(SalesReceiptParametersInSharedAPI);
                     // On failure the shared service's own ResponseDesc is passed through
                     // unchanged.
                     if (reportResponseInSharedAPI.ResponseCode == "1")
@@ -392,10 +391,9 @@ namespace BradaBex
                     User user = context.User.Where(e => e.UserName == username).SingleOrDefault();
 
 
-                    SMSEmailAndCompanyDetailsResponse SMSEmailAndCompanyDetailsResponse = new SMSEmailAndCompanyDetailsResponse();
                     // Only the response code of this result is used here. The details themselves
                     // are not passed to the report call.
-                    SMSEmailAndCompanyDetailsResponse = SMSEmailAndCompanyDetails(user.Company);
+                    SMSEmailAndCompanyDetailsResponse SMSEmailAndCompanyDetailsResponse = SMSEmailAndCompanyDetails(user.Company);
                     if (SMSEmailAndCompanyDetailsResponse.Response.ResponseCode != "1")
                     {
                         // Throwing ArgumentException routes the failure through the common catch,
@@ -410,8 +408,7 @@ namespace BradaBex
                         DocNo = body.ReceiptNo
                     };
                     BradaBex.sharedapi.Service SharedAPIService = new BradaBex.sharedapi.Service();
-                    BradaBex.sharedapi.ReportResponseInSharedAPI reportResponseInSharedAPI = new BradaBex.sharedapi.ReportResponseInSharedAPI();
-                    reportResponseInSharedAPI = SharedAPIService.PrintSalesInvoice(SalesReceiptParametersInSharedAPI);
+                    BradaBex.sharedapi.ReportResponseInSharedAPI reportResponseInSharedAPI = SharedAPIService.PrintSalesInvoice(SalesReceiptParametersInSharedAPI);
                     if (reportResponseInSharedAPI.ResponseCode == "1")
                     {
                         response.ResponseCode = "1";
@@ -453,8 +450,7 @@ namespace BradaBex
                         username = t.UserName;
                     }
                     User user = context.User.Where(e => e.UserName == username).SingleOrDefault();
-                    SMSEmailAndCompanyDetailsResponse SMSEmailAndCompanyDetailsResponse = new SMSEmailAndCompanyDetailsResponse();
-                    SMSEmailAndCompanyDetailsResponse = SMSEmailAndCompanyDetails(user.Company);
+                    SMSEmailAndCompanyDetailsResponse SMSEmailAndCompanyDetailsResponse = SMSEmailAndCompanyDetails(user.Company);
                     if (SMSEmailAndCompanyDetailsResponse.Response.ResponseCode != "1")
                     {
                         throw new System.ArgumentException(SMSEmailAndCompanyDetailsResponse.Response.ResponseDesc);
@@ -466,8 +462,7 @@ namespace BradaBex
                         DocNo = body.ReceiptNo
                     };
                     BradaBex.sharedapi.Service SharedAPIService = new BradaBex.sharedapi.Service();
-                    BradaBex.sharedapi.ReportResponseInSharedAPI reportResponseInSharedAPI = new BradaBex.sharedapi.ReportResponseInSharedAPI();
-                    reportResponseInSharedAPI = SharedAPIService.PrintDeliveryNote(SalesReceiptParametersInSharedAPI);
+                    BradaBex.sharedapi.ReportResponseInSharedAPI reportResponseInSharedAPI = SharedAPIService.PrintDeliveryNote(SalesReceiptParametersInSharedAPI);
                     if (reportResponseInSharedAPI.ResponseCode == "1")
                     {
                         response.ResponseCode = "1";
@@ -509,8 +504,7 @@ namespace BradaBex
                         username = t.UserName;
                     }
                     User user = context.User.Where(e => e.UserName == username).SingleOrDefault();
-                    SMSEmailAndCompanyDetailsResponse SMSEmailAndCompanyDetailsResponse = new SMSEmailAndCompanyDetailsResponse();
-                    SMSEmailAndCompanyDetailsResponse = SMSEmailAndCompanyDetails(user.Company);
+                    SMSEmailAndCompanyDetailsResponse SMSEmailAndCompanyDetailsResponse = SMSEmailAndCompanyDetails(user.Company);
                     if (SMSEmailAndCompanyDetailsResponse.Response.ResponseCode != "1")
                     {
                         throw new System.ArgumentException(SMSEmailAndCompanyDetailsResponse.Response.ResponseDesc);
@@ -540,8 +534,7 @@ namespace BradaBex
                             ReportsThemeColor=body.ReportsThemeColor
                         };           
                     BradaBex.sharedapi.Service SharedAPIService = new BradaBex.sharedapi.Service();
-                    BradaBex.sharedapi.ReportResponseInSharedAPI reportResponseInSharedAPI = new BradaBex.sharedapi.ReportResponseInSharedAPI();
-                    reportResponseInSharedAPI = SharedAPIService.PrintSalesInvoicePreview(SalesInvoicePreviewParametersInSharedAPI);
+                    BradaBex.sharedapi.ReportResponseInSharedAPI reportResponseInSharedAPI = SharedAPIService.PrintSalesInvoicePreview(SalesInvoicePreviewParametersInSharedAPI);
                     if (reportResponseInSharedAPI.ResponseCode == "1")
                     {
                         response.ResponseCode = "1";
@@ -583,8 +576,7 @@ namespace BradaBex
                         username = t.UserName;
                     }
                     User user = context.User.Where(e => e.UserName == username).SingleOrDefault();
-                    SMSEmailAndCompanyDetailsResponse SMSEmailAndCompanyDetailsResponse = new SMSEmailAndCompanyDetailsResponse();
-                    SMSEmailAndCompanyDetailsResponse = SMSEmailAndCompanyDetails(user.Company);
+                    SMSEmailAndCompanyDetailsResponse SMSEmailAndCompanyDetailsResponse = SMSEmailAndCompanyDetails(user.Company);
                     if (SMSEmailAndCompanyDetailsResponse.Response.ResponseCode != "1")
                     {
                         throw new System.ArgumentException(SMSEmailAndCompanyDetailsResponse.Response.ResponseDesc);
@@ -596,8 +588,7 @@ namespace BradaBex
                         DocNo = body.ReceiptNo
                     };
                     BradaBex.sharedapi.Service SharedAPIService = new BradaBex.sharedapi.Service();
-                    BradaBex.sharedapi.ReportResponseInSharedAPI reportResponseInSharedAPI = new BradaBex.sharedapi.ReportResponseInSharedAPI();
-                    reportResponseInSharedAPI = SharedAPIService.PrintSalesInvoiceCycles(SalesReceiptParametersInSharedAPI);
+                    BradaBex.sharedapi.ReportResponseInSharedAPI reportResponseInSharedAPI = SharedAPIService.PrintSalesInvoiceCycles(SalesReceiptParametersInSharedAPI);
                     if (reportResponseInSharedAPI.ResponseCode == "1")
                     {
                         response.ResponseCode = "1";
@@ -639,8 +630,7 @@ namespace BradaBex
                         username = t.UserName;
                     }
                     User user = context.User.Where(e => e.UserName == username).SingleOrDefault();
-                    SMSEmailAndCompanyDetailsResponse SMSEmailAndCompanyDetailsResponse = new SMSEmailAndCompanyDetailsResponse();
-                    SMSEmailAndCompanyDetailsResponse = SMSEmailAndCompanyDetails(user.Company);
+                    SMSEmailAndCompanyDetailsResponse SMSEmailAndCompanyDetailsResponse = SMSEmailAndCompanyDetails(user.Company);
                     if (SMSEmailAndCompanyDetailsResponse.Response.ResponseCode != "1")
                     {
                         throw new System.ArgumentException(SMSEmailAndCompanyDetailsResponse.Response.ResponseDesc);
@@ -652,8 +642,7 @@ namespace BradaBex
                         DocNo = body.ReceiptNo
                     };
                     BradaBex.sharedapi.Service SharedAPIService = new BradaBex.sharedapi.Service();
-                    BradaBex.sharedapi.ReportResponseInSharedAPI reportResponseInSharedAPI = new BradaBex.sharedapi.ReportResponseInSharedAPI();
-                    reportResponseInSharedAPI = SharedAPIService.PrintSalesAgreementCycles(SalesReceiptParametersInSharedAPI);
+                    BradaBex.sharedapi.ReportResponseInSharedAPI reportResponseInSharedAPI = SharedAPIService.PrintSalesAgreementCycles(SalesReceiptParametersInSharedAPI);
                     if (reportResponseInSharedAPI.ResponseCode == "1")
                     {
                         response.ResponseCode = "1";
@@ -695,8 +684,7 @@ namespace BradaBex
                         username = t.UserName;
                     }
                     User user = context.User.Where(e => e.UserName == username).SingleOrDefault();
-                    SMSEmailAndCompanyDetailsResponse SMSEmailAndCompanyDetailsResponse = new SMSEmailAndCompanyDetailsResponse();
-                    SMSEmailAndCompanyDetailsResponse = SMSEmailAndCompanyDetails(user.Company);
+                    SMSEmailAndCompanyDetailsResponse SMSEmailAndCompanyDetailsResponse = SMSEmailAndCompanyDetails(user.Company);
                     if (SMSEmailAndCompanyDetailsResponse.Response.ResponseCode != "1")
                     {
                         throw new System.ArgumentException(SMSEmailAndCompanyDetailsResponse.Response.ResponseDesc);
@@ -710,13 +698,11 @@ namespace BradaBex
                     };
 
                     BradaBex.sharedapi.Service SharedAPIService = new BradaBex.sharedapi.Service();
-                    BradaBex.sharedapi.ReportResponseInSharedAPI reportResponseInSharedAPI = new BradaBex.sharedapi.ReportResponseInSharedAPI();
-                    reportResponseInSharedAPI = SharedAPIService.PrintStockBalanceRetailWithOpeningAndClosing(BranchFromDateAndToDateParametersInSharedAPI);
+                    BradaBex.sharedapi.ReportResponseInSharedAPI reportResponseInSharedAPI = SharedAPIService.PrintStockBalanceRetailWithOpeningAndClosing(BranchFromDateAndToDateParametersInSharedAPI);
                     if (reportResponseInSharedAPI.ResponseCode == "1")
                     { 
                         response.ResponseCode = "1";
-                        byte[] bytes = reportResponseInSharedAPI.byteArray;
-                        response.ResponseDesc = Convert.ToBase64String(bytes);
+                        response.ResponseDesc = Convert.ToBase64String(reportResponseInSharedAPI.byteArray);
                     }
                     else
                     {

@@ -23,7 +23,7 @@ namespace BradaBex
         {
             Response Response = new Response();
             byte[] printedDoc = null;
-            string stransfers = "";
+            string branchTo = "";
             try
             {
                 var easternTime = TimeZoneInfo.ConvertTimeBySystemTimeZoneId(DateTime.Now, TimeZoneInfo.Local.Id, GlobalMethod.timezone);
@@ -33,8 +33,8 @@ namespace BradaBex
                     var token = WebOperationContext.Current.IncomingRequest.Headers["Token"];
                     if (token != null)
                     {
-                        var ProcessPerson = dbContext.Tokens.Where(u => u.Text == token).FirstOrDefault();
-                        username = ProcessPerson.UserName;
+                        var callerToken = dbContext.Tokens.Where(u => u.Text == token).FirstOrDefault();
+                        username = callerToken.UserName;
 
                     }
                     var user = dbContext.User.Where(u => u.UserName == username).FirstOrDefault();
@@ -57,9 +57,7 @@ namespace BradaBex
                         throw new ArgumentException("Approver for the Process All Transactions is not set.");
                     }
 
-                    var systemSettings = new SMSEmailAndCompanyDetailsResponse();
-
-                    systemSettings = SMSEmailAndCompanyDetails(user.Company);
+                    var systemSettings = SMSEmailAndCompanyDetails(user.Company);
                     if (systemSettings.Response.ResponseCode != "1")
                     {
 
@@ -99,21 +97,21 @@ namespace BradaBex
                                     //Receiving branch notification
                                     dynamic ShipToBranchDtls = JsonConvert.DeserializeObject(ds.Tables["Data"].Rows[0]["ShipToDetails"].ToString());
 
-                                    var shipToBranch = ShipToBranchDtls["results"];
+                                    var shipToBranches = ShipToBranchDtls["results"];
 
-                                    foreach (var shipToBranches in shipToBranch)
+                                    foreach (var shipToBranch in shipToBranches)
                                     {
-                                        string ShipToEmail = shipToBranches.Email; ;
-                                        string userFullname = shipToBranches.FullName;
-                                        string mobileNo = shipToBranches.MobileNo;
-                                        string username = shipToBranches.UserName;
+                                        string ShipToEmail = shipToBranch.Email;
+                                        string userFullname = shipToBranch.FullName;
+                                        string mobileNo = shipToBranch.MobileNo;
+                                        string shipToUserName = shipToBranch.UserName;
 
 
 
 
                                         ConfirmationURLParameters confirmationpara = new ConfirmationURLParameters();
                                         confirmationpara.ReferenceNo = body.ReferenceNo;
-                                        confirmationpara.UserName = username;
+                                        confirmationpara.UserName = shipToUserName;
                                         confirmationpara.FirstStepTransactionName = "ConfirmationorRejection";
                                         confirmationpara.TransactionFirstName = "StocksTransfer";
                                         confirmationpara.CompanyEmail = systemSettings.CompanyEmail;
@@ -121,23 +119,22 @@ namespace BradaBex
                                         confirmationpara.OtherNames = GlobalMethod.GetFirstName(userFullname);
                                         confirmationpara.CompanyName = systemSettings.companyname;
 
-                                        stransfers = shipToBranches.BranchTo;
+                                        branchTo = shipToBranch.BranchTo;
 
-                                        SendStocksTransferNotificationParameters parth = new SendStocksTransferNotificationParameters();
-                                        parth.Email = ShipToEmail;
-                                        parth.name = GlobalMethod.GetFirstName(userFullname);
-                                        parth.refno = body.ReferenceNo;
-                                        parth.from = ds.Tables["Data"].Rows[0]["BranchFrom"].ToString();
-                                        parth.to = shipToBranches.BranchTo;
-                                        parth.date = ds.Tables["Data"].Rows[0]["TransDate"].ToString();
-                                        parth.transferedby = ds.Tables["Data"].Rows[0]["TransferedBy"].ToString();
-                                        parth.status = ds.Tables["Data"].Rows[0]["Status"].ToString();
-                                        parth.doneby = ds.Tables["Data"].Rows[0]["DoneBy"].ToString();
-                                        parth.SMSEmailAndCompanyDetails = systemSettings;
-                                        parth.systemUrl = systemurl;
+                                        SendStocksTransferNotificationParameters notificationParameters = new SendStocksTransferNotificationParameters();
+                                        notificationParameters.Email = ShipToEmail;
+                                        notificationParameters.name = GlobalMethod.GetFirstName(userFullname);
+                                        notificationParameters.refno = body.ReferenceNo;
+                                        notificationParameters.from = ds.Tables["Data"].Rows[0]["BranchFrom"].ToString();
+                                        notificationParameters.to = shipToBranch.BranchTo;
+                                        notificationParameters.date = ds.Tables["Data"].Rows[0]["TransDate"].ToString();
+                                        notificationParameters.transferedby = ds.Tables["Data"].Rows[0]["TransferedBy"].ToString();
+                                        notificationParameters.status = ds.Tables["Data"].Rows[0]["Status"].ToString();
+                                        notificationParameters.doneby = ds.Tables["Data"].Rows[0]["DoneBy"].ToString();
+                                        notificationParameters.SMSEmailAndCompanyDetails = systemSettings;
+                                        notificationParameters.systemUrl = systemurl;
 
-                                        var dat = parth;
-                                        string content = GlobalMethod.ProcessStockTransferNotification(dat, "stocksTransferReview.html");
+                                        string content = GlobalMethod.ProcessStockTransferNotification(notificationParameters, "stocksTransferReview.html");
                                         if (content != "2")
                                         {
                                             EmailCredentialParameters emailpara = new EmailCredentialParameters();
@@ -161,9 +158,7 @@ namespace BradaBex
 
 
                                             sharedapi.Service s = new sharedapi.Service();
-                                            sharedapi.ReportResponseInSharedAPI print = new sharedapi.ReportResponseInSharedAPI();
-
-                                            print = s.PrintStockTransferNote(paratoprint);
+                                            sharedapi.ReportResponseInSharedAPI print = s.PrintStockTransferNote(paratoprint);
                                             if (print.ResponseCode == "1")
                                             {
                                                 printedDoc = Convert.FromBase64String(StampDocument(print.byteArray, systemSettings.stamp, systemSettings.companyname));
@@ -172,18 +167,16 @@ namespace BradaBex
                                             {
                                                 printedDoc = null;
                                             }
-                                            GlobalMethod.SendEmail(emailpara, subject, content, parth.Email, printedDoc, "StocksTransferNoteNo_" + body.ReferenceNo + ".pdf");
+                                            GlobalMethod.SendEmail(emailpara, subject, content, notificationParameters.Email, printedDoc, "StocksTransferNoteNo_" + body.ReferenceNo + ".pdf");
                                             if (systemSettings.SMSSettings != null)
                                             {
-                                                SMSEmailAndCompanyDetailsResponse smssettings = new SMSEmailAndCompanyDetailsResponse();
-                                                smssettings = systemSettings;
                                                 smslist smslist = new smslist();
 
-                                                smslist.SMsAPIKey = smssettings.SMSSettings.APIKey;
-                                                smslist.SMsSenderID = smssettings.SMSSettings.SenderID;
-                                                smslist.SMsUserName = smssettings.SMSSettings.UserName;
-                                                smslist.SMSText = "Stocks transfer of reference no. " + body.ReferenceNo + " from " + ds.Tables["Data"].Rows[0]["BranchFrom"].ToString() + " branch  is awating your confirmation. Please access email " + MaskEmail(parth.Email) + " to proceed.";
-                                                smslist.SMSURL = smssettings.SMSSettings.SMSURL;
+                                                smslist.SMsAPIKey = systemSettings.SMSSettings.APIKey;
+                                                smslist.SMsSenderID = systemSettings.SMSSettings.SenderID;
+                                                smslist.SMsUserName = systemSettings.SMSSettings.UserName;
+                                                smslist.SMSText = "Stocks transfer of reference no. " + body.ReferenceNo + " from " + ds.Tables["Data"].Rows[0]["BranchFrom"].ToString() + " branch  is awating your confirmation. Please access email " + MaskEmail(notificationParameters.Email) + " to proceed.";
+                                                smslist.SMSURL = systemSettings.SMSSettings.SMSURL;
                                                 smslist.MobileNo = GeneratePhoneNumber(mobileNo);
                                                 smslist.MemberName = "undefined";
 
@@ -205,21 +198,20 @@ namespace BradaBex
                                 foreach (var Approver in Approvers)
                                 {
 
-                                    SendStocksTransferNotificationParameters parth = new SendStocksTransferNotificationParameters();
-                                    parth.Email = Approver.Email;
-                                    parth.name = GlobalMethod.GetFirstName(Approver.FullName);
-                                    parth.refno = body.ReferenceNo;
-                                    parth.from = ds.Tables["Data"].Rows[0]["BranchFrom"].ToString();
-                                    parth.to = stransfers;
-                                    parth.date = ds.Tables["Data"].Rows[0]["TransDate"].ToString();
-                                    parth.transferedby = ds.Tables["Data"].Rows[0]["TransferedBy"].ToString();
-                                    parth.status = ds.Tables["Data"].Rows[0]["Status"].ToString();
-                                    parth.doneby = ds.Tables["Data"].Rows[0]["DoneBy"].ToString();
-                                    parth.SMSEmailAndCompanyDetails = systemSettings;
-                                    parth.transactionsConfirmationUrl = "";
+                                    SendStocksTransferNotificationParameters notificationParameters = new SendStocksTransferNotificationParameters();
+                                    notificationParameters.Email = Approver.Email;
+                                    notificationParameters.name = GlobalMethod.GetFirstName(Approver.FullName);
+                                    notificationParameters.refno = body.ReferenceNo;
+                                    notificationParameters.from = ds.Tables["Data"].Rows[0]["BranchFrom"].ToString();
+                                    notificationParameters.to = branchTo;
+                                    notificationParameters.date = ds.Tables["Data"].Rows[0]["TransDate"].ToString();
+                                    notificationParameters.transferedby = ds.Tables["Data"].Rows[0]["TransferedBy"].ToString();
+                                    notificationParameters.status = ds.Tables["Data"].Rows[0]["Status"].ToString();
+                                    notificationParameters.doneby = ds.Tables["Data"].Rows[0]["DoneBy"].ToString();
+                                    notificationParameters.SMSEmailAndCompanyDetails = systemSettings;
+                                    notificationParameters.transactionsConfirmationUrl = "";
 
-                                    var dat = parth;
-                                    string content = GlobalMethod.ProcessStockTransferNotificationToManagement(dat, "stocksTransferReviewToManagement.html");
+                                    string content = GlobalMethod.ProcessStockTransferNotificationToManagement(notificationParameters, "stocksTransferReviewToManagement.html");
                                     if (content != "2")
                                     {
                                         EmailCredentialParameters emailpara = new EmailCredentialParameters();
@@ -233,19 +225,17 @@ namespace BradaBex
 
 
                                         var subject = ds.Tables["Data"].Rows[0]["BranchFrom"].ToString() + "_Stocks_Transfer_" + body.ReferenceNo;
-                                        GlobalMethod.SendEmail(emailpara, subject, content, parth.Email, printedDoc, "StocksTransferNoteNo_" + body.ReferenceNo + ".pdf");
+                                        GlobalMethod.SendEmail(emailpara, subject, content, notificationParameters.Email, printedDoc, "StocksTransferNoteNo_" + body.ReferenceNo + ".pdf");
 
                                         if (systemSettings.SMSSettings != null)
                                         {
-                                            SMSEmailAndCompanyDetailsResponse smssettings = new SMSEmailAndCompanyDetailsResponse();
-                                            smssettings = systemSettings;
                                             smslist smslist = new smslist();
 
-                                            smslist.SMsAPIKey = smssettings.SMSSettings.APIKey;
-                                            smslist.SMsSenderID = smssettings.SMSSettings.SenderID;
-                                            smslist.SMsUserName = smssettings.SMSSettings.UserName;
-                                            smslist.SMSText = "Stocks transfer of reference no. " + body.ReferenceNo + " from " + ds.Tables["Data"].Rows[0]["BranchFrom"].ToString() + " branch to " + stransfers + " branch  is awaiting a confirmation from the receiver. Please ensure the process is completed.";
-                                            smslist.SMSURL = smssettings.SMSSettings.SMSURL;
+                                            smslist.SMsAPIKey = systemSettings.SMSSettings.APIKey;
+                                            smslist.SMsSenderID = systemSettings.SMSSettings.SenderID;
+                                            smslist.SMsUserName = systemSettings.SMSSettings.UserName;
+                                            smslist.SMSText = "Stocks transfer of reference no. " + body.ReferenceNo + " from " + ds.Tables["Data"].Rows[0]["BranchFrom"].ToString() + " branch to " + branchTo + " branch  is awaiting a confirmation from the receiver. Please ensure the process is completed.";
+                                            smslist.SMSURL = systemSettings.SMSSettings.SMSURL;
                                             smslist.MobileNo = GeneratePhoneNumber(Approver.MobileNo);
                                             smslist.MemberName = "undefined";
 
@@ -303,11 +293,11 @@ namespace BradaBex
                     var token = WebOperationContext.Current.IncomingRequest.Headers["Token"];
                     if (token != null)
                     {
-                        Token au = dbContext.Tokens.Where(u => u.Text == token).SingleOrDefault();
-                        username = au.UserName;
+                        Token callerToken = dbContext.Tokens.Where(u => u.Text == token).SingleOrDefault();
+                        username = callerToken.UserName;
                     }
 
-                    var prt = dbContext.User.Where(u => u.UserName == username).SingleOrDefault();
+                    var user = dbContext.User.Where(u => u.UserName == username).SingleOrDefault();
 
                     using (SqlConnection myConnection = new SqlConnection(ConfigurationManager.ConnectionStrings["conStr"].ConnectionString))
                     {
@@ -316,7 +306,7 @@ namespace BradaBex
                             ds = new DataSet("Data");
                             myCommand.CommandType = CommandType.StoredProcedure;
                             myCommand.Parameters.Clear();
-                            myCommand.Parameters.AddWithValue("@Company", prt.Company);
+                            myCommand.Parameters.AddWithValue("@Company", user.Company);
                             myCommand.Parameters.AddWithValue("@Branch", body.Branch);
                             myCommand.Parameters.AddWithValue("@ItemCode", body.PartNumber);
                             myCommand.Parameters.AddWithValue("@FromDate", Convert.ToDateTime(body.DateFrom));

@@ -218,7 +218,7 @@ namespace BradaBex
 
                 var oldPassword = parameters["OldPassword"].ToString();
                 var newPassword = parameters["NewPassword"].ToString();
-                var Company = parameters["ConfirmPassword"].ToString();
+                var confirmPassword = parameters["ConfirmPassword"].ToString();
                 username = parameters["UserName"].ToString();
 
 
@@ -316,7 +316,7 @@ namespace BradaBex
         public string GetJwt(Credentials body)
         {
           string key = SystemKey("pass");
-            string sss = "JWT_TOKEN_PLACEHOLDER";
+            string jwt = "JWT_TOKEN_PLACEHOLDER";
 
             var sysKey = Base64UrlDecode(MibeviaCryptoEngine.Decrypt(systemKey, true));
 
@@ -335,9 +335,9 @@ namespace BradaBex
            },
         }, sysKey, JwsAlgorithm.HS256);
 
-            var jsonToken = new JwtSecurityToken(sss);
+            var jsonToken = new JwtSecurityToken(jwt);
 
-            var jti = jsonToken.Claims.First(c => c.Type == "user").Value;
+            var userClaim = jsonToken.Claims.First(c => c.Type == "user").Value;
 
 
             return token;
@@ -371,7 +371,7 @@ namespace BradaBex
 
             var jsonToken = new JwtSecurityToken(securityKey);
 
-            var jti = jsonToken.Claims.First(c => c.Type == "pass").Value;
+            var passClaim = jsonToken.Claims.First(c => c.Type == "pass").Value;
 
         }
 
@@ -387,9 +387,9 @@ namespace BradaBex
 
                 var jsonToken = new JwtSecurityToken(securityKey);
 
-                var jti = jsonToken.Claims.First(c => c.Type == item).Value;
+                var claimValue = jsonToken.Claims.First(c => c.Type == item).Value;
 
-                result = jti;
+                result = claimValue;
 
             }
 
@@ -432,9 +432,9 @@ namespace BradaBex
 
             if (credentialsValidator.IsValid(creds))
             {
-                ITokenBuilder tokenBuiilder = new DraranixTokenBuilder();
+                ITokenBuilder tokenBuilder = new DraranixTokenBuilder();
 
-                return tokenBuiilder.Build(creds);
+                return tokenBuilder.Build(creds);
             }
 
             throw new InvalidCredentialException("Invalid credentials");
@@ -444,12 +444,12 @@ namespace BradaBex
         {
             var headers = WebOperationContext.Current.IncomingRequest.Headers;
 
-            string itemID = headers["Token"];
+            string token = headers["Token"];
 
 
-            var jsonToken = new JwtSecurityToken(itemID);
+            var jsonToken = new JwtSecurityToken(token);
 
-            var jti = jsonToken.Claims.First(c => c.Type == "iat").Value;
+            var issuedAt = jsonToken.Claims.First(c => c.Type == "iat").Value;
 
             return "";
         }
@@ -520,31 +520,31 @@ namespace BradaBex
 
                 DataTable dt2 = dt.DefaultView.ToTable("Data", true, "path", "title", "type", "icontype", "collapse");
 
-                DataTable dtt2 = dt.DefaultView.ToTable("Data", true, "title", "path2", "title2", "ab");
+                DataTable dtSubMenus = dt.DefaultView.ToTable("Data", true, "title", "path2", "title2", "ab");
 
                 DataSet dsDbMenus = new DataSet();
 
-                DataSet dsDbss = new DataSet();
+                DataSet dsDbSubMenus = new DataSet();
 
                 dsDbMenus.Tables.Add(dt2);
 
-                dsDbss.Tables.Add(dtt2);
+                dsDbSubMenus.Tables.Add(dtSubMenus);
 
 
                 if (dsDbMenus.Tables["Data"].Rows.Count > 0)
                 {
                     for (int i = 0; i < dsDbMenus.Tables["Data"].Rows.Count; i++)
                     {
-                        var myReaders = (from n in DataList.Select(o => new { o.title, o.path2, o.title2, o.ab }).Distinct() where n.title == dsDbMenus.Tables["Data"].Rows[i]["title"].ToString() select n);
+                        var subMenuRows = (from n in DataList.Select(o => new { o.title, o.path2, o.title2, o.ab }).Distinct() where n.title == dsDbMenus.Tables["Data"].Rows[i]["title"].ToString() select n);
 
                         //get the submenus
 
                         List<SubMenuList> SubMenuList = new List<SubMenuList>();
 
-                        foreach (var p in myReaders)
+                        foreach (var p in subMenuRows)
                         {
 
-                            SubMenuList SubDataList2 = new SubMenuList()
+                            SubMenuList subMenu = new SubMenuList()
                             {
                                 path = p.path2,
                                 title = p.title2,
@@ -553,7 +553,7 @@ namespace BradaBex
 
                             };
 
-                            SubMenuList.Add(SubDataList2);
+                            SubMenuList.Add(subMenu);
 
                         };
 
@@ -597,13 +597,13 @@ namespace BradaBex
                 swlog.WriteLine(error);
                 swlog.Close();
 
-                Security customer = new Security()
+                Security security = new Security()
                 {
-                    ErrorDesscription = error,
+                    ErrorDescription = error,
                     ErrorModule = function
                 };
 
-                customer.SaveError();
+                security.SaveError();
             }
             catch (Exception ex)
             {
@@ -654,7 +654,7 @@ namespace BradaBex
 
                     for (int i = 0; i <= ds.Tables["Data"].Rows.Count - 1; i++)
                     {
-                        smsDetailsList MenuList1 = new smsDetailsList()
+                        smsDetailsList smsEntry = new smsDetailsList()
                         {
                             Company = ds.Tables["Data"].Rows[i]["Company"].ToString(),
                             DocNo = ds.Tables["Data"].Rows[i]["DocNo"].ToString(),
@@ -669,7 +669,7 @@ namespace BradaBex
                             TransactionDate = Convert.ToDateTime(ds.Tables["Data"].Rows[i]["TransDate"]),
                         };
 
-                        DataList.Add(MenuList1);
+                        DataList.Add(smsEntry);
                     }
 
                     if (ds.Tables["Data"].Rows[0]["SMsSenderID"].ToString() != "undefined")

@@ -55,8 +55,8 @@ namespace BradaBex
                                 if (DiffTime.TotalHours > 24)
                                 {
 
-                                    var OldUser = Jose.JWT.Encode(new TokenList { ResponseCode = "100", ResponseDesc = "Your password has expired, kindly use forgot password link to reset your password" }, KEY, Jose.JwsAlgorithm.HS256);
-                                    o.ResponseDesc = OldUser;
+                                    var expiredResponse = Jose.JWT.Encode(new TokenList { ResponseCode = "100", ResponseDesc = "Your password has expired, kindly use forgot password link to reset your password" }, KEY, Jose.JwsAlgorithm.HS256);
+                                    o.ResponseDesc = expiredResponse;
                                     return o;
 
                                 }
@@ -67,24 +67,24 @@ namespace BradaBex
                             //Company
                             var com = dc.Company.Where(a => a.AdminCode.ToLower() == v.Company.ToLower()).SingleOrDefault();
                             //SMS
-                            var getsss = dc.SMSSetting.Where(a => a.Company.ToLower() == MainCompany.ToLower()).SingleOrDefault();
-                            var sss = dc.SMSSetting.Where(a => a.Company.ToLower() == v.Company.ToLower()).SingleOrDefault();
+                            var mainSmsSettings = dc.SMSSetting.Where(a => a.Company.ToLower() == MainCompany.ToLower()).SingleOrDefault();
+                            var smsSettings = dc.SMSSetting.Where(a => a.Company.ToLower() == v.Company.ToLower()).SingleOrDefault();
                             //Email SMTP Server
-                            var getsmtpt = dc.SMTPServer.Where(a => a.Company.ToLower() == MainCompany.ToLower()).SingleOrDefault();
-                            var smtpt = dc.SMTPServer.Where(a => a.Company.ToLower() == v.Company.ToLower()).SingleOrDefault();
+                            var mainSmtpServer = dc.SMTPServer.Where(a => a.Company.ToLower() == MainCompany.ToLower()).SingleOrDefault();
+                            var smtpServer = dc.SMTPServer.Where(a => a.Company.ToLower() == v.Company.ToLower()).SingleOrDefault();
                             //POS Payment Type
-                            var swpos = dc.POSConfiguration.Where(a => a.Company.ToLower() == v.Company.ToLower()).FirstOrDefault();
+                            var posConfiguration = dc.POSConfiguration.Where(a => a.Company.ToLower() == v.Company.ToLower()).FirstOrDefault();
 
                             #endregion
 
                             #region Setting Email & SMS Server
-                            if (sss == null)
+                            if (smsSettings == null)
                             {
-                                sss = getsss;
+                                smsSettings = mainSmsSettings;
                             }
-                            if (smtpt == null)
+                            if (smtpServer == null)
                             {
-                                smtpt = getsmtpt;
+                                smtpServer = mainSmtpServer;
                             }
                             #endregion
 
@@ -114,7 +114,7 @@ namespace BradaBex
                             var UserDetails = GetUserDetails(body.UserName);
 
 
-                            var GetLogin = new TokenList
+                            var loginDetails = new TokenList
                             {
                                 ResponseCode = "1",
                                 ResponseDesc = "Login Successful",
@@ -133,14 +133,14 @@ namespace BradaBex
                                 #region SMS & Email Parameters
 
 
-                                SMsSenderID = string.IsNullOrEmpty(sss.SenderID) ? "undefined" : sss.SenderID,
-                                SMsUserName = string.IsNullOrEmpty(sss.UserName) ? "undefined" : sss.UserName,
-                                SMsURL = string.IsNullOrEmpty(sss.SMSURL) ? "undefined" : sss.SMSURL,
+                                SMsSenderID = string.IsNullOrEmpty(smsSettings.SenderID) ? "undefined" : smsSettings.SenderID,
+                                SMsUserName = string.IsNullOrEmpty(smsSettings.UserName) ? "undefined" : smsSettings.UserName,
+                                SMsURL = string.IsNullOrEmpty(smsSettings.SMSURL) ? "undefined" : smsSettings.SMSURL,
                                 MobileNo = v.MobileNo,
                                 Email = v.Email,
-                                ServerName = string.IsNullOrEmpty(smtpt.ServerName) ? "undefined" : smtpt.ServerName,
-                                Port = string.IsNullOrEmpty(smtpt.Port) ? "undefined" : smtpt.Port,
-                                Sender = string.IsNullOrEmpty(smtpt.Sender) ? "undefined" : smtpt.Sender,
+                                ServerName = string.IsNullOrEmpty(smtpServer.ServerName) ? "undefined" : smtpServer.ServerName,
+                                Port = string.IsNullOrEmpty(smtpServer.Port) ? "undefined" : smtpServer.Port,
+                                Sender = string.IsNullOrEmpty(smtpServer.Sender) ? "undefined" : smtpServer.Sender,
 
                                 #endregion
                                 UserType = "",
@@ -149,34 +149,34 @@ namespace BradaBex
                                 Menu = MenuList(body.UserName),
                                 Token = Token,
                                 UserId = v.UserID.ToString(),
-                                POSType = swpos?.POSType,
+                                POSType = posConfiguration?.POSType,
                                 UserDetails = UserDetails,
                             };
 
                             #region Saving Token Into Token Table
-                            var Tokens = dc.Tokens.Where(a => a.Text == Token).SingleOrDefault();
+                            var existingToken = dc.Tokens.Where(a => a.Text == Token).SingleOrDefault();
 
-                            if (Tokens == null)
+                            if (existingToken == null)
                             {
-                                var au = new Token();
-                                au.UserName = v.UserName;
-                                au.Text = Token;
-                                au.CreatedDate = DBServerDateTime;
-                                au.LastTimeUsed = DBServerDateTime;
-                                dc.Tokens.Add(au);
+                                var newToken = new Token();
+                                newToken.UserName = v.UserName;
+                                newToken.Text = Token;
+                                newToken.CreatedDate = DBServerDateTime;
+                                newToken.LastTimeUsed = DBServerDateTime;
+                                dc.Tokens.Add(newToken);
                                 dc.SaveChanges();
                             }
                             #endregion
 
-                            var Success1 = Jose.JWT.Encode(GetLogin, KEY, Jose.JwsAlgorithm.HS256);
-                            o.ResponseDesc = Success1;
+                            var encodedLogin = Jose.JWT.Encode(loginDetails, KEY, Jose.JwsAlgorithm.HS256);
+                            o.ResponseDesc = encodedLogin;
 
                             v.UpdatedDate = DBServerDateTime;
                             v.LoginTrials = 0;
                             dc.SaveChanges();
 
-                            var body2 = new SendOTPPParameters { Otp = RandomNo, Email = v.Email, MobileNo = GeneratePhoneNumber(v.MobileNo), UserName = v.UserName };
-                            SendOTP(body2);
+                            var otpParameters = new SendOTPPParameters { Otp = RandomNo, Email = v.Email, MobileNo = GeneratePhoneNumber(v.MobileNo), UserName = v.UserName };
+                            SendOTP(otpParameters);
                         }
                         else
                         {
@@ -190,62 +190,62 @@ namespace BradaBex
 
                         if (v == null)
                         {
-                            var return_v = Jose.JWT.Encode(new TokenList { ResponseCode = "100", ResponseDesc = "Invalid Credentials" }, KEY, Jose.JwsAlgorithm.HS256);
-                            o.ResponseDesc = return_v;
+                            var invalidCredentials = Jose.JWT.Encode(new TokenList { ResponseCode = "100", ResponseDesc = "Invalid Credentials" }, KEY, Jose.JwsAlgorithm.HS256);
+                            o.ResponseDesc = invalidCredentials;
                             return o;
                         }
 
                         if (v.IsActive == false)
                         {
-                            var return_v = Jose.JWT.Encode(new TokenList { ResponseCode = "100", ResponseDesc = "Your account is locked, please use forgot password url below to reset your password." }, KEY, Jose.JwsAlgorithm.HS256);
-                            o.ResponseDesc = return_v;
+                            var lockedAccount = Jose.JWT.Encode(new TokenList { ResponseCode = "100", ResponseDesc = "Your account is locked, please use forgot password url below to reset your password." }, KEY, Jose.JwsAlgorithm.HS256);
+                            o.ResponseDesc = lockedAccount;
                             return o;
                         }
 
-                        var atte = 0;
+                        var attemptsLeft = 0;
                         if (v.LoginTrials == null)
                         {
-                            atte = 0;
+                            attemptsLeft = 0;
                         }
                         else
                         {
-                            atte = Convert.ToInt32(v.LoginTrials);
+                            attemptsLeft = Convert.ToInt32(v.LoginTrials);
                         }
 
-                        atte = 4 - (atte + 1);
+                        attemptsLeft = 4 - (attemptsLeft + 1);
 
                         //reset to zero
-                        if (atte < 0)
+                        if (attemptsLeft < 0)
                         {
-                            atte = 0;
+                            attemptsLeft = 0;
                         }
 
                         string message;
 
                         //derive message
 
-                        if (atte == 3)
+                        if (attemptsLeft == 3)
                         {
-                            message = atte + " attempts remaining";
+                            message = attemptsLeft + " attempts remaining";
                         }
-                        else if (atte == 2)
+                        else if (attemptsLeft == 2)
                         {
-                            message = atte + " attempts remaining";
+                            message = attemptsLeft + " attempts remaining";
                         }
-                        else if (atte == 1)
+                        else if (attemptsLeft == 1)
                         {
-                            message = atte + " attempt remaining!!!";
+                            message = attemptsLeft + " attempt remaining!!!";
                         }
                         else
                         {
                             message = "Sorry, your account has been locked";
                         }
-                        var return_v2 = Jose.JWT.Encode(new TokenList { ResponseCode = "200", LoginTrials = atte, ResponseDesc = message }, KEY, Jose.JwsAlgorithm.HS256);
-                        o.ResponseDesc = return_v2;
+                        var failedLogin = Jose.JWT.Encode(new TokenList { ResponseCode = "200", LoginTrials = attemptsLeft, ResponseDesc = message }, KEY, Jose.JwsAlgorithm.HS256);
+                        o.ResponseDesc = failedLogin;
 
                         if (v != null)
                         {
-                            if (atte <= 0)
+                            if (attemptsLeft <= 0)
                             {
                                 v.IsActive = false;
                                 v.LoginTrials = (v.LoginTrials ?? 0) + 1;
@@ -315,27 +315,27 @@ namespace BradaBex
                                 if (DiffTime.TotalHours > 24)
                                 {
 
-                                    var OldUser = Jose.JWT.Encode(new TokenList { ResponseCode = "100", ResponseDesc = "Your password has expired, kindly use forgot password link to reset your password" }, KEY, Jose.JwsAlgorithm.HS256);
-                                    o.ResponseDesc = OldUser;
+                                    var expiredResponse = Jose.JWT.Encode(new TokenList { ResponseCode = "100", ResponseDesc = "Your password has expired, kindly use forgot password link to reset your password" }, KEY, Jose.JwsAlgorithm.HS256);
+                                    o.ResponseDesc = expiredResponse;
                                     return o;
                                 }
                             }
                             #endregion
 
                             var com = dc.Company.Where(a => a.AdminCode.ToLower() == v.Company.ToLower()).SingleOrDefault();
-                            var getsss = dc.SMSSetting.Where(a => a.Company.ToLower() == MainCompany.ToLower()).SingleOrDefault();
-                            var sss = dc.SMSSetting.Where(a => a.Company.ToLower() == v.Company.ToLower()).SingleOrDefault();
+                            var mainSmsSettings = dc.SMSSetting.Where(a => a.Company.ToLower() == MainCompany.ToLower()).SingleOrDefault();
+                            var smsSettings = dc.SMSSetting.Where(a => a.Company.ToLower() == v.Company.ToLower()).SingleOrDefault();
 
-                            var getsmtpt = dc.SMTPServer.Where(a => a.Company.ToLower() == MainCompany.ToLower()).SingleOrDefault();
-                            var smtpt = dc.SMTPServer.Where(a => a.Company.ToLower() == v.Company.ToLower()).SingleOrDefault();
+                            var mainSmtpServer = dc.SMTPServer.Where(a => a.Company.ToLower() == MainCompany.ToLower()).SingleOrDefault();
+                            var smtpServer = dc.SMTPServer.Where(a => a.Company.ToLower() == v.Company.ToLower()).SingleOrDefault();
 
-                            if (sss == null)
+                            if (smsSettings == null)
                             {
-                                sss = getsss;
+                                smsSettings = mainSmsSettings;
                             }
-                            if (smtpt == null)
+                            if (smtpServer == null)
                             {
-                                smtpt = getsmtpt;
+                                smtpServer = mainSmtpServer;
                             }
 
                             long RandomNo = GlobalMethod.RandomNumberOnLogin();
@@ -363,7 +363,7 @@ namespace BradaBex
 
                             var DashboardList = new DashboardList();
 
-                            var body6 = new DashboardParameters
+                            var dashboardParameters = new DashboardParameters
                             {
                                 Company = v.Company,
                                 Frequency = "Weekly",
@@ -371,11 +371,11 @@ namespace BradaBex
                                 UserName = v.UserName,
                             };
 
-                            GetDashboard(body6);
+                            GetDashboard(dashboardParameters);
 
                             var SalesReport = new dashboardSalesResponse();
 
-                            var body16 = new DashboardSalesChartParameters
+                            var salesChartParameters = new DashboardSalesChartParameters
                             {
                                 Company = v.Company,
                                 Branch = v.Branch,
@@ -383,9 +383,9 @@ namespace BradaBex
                                 Year = DBServerDateTime.Year
                             };
 
-                            DashboardSalesChart(body16);
+                            DashboardSalesChart(salesChartParameters);
 
-                            var GetLogin = new TokenList
+                            var loginDetails = new TokenList
                             {
                                 ResponseCode = "1",
                                 ResponseDesc = "Login Successful",
@@ -404,14 +404,14 @@ namespace BradaBex
                                 #region SMS & Email Parameters
 
 
-                                SMsSenderID = string.IsNullOrEmpty(sss.SenderID) ? "undefined" : sss.SenderID,
-                                SMsUserName = string.IsNullOrEmpty(sss.UserName) ? "undefined" : sss.UserName,
-                                SMsURL = string.IsNullOrEmpty(sss.SMSURL) ? "undefined" : sss.SMSURL,
+                                SMsSenderID = string.IsNullOrEmpty(smsSettings.SenderID) ? "undefined" : smsSettings.SenderID,
+                                SMsUserName = string.IsNullOrEmpty(smsSettings.UserName) ? "undefined" : smsSettings.UserName,
+                                SMsURL = string.IsNullOrEmpty(smsSettings.SMSURL) ? "undefined" : smsSettings.SMSURL,
                                 MobileNo = v.MobileNo,
                                 Email = v.Email,
-                                ServerName = string.IsNullOrEmpty(smtpt.ServerName) ? "undefined" : smtpt.ServerName,
-                                Port = string.IsNullOrEmpty(smtpt.Port) ? "undefined" : smtpt.Port,
-                                Sender = string.IsNullOrEmpty(smtpt.Sender) ? "undefined" : smtpt.Sender,
+                                ServerName = string.IsNullOrEmpty(smtpServer.ServerName) ? "undefined" : smtpServer.ServerName,
+                                Port = string.IsNullOrEmpty(smtpServer.Port) ? "undefined" : smtpServer.Port,
+                                Sender = string.IsNullOrEmpty(smtpServer.Sender) ? "undefined" : smtpServer.Sender,
 
                                 #endregion
                                 UserType = "",
@@ -425,29 +425,29 @@ namespace BradaBex
                             };
 
                             #region Saving Token Into Token Table
-                            var Tokens = dc.Tokens.Where(a => a.Text == Token).SingleOrDefault();
+                            var existingToken = dc.Tokens.Where(a => a.Text == Token).SingleOrDefault();
 
-                            if (Tokens == null)
+                            if (existingToken == null)
                             {
-                                var au = new Token();
-                                au.UserName = v.UserName;
-                                au.Text = Token;
-                                au.CreatedDate = DBServerDateTime;
-                                au.LastTimeUsed = DBServerDateTime;
-                                dc.Tokens.Add(au);
+                                var newToken = new Token();
+                                newToken.UserName = v.UserName;
+                                newToken.Text = Token;
+                                newToken.CreatedDate = DBServerDateTime;
+                                newToken.LastTimeUsed = DBServerDateTime;
+                                dc.Tokens.Add(newToken);
                                 dc.SaveChanges();
                             }
                             #endregion
 
-                            var Success1 = Jose.JWT.Encode(GetLogin, KEY, Jose.JwsAlgorithm.HS256);
-                            o.ResponseDesc = Success1;
+                            var encodedLogin = Jose.JWT.Encode(loginDetails, KEY, Jose.JwsAlgorithm.HS256);
+                            o.ResponseDesc = encodedLogin;
 
                             v.UpdatedDate = DBServerDateTime;
                             v.LoginTrials = 0;
                             dc.SaveChanges();
 
-                            var body2 = new SendOTPPParameters { Otp = RandomNo, Email = v.Email, MobileNo = GeneratePhoneNumber(v.MobileNo), UserName = v.UserName };
-                            SendOTP(body2);
+                            var otpParameters = new SendOTPPParameters { Otp = RandomNo, Email = v.Email, MobileNo = GeneratePhoneNumber(v.MobileNo), UserName = v.UserName };
+                            SendOTP(otpParameters);
                         }
                         else
                         {
@@ -463,62 +463,62 @@ namespace BradaBex
 
                         if (v == null)
                         {
-                            var return_v = Jose.JWT.Encode(new TokenList { ResponseCode = "100", ResponseDesc = "Invalid Credentials" }, KEY, Jose.JwsAlgorithm.HS256);
-                            o.ResponseDesc = return_v;
+                            var invalidCredentials = Jose.JWT.Encode(new TokenList { ResponseCode = "100", ResponseDesc = "Invalid Credentials" }, KEY, Jose.JwsAlgorithm.HS256);
+                            o.ResponseDesc = invalidCredentials;
                             return o;
                         }
 
                         if (v.IsActive == false)
                         {
-                            var return_v = Jose.JWT.Encode(new TokenList { ResponseCode = "100", ResponseDesc = "Your account is locked, please use forgot password url below to reset your password." }, KEY, Jose.JwsAlgorithm.HS256);
-                            o.ResponseDesc = return_v;
+                            var lockedAccount = Jose.JWT.Encode(new TokenList { ResponseCode = "100", ResponseDesc = "Your account is locked, please use forgot password url below to reset your password." }, KEY, Jose.JwsAlgorithm.HS256);
+                            o.ResponseDesc = lockedAccount;
                             return o;
                         }
 
-                        var atte = 0;
+                        var attemptsLeft = 0;
                         if (v.LoginTrials == null)
                         {
-                            atte = 0;
+                            attemptsLeft = 0;
                         }
                         else
                         {
-                            atte = Convert.ToInt32(v.LoginTrials);
+                            attemptsLeft = Convert.ToInt32(v.LoginTrials);
                         }
 
-                        atte = 4 - (atte + 1);
+                        attemptsLeft = 4 - (attemptsLeft + 1);
 
                         //reset to zero
-                        if (atte < 0)
+                        if (attemptsLeft < 0)
                         {
-                            atte = 0;
+                            attemptsLeft = 0;
                         }
 
                         string message;
 
                         //derive message
 
-                        if (atte == 3)
+                        if (attemptsLeft == 3)
                         {
-                            message = atte + " attempts remaining";
+                            message = attemptsLeft + " attempts remaining";
                         }
-                        else if (atte == 2)
+                        else if (attemptsLeft == 2)
                         {
-                            message = atte + " attempts remaining";
+                            message = attemptsLeft + " attempts remaining";
                         }
-                        else if (atte == 1)
+                        else if (attemptsLeft == 1)
                         {
-                            message = atte + " attempt remaining!!!";
+                            message = attemptsLeft + " attempt remaining!!!";
                         }
                         else
                         {
                             message = "Sorry, your account has been locked";
                         }
-                        var return_v2 = Jose.JWT.Encode(new TokenList { ResponseCode = "200", LoginTrials = atte, ResponseDesc = message }, KEY, Jose.JwsAlgorithm.HS256);
-                        o.ResponseDesc = return_v2;
+                        var failedLogin = Jose.JWT.Encode(new TokenList { ResponseCode = "200", LoginTrials = attemptsLeft, ResponseDesc = message }, KEY, Jose.JwsAlgorithm.HS256);
+                        o.ResponseDesc = failedLogin;
 
                         if (v != null)
                         {
-                            if (atte <= 0)
+                            if (attemptsLeft <= 0)
                             {
 
                                 v.IsActive = false;
