@@ -153,7 +153,7 @@ namespace BradaBex
 
         public List<ItemSubCategoriesList> SelectAllItemSubCategories()
         {
-            List<ItemSubCategoriesList> tw = new List<ItemSubCategoriesList>();
+            List<ItemSubCategoriesList> subCategories = new List<ItemSubCategoriesList>();
             String username = "";
             try
             {
@@ -181,17 +181,16 @@ namespace BradaBex
                                 SQConnection.Open();
                             }
 
-                            SqlDataReader sqlReader = null;
-                            sqlReader = SQCommand.ExecuteReader();
+                            SqlDataReader sqlReader = SQCommand.ExecuteReader();
                             while (sqlReader.Read())
                             {
-                                ItemSubCategoriesList dr = new ItemSubCategoriesList
+                                ItemSubCategoriesList subCategory = new ItemSubCategoriesList
                                 {
                                     Company = sqlReader["Company"].ToString(),
                                     Category = sqlReader["Category"].ToString(),
                                     SubCategory = sqlReader["SubCategory"].ToString()
                                 };
-                                tw.Add(dr);
+                                subCategories.Add(subCategory);
                             }
                         }
 
@@ -204,7 +203,7 @@ namespace BradaBex
                 LogError("SelectAllItemSubCategories", ex.Message);
                 return null;
             }
-            return tw;
+            return subCategories;
         }
         #endregion
 
@@ -253,7 +252,7 @@ namespace BradaBex
                                 if (ds.Tables["Data"].Rows[0][0].ToString() == "1")
                                 {
                                     respMesg.ResponseCode = "1";
-                                    respMesg.ResponseDesc = SuccessMessage; ;
+                                    respMesg.ResponseDesc = SuccessMessage;
                                 }
                                 else
                                 {
@@ -368,7 +367,7 @@ namespace BradaBex
                                 if (ds.Tables["Data"].Rows[0][0].ToString() == "1")
                                 {
                                     respMesg.ResponseCode = "1";
-                                    respMesg.ResponseDesc = SuccessMessage; ;
+                                    respMesg.ResponseDesc = SuccessMessage;
                                 }
                                 else
                                 {
@@ -571,7 +570,7 @@ namespace BradaBex
                     SQCommand.CommandText = "sp_DeleteItem";
                     SQCommand.Parameters.Clear();
                     SQCommand.Parameters.Add("@CompCode", System.Data.SqlDbType.NVarChar).Value = user.Company;
-                    SQCommand.Parameters.Add("@ItemCode", System.Data.SqlDbType.NVarChar).Value = (string)ItemCode;
+                    SQCommand.Parameters.Add("@ItemCode", System.Data.SqlDbType.NVarChar).Value = ItemCode;
                     SQCommand.Parameters.Add("@UserID", System.Data.SqlDbType.NVarChar).Value = username;
                     SQCommand.Parameters.Add("@WorkStation", System.Data.SqlDbType.NVarChar).Value = Environment.MachineName;
                     SQCommand.CommandTimeout = 600000000;
@@ -631,7 +630,7 @@ namespace BradaBex
                     SQCommand.CommandText = "spSaveItemInActivation";
                     SQCommand.Parameters.Clear();
                     SQCommand.Parameters.Add("@Company", System.Data.SqlDbType.NVarChar).Value = user.Company;
-                    SQCommand.Parameters.Add("@ItemCode", System.Data.SqlDbType.NVarChar).Value = (string)ItemCode;
+                    SQCommand.Parameters.Add("@ItemCode", System.Data.SqlDbType.NVarChar).Value = ItemCode;
                     SQCommand.Parameters.Add("@UserID", System.Data.SqlDbType.NVarChar).Value = username;
                     SQCommand.CommandTimeout = 600000000;
                     SQAdapter.SelectCommand = SQCommand;

@@ -68,8 +68,7 @@ namespace BradaBex
 
                     // The reader is closed once read, so the shared connection is free for the
                     // next command.
-                    SqlDataReader dr = null;
-                    dr = SQCommand.ExecuteReader();
+                    SqlDataReader dr = SQCommand.ExecuteReader();
                     while (dr.Read())
                     {
                         ResponseList resp = new ResponseList
@@ -92,19 +91,19 @@ namespace BradaBex
 
         public string MaskEmail(string Email)
         {
-            var email = "";
+            var maskedEmail = "";
             try
             {
                 // With no '@', IndexOf returns -1 and Substring(-2) throws; an empty string fails
                 // on Email[0]; both cases, and null, end in an empty result.
-                email = string.Format("{0}****{1}", Email[0], Email.Substring(Email.IndexOf('@') - 1));
+                maskedEmail = string.Format("{0}****{1}", Email[0], Email.Substring(Email.IndexOf('@') - 1));
             }
             catch (Exception e)
             {
                 LogError("MaskEmail", e.Message);
                 return "";
             }
-            return email;
+            return maskedEmail;
         }
 
         /// <summary>
@@ -145,8 +144,7 @@ namespace BradaBex
                     SQCommand.Parameters.Add("@Company", SqlDbType.NVarChar).Value = usr.Company;
                     SQAdapter.SelectCommand = SQCommand;
 
-                    SqlDataReader dr = null;
-                    dr = SQCommand.ExecuteReader();
+                    SqlDataReader dr = SQCommand.ExecuteReader();
                     while (dr.Read())
                     {
                         ItemCodesList resp = new ItemCodesList
@@ -268,7 +266,7 @@ namespace BradaBex
         /// </summary>
         public Response ItemsLedger(ItemsLedgerParameters body)
         {
-            var list = new Response();
+            var response = new Response();
             string username = "";
             try
             {
@@ -315,18 +313,18 @@ namespace BradaBex
                     SQAdapter.SelectCommand = SQCommand;
                     SQAdapter.Fill(ds, "Data");
 
-                    list.ResponseCode = "1";
-                    list.ResponseDesc = JsonConvert.SerializeObject(ds.Tables["Data"]);
+                    response.ResponseCode = "1";
+                    response.ResponseDesc = JsonConvert.SerializeObject(ds.Tables["Data"]);
 
                 }
             }
             catch (Exception e)
             {
                 LogError("ItemsLedger", e.Message);
-                list.ResponseCode = "200";
-                list.ResponseDesc = e.Message;
+                response.ResponseCode = "200";
+                response.ResponseDesc = e.Message;
             }
-            return list;
+            return response;
         }
 
         /// <summary>
@@ -335,7 +333,7 @@ namespace BradaBex
         /// </summary>
         public Response SaveItem(SaveItemParameters body)
         {
-            var list = new Response();
+            var response = new Response();
             string username = "";
             try
             {
@@ -392,13 +390,13 @@ namespace BradaBex
                     {
                         if (ds.Tables["Data"].Rows[0][0].ToString() == "1")
                         {
-                            list.ResponseCode = "1";
-                            list.ResponseDesc = SuccessMessage;
+                            response.ResponseCode = "1";
+                            response.ResponseDesc = SuccessMessage;
                         }
                         else
                         {
-                            list.ResponseCode = "200";
-                            list.ResponseDesc = ds.Tables["Data"].Rows[0][0].ToString();
+                            response.ResponseCode = "200";
+                            response.ResponseDesc = ds.Tables["Data"].Rows[0][0].ToString();
                         }  
                     }
                 }
@@ -406,10 +404,10 @@ namespace BradaBex
             catch (Exception e)
             {
                 LogError("SaveItem", e.Message);
-                list.ResponseCode = "200";
-                list.ResponseDesc = e.Message;
+                response.ResponseCode = "200";
+                response.ResponseDesc = e.Message;
             }
-            return list;
+            return response;
         }
 
         /// <summary>
@@ -418,7 +416,7 @@ namespace BradaBex
         /// </summary>
         public Response UPDateItem(UPDateItemParameters body)
         {
-            var list = new Response();
+            var response = new Response();
             string username = "";
             try
             {
@@ -475,13 +473,13 @@ namespace BradaBex
                     {
                         if (ds.Tables["Data"].Rows[0][0].ToString() == "1")
                         {
-                            list.ResponseCode = "1";
-                            list.ResponseDesc = SuccessMessage;
+                            response.ResponseCode = "1";
+                            response.ResponseDesc = SuccessMessage;
                         }
                         else
                         {
-                            list.ResponseCode = "200";
-                            list.ResponseDesc = ds.Tables["Data"].Rows[0][0].ToString();
+                            response.ResponseCode = "200";
+                            response.ResponseDesc = ds.Tables["Data"].Rows[0][0].ToString();
                         }
                     }
                 }
@@ -491,10 +489,10 @@ namespace BradaBex
                 // Errors here are logged under the "SaveItem" name, so log entries for adds and
                 // updates cannot be told apart by that name.
                 LogError("SaveItem", e.Message);
-                list.ResponseCode = "200";
-                list.ResponseDesc = e.Message;
+                response.ResponseCode = "200";
+                response.ResponseDesc = e.Message;
             }
-            return list;
+            return response;
         }
 
         /// <summary>
@@ -503,7 +501,7 @@ namespace BradaBex
         /// </summary>
         public Response SaveItemCategories(string Id)
         {
-            var list = new Response();
+            var response = new Response();
             string username = "";
             try
             {
@@ -549,19 +547,19 @@ namespace BradaBex
                             {
                                 if (ds.Tables["Data"].Rows[0][0].ToString() == "1")
                                 {
-                                    list.ResponseCode = "1";
-                                    list.ResponseDesc = SuccessMessage;
+                                    response.ResponseCode = "1";
+                                    response.ResponseDesc = SuccessMessage;
                                 }
                                 else
                                 {
-                                    list.ResponseCode = "200";
-                                    list.ResponseDesc = ds.Tables["Data"].Rows[0][0].ToString();
+                                    response.ResponseCode = "200";
+                                    response.ResponseDesc = ds.Tables["Data"].Rows[0][0].ToString();
                                 }
                             }
                             else
                             {
-                                list.ResponseCode = "200";
-                                list.ResponseDesc = "Error";
+                                response.ResponseCode = "200";
+                                response.ResponseDesc = "Error";
                             }
                         }
                     }
@@ -570,11 +568,11 @@ namespace BradaBex
             catch (Exception e)
             {
                 LogError("SaveItemCategories", e.Message);
-                list.ResponseCode = "200";
-                list.ResponseDesc = e.Message;
-                return list;
+                response.ResponseCode = "200";
+                response.ResponseDesc = e.Message;
+                return response;
             }
-            return list;
+            return response;
         }
 
         /// <summary>
@@ -583,7 +581,7 @@ namespace BradaBex
         /// </summary>
         public Response DeleteItemCategories(string Id)
         {
-            var list = new Response();
+            var response = new Response();
             string username = "";
             try
             {
@@ -626,19 +624,19 @@ namespace BradaBex
                             {
                                 if (ds.Tables["Data"].Rows[0][0].ToString() == "1")
                                 {
-                                    list.ResponseCode = "1";
-                                    list.ResponseDesc = SuccessMessage;
+                                    response.ResponseCode = "1";
+                                    response.ResponseDesc = SuccessMessage;
                                 }
                                 else
                                 {
-                                    list.ResponseCode = "200";
-                                    list.ResponseDesc = ds.Tables["Data"].Rows[0][0].ToString();
+                                    response.ResponseCode = "200";
+                                    response.ResponseDesc = ds.Tables["Data"].Rows[0][0].ToString();
                                 }
                             }
                             else
                             {
-                                list.ResponseCode = "200";
-                                list.ResponseDesc = "Error";
+                                response.ResponseCode = "200";
+                                response.ResponseDesc = "Error";
                             }
                         }
                     }
@@ -647,11 +645,11 @@ namespace BradaBex
             catch (Exception e)
             {
                 LogError("DeleteItemCategories", e.Message);
-                list.ResponseCode = "200";
-                list.ResponseDesc = e.Message;
-                return list;
+                response.ResponseCode = "200";
+                response.ResponseDesc = e.Message;
+                return response;
             }
-            return list;
+            return response;
         }
 
         /// <summary>
@@ -693,10 +691,9 @@ namespace BradaBex
                                 conn.Open();
                             }
 
-                            SqlDataReader dr = null;
                             // The reader is closed along with the connection when the using block
                             // ends.
-                            dr = cmd.ExecuteReader();
+                            SqlDataReader dr = cmd.ExecuteReader();
                             while (dr.Read())
                             {
                                 ItemCategoriesList resp = new ItemCategoriesList

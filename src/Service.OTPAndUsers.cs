@@ -104,13 +104,12 @@ namespace BradaBex
                         if (leads != null)
                         {
                             response = ValidateOTPLeads(request);
-                            ValidateOTPResponse ss = new ValidateOTPResponse
+                            Otpresponse = new ValidateOTPResponse
                             {
                                 ResponseCode = response.ResponseCode,
                                 ResponseDesc = response.ResponseDesc,
                                 IsPayable = false
                             };
-                            Otpresponse = ss;
                         }
                         else
                         {
@@ -358,13 +357,12 @@ namespace BradaBex
                     SQCommand.Parameters.Add("@Company", SqlDbType.NVarChar).Value = objLocUser.Company;
                     SQCommand.CommandTimeout = 600000000;
 
-                    SqlDataReader reader = null;
-                    reader = SQCommand.ExecuteReader();
+                    SqlDataReader reader = SQCommand.ExecuteReader();
 
                     while (reader.Read())
                     {
 
-                        UsersList Users = new UsersList
+                        UsersList user = new UsersList
                         {
                             UserName = reader["UserName"].ToString(),
                             FullName = reader["FullName"].ToString(),
@@ -376,7 +374,7 @@ namespace BradaBex
 
                         };
 
-                        UsersList.Add(Users);
+                        UsersList.Add(user);
                     }
                     reader.Close();
 

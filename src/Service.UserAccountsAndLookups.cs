@@ -90,7 +90,7 @@ namespace BradaBex
                     var random = ent.RandomNumbersOnForgotPassword.Where(u => u.RandomNumber == RandomNo).FirstOrDefault();
                     if (random == null)
                     {
-                        var randomn = new RandomNumbersOnForgotPassword
+                        var newRandomNumber = new RandomNumbersOnForgotPassword
                         {
                             Company = oneUser.Company,
                             UserName = oneUser.UserName,
@@ -99,7 +99,7 @@ namespace BradaBex
                             CreatedDate = dateNow
                         };
 
-                        ent.RandomNumbersOnForgotPassword.Add(randomn);
+                        ent.RandomNumbersOnForgotPassword.Add(newRandomNumber);
                         ent.SaveChanges();
                     }
 
@@ -233,10 +233,10 @@ namespace BradaBex
                 using (var ent = new AppDbContext())
                 {
 
-                    string AcessToken = WebOperationContext.Current.IncomingRequest.Headers["Token"];
-                    if (AcessToken != null)
+                    string accessToken = WebOperationContext.Current.IncomingRequest.Headers["Token"];
+                    if (accessToken != null)
                     {
-                        var checkToken = ent.Tokens.Where(u => u.Text == AcessToken).SingleOrDefault();
+                        var checkToken = ent.Tokens.Where(u => u.Text == accessToken).SingleOrDefault();
                         username = checkToken.UserName;
                     }
 
@@ -315,10 +315,10 @@ namespace BradaBex
                 using (var ent = new AppDbContext())
                 {
 
-                    string AcessToken = WebOperationContext.Current.IncomingRequest.Headers["Token"];
-                    if (AcessToken != null)
+                    string accessToken = WebOperationContext.Current.IncomingRequest.Headers["Token"];
+                    if (accessToken != null)
                     {
-                        var checkToken = ent.Tokens.Where(u => u.Text == AcessToken).SingleOrDefault();
+                        var checkToken = ent.Tokens.Where(u => u.Text == accessToken).SingleOrDefault();
                         username = checkToken.UserName;
                     }
 
@@ -428,10 +428,10 @@ namespace BradaBex
                 using (var ent = new AppDbContext())
                 {
 
-                    string AcessToken = WebOperationContext.Current.IncomingRequest.Headers["Token"];
-                    if (AcessToken != null)
+                    string accessToken = WebOperationContext.Current.IncomingRequest.Headers["Token"];
+                    if (accessToken != null)
                     {
-                        var checkToken = ent.Tokens.Where(u => u.Text == AcessToken).SingleOrDefault();
+                        var checkToken = ent.Tokens.Where(u => u.Text == accessToken).SingleOrDefault();
                         username = checkToken.UserName;
                     }
 
@@ -455,8 +455,7 @@ namespace BradaBex
 
                     SQCommand.Parameters.Add("@Company", SqlDbType.NVarChar).Value = user.Company;
 
-                    SqlDataReader dr = null;
-                    dr = SQCommand.ExecuteReader();
+                    SqlDataReader dr = SQCommand.ExecuteReader();
 
                     while (dr.Read())
                     {
@@ -487,10 +486,10 @@ namespace BradaBex
                 using (var ent = new AppDbContext())
                 {
 
-                    string AcessToken = WebOperationContext.Current.IncomingRequest.Headers["Token"];
-                    if (AcessToken != null)
+                    string accessToken = WebOperationContext.Current.IncomingRequest.Headers["Token"];
+                    if (accessToken != null)
                     {
-                        var checkToken = ent.Tokens.Where(u => u.Text == AcessToken).SingleOrDefault();
+                        var checkToken = ent.Tokens.Where(u => u.Text == accessToken).SingleOrDefault();
                         username = checkToken.UserName;
                     }
 
@@ -514,8 +513,7 @@ namespace BradaBex
 
                     SQCommand.Parameters.Add("@Company", SqlDbType.NVarChar).Value = user.Company;
                     SQCommand.Parameters.Add("@Category", SqlDbType.NVarChar).Value = Id;
-                    SqlDataReader dr = null;
-                    dr = SQCommand.ExecuteReader();
+                    SqlDataReader dr = SQCommand.ExecuteReader();
 
                     while (dr.Read())
                     {
@@ -547,10 +545,10 @@ namespace BradaBex
                 using (var ent = new AppDbContext())
                 {
 
-                    string AcessToken = WebOperationContext.Current.IncomingRequest.Headers["Token"];
-                    if (AcessToken != null)
+                    string accessToken = WebOperationContext.Current.IncomingRequest.Headers["Token"];
+                    if (accessToken != null)
                     {
-                        var checkToken = ent.Tokens.Where(u => u.Text == AcessToken).SingleOrDefault();
+                        var checkToken = ent.Tokens.Where(u => u.Text == accessToken).SingleOrDefault();
                         username = checkToken.UserName;
                     }
 
@@ -574,8 +572,7 @@ namespace BradaBex
 
                     SQCommand.Parameters.Add("@Company", SqlDbType.NVarChar).Value = user.Company;
 
-                    SqlDataReader dr = null;
-                    dr = SQCommand.ExecuteReader();
+                    SqlDataReader dr = SQCommand.ExecuteReader();
 
                     while (dr.Read())
                     {
@@ -606,10 +603,10 @@ namespace BradaBex
                 using (var ent = new AppDbContext())
                 {
 
-                    string AcessToken = WebOperationContext.Current.IncomingRequest.Headers["Token"];
-                    if (AcessToken != null)
+                    string accessToken = WebOperationContext.Current.IncomingRequest.Headers["Token"];
+                    if (accessToken != null)
                     {
-                        var checkToken = ent.Tokens.Where(u => u.Text == AcessToken).SingleOrDefault();
+                        var checkToken = ent.Tokens.Where(u => u.Text == accessToken).SingleOrDefault();
                         username = checkToken.UserName;
                     }
 
@@ -634,8 +631,7 @@ namespace BradaBex
                     SQCommand.Parameters.Add("@UserID", SqlDbType.NVarChar).Value = username;
                     SQCommand.Parameters.Add("@WorkStation", SqlDbType.NVarChar).Value = Environment.MachineName;
 
-                    SqlDataReader dr = null;
-                    dr = SQCommand.ExecuteReader();
+                    SqlDataReader dr = SQCommand.ExecuteReader();
 
                     while (dr.Read())
                     {
@@ -667,10 +663,10 @@ namespace BradaBex
                 using (var ent = new AppDbContext())
                 {
 
-                    string AcessToken = WebOperationContext.Current.IncomingRequest.Headers["Token"];
-                    if (AcessToken != null)
+                    string accessToken = WebOperationContext.Current.IncomingRequest.Headers["Token"];
+                    if (accessToken != null)
                     {
-                        var checkToken = ent.Tokens.Where(u => u.Text == AcessToken).SingleOrDefault();
+                        var checkToken = ent.Tokens.Where(u => u.Text == accessToken).SingleOrDefault();
                         username = checkToken.UserName;
                     }
 
@@ -696,8 +692,7 @@ namespace BradaBex
                     SQCommand.Parameters.Add("@UserID", SqlDbType.NVarChar).Value = user.UserName;
                     SQCommand.Parameters.Add("@WorkStation", SqlDbType.NVarChar).Value = Environment.MachineName;
 
-                    SqlDataReader dr = null;
-                    dr = SQCommand.ExecuteReader();
+                    SqlDataReader dr = SQCommand.ExecuteReader();
 
                     while (dr.Read())
                     {
