@@ -56,8 +56,8 @@ namespace BradaBex
 
                     if (token != null)
                     {
-                        var getUsernameByToken = context.Tokens.Where(u => u.Text == token).FirstOrDefault();
-                        username = getUsernameByToken.UserName;
+                        var tok = context.Tokens.Where(u => u.Text == token).FirstOrDefault();
+                        username = tok.UserName;
                     }
 
 
@@ -87,27 +87,26 @@ namespace BradaBex
                         throw new ArgumentException("Approver for the Process Invoice Reviewal is not set.");
                     }
 
-                    var getinvioceDetails = context.Cycles.Where(u => u.DocNo == body.ReceiptNo && u.Company == userDetails.Company).FirstOrDefault();
+                    var invoiceDetails = context.Cycles.Where(u => u.DocNo == body.ReceiptNo && u.Company == userDetails.Company).FirstOrDefault();
 
-                    if (getinvioceDetails == null)
+                    if (invoiceDetails == null)
                     {
                         throw new ArgumentException("Invoice records do not exist");
                     }
 
 
                     //Getting SMS,Email details
-                    SMSEmailAndCompanyDetailsResponse parr = new SMSEmailAndCompanyDetailsResponse();
-                    parr = SMSEmailAndCompanyDetails(userDetails.Company);
+                    SMSEmailAndCompanyDetailsResponse companyDetails = SMSEmailAndCompanyDetails(userDetails.Company);
 
-                    if (parr.Response.ResponseCode != "1")
+                    if (companyDetails.Response.ResponseCode != "1")
                     {
-                        throw new ArgumentException(parr.Response.ResponseDesc);
+                        throw new ArgumentException(companyDetails.Response.ResponseDesc);
                     }
-                    if (parr == null)
+                    if (companyDetails == null)
                     {
                         throw new ArgumentException("Empty SMS,Email and Company Details");
                     }
-                    if (parr.smtpServer == null)
+                    if (companyDetails.smtpServer == null)
                     {
                         throw new ArgumentException("Empty SMTP Server");
 
@@ -119,54 +118,53 @@ namespace BradaBex
                     {
                         ConfirmationURLParameters urlPars = new ConfirmationURLParameters
                         {
-                            ReferenceNo = getinvioceDetails.InvoiceNo,
+                            ReferenceNo = invoiceDetails.InvoiceNo,
                             UserName = approver.Approver,
                             FirstStepTransactionName = "ConfirmationOrReturn",
                             TransactionFirstName = "Invoice",
-                            CompanyEmail = parr.CompanyEmail,
-                            CompanyMobileNo = parr.CompanyMobileNo,
+                            CompanyEmail = companyDetails.CompanyEmail,
+                            CompanyMobileNo = companyDetails.CompanyMobileNo,
                             OtherNames = GlobalMethod.GetFirstName(approver.FullName),
-                            CompanyName = parr.companyname
+                            CompanyName = companyDetails.companyname
                         };
 
-                        Response respURL = new Response();
-                        respURL = ConfirmationURL(urlPars);
+                        Response respURL = ConfirmationURL(urlPars);
 
                         if (respURL.ResponseCode != "1")
                         {
                             throw new ArgumentException(respURL.ResponseDesc);
                         }
 
-                        SendInvoiceCycleNotificationParameters args1 = new SendInvoiceCycleNotificationParameters
+                        SendInvoiceCycleNotificationParameters notificationParameters = new SendInvoiceCycleNotificationParameters
                         {
                             Email = approver.Email,
                             name = approver.FullName,
-                            invoiceno = getinvioceDetails.InvoiceNo,
-                            invoicedate = getinvioceDetails.TransDate.ToString("dd/MMM/yyyy"),
-                            customername = getinvioceDetails.Customer,
-                            idno = getinvioceDetails.CustomerID,
-                            pinno = getinvioceDetails.PinNo,
-                            SMSEmailAndCompanyDetails = parr,
+                            invoiceno = invoiceDetails.InvoiceNo,
+                            invoicedate = invoiceDetails.TransDate.ToString("dd/MMM/yyyy"),
+                            customername = invoiceDetails.Customer,
+                            idno = invoiceDetails.CustomerID,
+                            pinno = invoiceDetails.PinNo,
+                            SMSEmailAndCompanyDetails = companyDetails,
                             transactionsConfirmationUrl = respURL.ResponseDesc
                         };
 
 
                         //NOTIFYING THROUGH EMAIL//
-                        string textbody = GlobalMethod.ProcessInvoiceReviewNotification(args1, "invoiceReview.html");
+                        string textbody = GlobalMethod.ProcessInvoiceReviewNotification(notificationParameters, "invoiceReview.html");
                         if (textbody != "2")
                         {
 
 
                             EmailCredentialParameters emailCred = new EmailCredentialParameters();
-                            emailCred.Sender = parr.smtpServer.Sender;
-                            emailCred.ServerName = parr.smtpServer.ServerName;
-                            emailCred.Port = parr.smtpServer.Port;
-                            emailCred.Password = parr.smtpServer.Password;
-                            emailCred.UserName = parr.smtpServer.UserName;
-                            emailCred.CompanyName = parr.companyname;
+                            emailCred.Sender = companyDetails.smtpServer.Sender;
+                            emailCred.ServerName = companyDetails.smtpServer.ServerName;
+                            emailCred.Port = companyDetails.smtpServer.Port;
+                            emailCred.Password = companyDetails.smtpServer.Password;
+                            emailCred.UserName = companyDetails.smtpServer.UserName;
+                            emailCred.CompanyName = companyDetails.companyname;
 
 
-                            string subject = "Invoice Review" + "_" + getinvioceDetails.InvoiceNo;
+                            string subject = "Invoice Review" + "_" + invoiceDetails.InvoiceNo;
 
 
 
@@ -182,15 +180,14 @@ namespace BradaBex
                             //GET THE PDF
 
                              sharedapi.Service sharedService = new sharedapi.Service();
-                             ReportResponseInSharedAPI repreturns = new ReportResponseInSharedAPI();
 
 
-                            repreturns = sharedService.PrintSalesInvoiceCycles(sales);
+                            ReportResponseInSharedAPI report = sharedService.PrintSalesInvoiceCycles(sales);
 
 
-                            if (repreturns.ResponseCode == "1")
+                            if (report.ResponseCode == "1")
                             {
-                                byteArrayBytes = Convert.FromBase64String(StampDocument(repreturns.byteArray, parr.stamp, parr.companyname));
+                                byteArrayBytes = Convert.FromBase64String(StampDocument(report.byteArray, companyDetails.stamp, companyDetails.companyname));
                             }
                             else
                             {
@@ -200,28 +197,28 @@ namespace BradaBex
                             #region EMAIL NOTIFICATIONS  
                             GlobalMethod.SendEmail(emailCred, subject, textbody,
 
-                            args1.Email, byteArrayBytes, "InvoiceNo_" + getinvioceDetails.InvoiceNo + ".pdf");
+                            notificationParameters.Email, byteArrayBytes, "InvoiceNo_" + invoiceDetails.InvoiceNo + ".pdf");
 
 
                             #endregion
 
                             #region SMS NOTIFICATIONS
-                            if (parr.SMSSettings != null)
+                            if (companyDetails.SMSSettings != null)
                             {
 
                                 //BODY FOR SENDING THE NOTIFICATIONS IN SMS SHOULD BE CONFIGURED BELOW HERE.
 
-                                smslist SMSSettings = new smslist();
-                                SMSSettings.SMsAPIKey = parr.SMSSettings.APIKey;
-                                SMSSettings.SMsSenderID = parr.SMSSettings.SenderID;
-                                SMSSettings.SMsUserName = parr.SMSSettings.UserName;
-                                SMSSettings.SMSText = "Invoice No "  + getinvioceDetails.InvoiceNo + " of motorcycle registration number " + getinvioceDetails.RegistrationNo + " is awating your approval. Please access email " + MaskEmail(args1.Email) + " to proceed.";
-                                SMSSettings.SMSURL = parr.SMSSettings.SMSURL;
-                                SMSSettings.MobileNo = GeneratePhoneNumber(approver.MobileNo);
-                                SMSSettings.MemberName = "undefined";
+                                smslist smsMessage = new smslist();
+                                smsMessage.SMsAPIKey = companyDetails.SMSSettings.APIKey;
+                                smsMessage.SMsSenderID = companyDetails.SMSSettings.SenderID;
+                                smsMessage.SMsUserName = companyDetails.SMSSettings.UserName;
+                                smsMessage.SMSText = "Invoice No "  + invoiceDetails.InvoiceNo + " of motorcycle registration number " + invoiceDetails.RegistrationNo + " is awating your approval. Please access email " + MaskEmail(notificationParameters.Email) + " to proceed.";
+                                smsMessage.SMSURL = companyDetails.SMSSettings.SMSURL;
+                                smsMessage.MobileNo = GeneratePhoneNumber(approver.MobileNo);
+                                smsMessage.MemberName = "undefined";
 
                                 SMSHandler sms = new SMSHandler();
-                                sms.sendsms(SMSSettings);
+                                sms.sendsms(smsMessage);
 
 
                             }
@@ -267,11 +264,11 @@ namespace BradaBex
                     string token = WebOperationContext.Current.IncomingRequest.Headers["Token"];
                     if (token != null)
                     {
-                        var getid = context.Tokens.Where(u => u.Text == token).SingleOrDefault();
-                        username = getid.UserName;
+                        var tok = context.Tokens.Where(u => u.Text == token).SingleOrDefault();
+                        username = tok.UserName;
                     }
 
-                    var getUserDetailsByEmail = context.User.Where(u => u.UserName == username).SingleOrDefault();
+                    var user = context.User.Where(u => u.UserName == username).SingleOrDefault();
 
 
                     using (SqlConnection myConnection = new SqlConnection(ConfigurationManager.ConnectionStrings["conStr"].ConnectionString))
@@ -281,7 +278,7 @@ namespace BradaBex
                             ds = new DataSet("Data");
                             myCommand.CommandType = CommandType.StoredProcedure;
                             myCommand.Parameters.Clear();
-                            myCommand.Parameters.AddWithValue("@Company", getUserDetailsByEmail.Company);
+                            myCommand.Parameters.AddWithValue("@Company", user.Company);
                             myCommand.Parameters.AddWithValue("@CustomerName", body.CustomerName);
                             myCommand.Parameters.AddWithValue("@MobileNo", body.MobileNo);
                             myCommand.Parameters.AddWithValue("@Email", body.Email);
@@ -334,8 +331,7 @@ namespace BradaBex
                 resp.ResponseDesc = ex.Message;
                 return resp;
             }
-            string theactivity;
-            theactivity = "Adding Customer";
+            string theactivity = "Adding Customer";
             AddActivityLogByNameOnly(theactivity);
             return resp;
         }
@@ -351,11 +347,11 @@ namespace BradaBex
                     string token = WebOperationContext.Current.IncomingRequest.Headers["Token"];
                     if (token != null)
                     {
-                        var getid = context.Tokens.Where(u => u.Text == token).SingleOrDefault();
-                        username = getid.UserName;
+                        var tok = context.Tokens.Where(u => u.Text == token).SingleOrDefault();
+                        username = tok.UserName;
                     }
 
-                    var getUserDetailsByEmail = context.User.Where(u => u.UserName == username).SingleOrDefault();
+                    var user = context.User.Where(u => u.UserName == username).SingleOrDefault();
 
 
                     using (SqlConnection myConnection = new SqlConnection(ConfigurationManager.ConnectionStrings["conStr"].ConnectionString))
@@ -365,7 +361,7 @@ namespace BradaBex
                             ds = new DataSet("Data");
                             myCommand.CommandType = CommandType.StoredProcedure;
                             myCommand.Parameters.Clear();
-                            myCommand.Parameters.AddWithValue("@Company", getUserDetailsByEmail.Company);
+                            myCommand.Parameters.AddWithValue("@Company", user.Company);
                             myCommand.Parameters.AddWithValue("@IsOnline", true);
                             myCommand.CommandTimeout = 600000000;
 
@@ -418,11 +414,11 @@ namespace BradaBex
                     string token = WebOperationContext.Current.IncomingRequest.Headers["Token"];
                     if (token != null)
                     {
-                        var getid = context.Tokens.Where(u => u.Text == token).SingleOrDefault();
-                        username = getid.UserName;
+                        var tok = context.Tokens.Where(u => u.Text == token).SingleOrDefault();
+                        username = tok.UserName;
                     }
 
-                    var getUserDetailsByEmail = context.User.Where(u => u.UserName == username).SingleOrDefault();
+                    var user = context.User.Where(u => u.UserName == username).SingleOrDefault();
 
 
                     using (SqlConnection myConnection = new SqlConnection(ConfigurationManager.ConnectionStrings["conStr"].ConnectionString))
@@ -432,15 +428,15 @@ namespace BradaBex
                             ds = new DataSet("Data");
                             myCommand.CommandType = CommandType.StoredProcedure;
                             myCommand.Parameters.Clear();
-                            myCommand.Parameters.AddWithValue("@Company", getUserDetailsByEmail.Company);
-                            myCommand.Parameters.AddWithValue("@Branch", ((object)o["Branch"]).ToString());
-                            myCommand.Parameters.AddWithValue("@RefNo", ((object)o["RefNo"]).ToString());
-                            myCommand.Parameters.AddWithValue("@TransDate", Convert.ToDateTime(((object)o["TransDate"]).ToString()));
-                            myCommand.Parameters.AddWithValue("@ItemCode", ((object)o["ItemCode"]).ToString());
-                            myCommand.Parameters.AddWithValue("@Quantity", ((object)o["Quantity"]).ToString());
-                            myCommand.Parameters.AddWithValue("@UOM", ((object)o["UOM"]).ToString());
+                            myCommand.Parameters.AddWithValue("@Company", user.Company);
+                            myCommand.Parameters.AddWithValue("@Branch", o["Branch"].ToString());
+                            myCommand.Parameters.AddWithValue("@RefNo", o["RefNo"].ToString());
+                            myCommand.Parameters.AddWithValue("@TransDate", Convert.ToDateTime(o["TransDate"].ToString()));
+                            myCommand.Parameters.AddWithValue("@ItemCode", o["ItemCode"].ToString());
+                            myCommand.Parameters.AddWithValue("@Quantity", o["Quantity"].ToString());
+                            myCommand.Parameters.AddWithValue("@UOM", o["UOM"].ToString());
                             myCommand.Parameters.AddWithValue("@UserID", username);
-                            myCommand.Parameters.AddWithValue("@DateDone", Convert.ToDateTime(((object)o["DateDone"]).ToString()));
+                            myCommand.Parameters.AddWithValue("@DateDone", Convert.ToDateTime(o["DateDone"].ToString()));
 
                             if (myConnection.State == ConnectionState.Closed)
                             {
@@ -481,8 +477,7 @@ namespace BradaBex
             }
 
 
-            string theactivity;
-            theactivity = "Adding Sale Returns";
+            string theactivity = "Adding Sale Returns";
             AddActivityLogByNameOnly(theactivity);
             return resp;
         }
@@ -508,11 +503,11 @@ namespace BradaBex
                     string token = WebOperationContext.Current.IncomingRequest.Headers["Token"];
                     if (token != null)
                     {
-                        var getid = context.Tokens.Where(u => u.Text == token).SingleOrDefault();
-                        username = getid.UserName;
+                        var tok = context.Tokens.Where(u => u.Text == token).SingleOrDefault();
+                        username = tok.UserName;
                     }
 
-                    var getUserDetailsByEmail = context.User.Where(u => u.UserName == username).SingleOrDefault();
+                    var user = context.User.Where(u => u.UserName == username).SingleOrDefault();
 
 
                     using (SqlConnection myConnection = new SqlConnection(ConfigurationManager.ConnectionStrings["conStr"].ConnectionString))
@@ -522,8 +517,8 @@ namespace BradaBex
                             ds = new DataSet("Data");
                             myCommand.CommandType = CommandType.StoredProcedure;
                             myCommand.Parameters.Clear();
-                            myCommand.Parameters.AddWithValue("@Company", getUserDetailsByEmail.Company);
-                            myCommand.Parameters.AddWithValue("@CustomerNo", ((object)o["CustomerNo"]).ToString());
+                            myCommand.Parameters.AddWithValue("@Company", user.Company);
+                            myCommand.Parameters.AddWithValue("@CustomerNo", o["CustomerNo"].ToString());
                             myCommand.CommandTimeout = 600000000;
 
 
@@ -576,11 +571,11 @@ namespace BradaBex
                     string token = WebOperationContext.Current.IncomingRequest.Headers["Token"];
                     if (token != null)
                     {
-                        var getid = context.Tokens.Where(u => u.Text == token).SingleOrDefault();
-                        username = getid.UserName;
+                        var tok = context.Tokens.Where(u => u.Text == token).SingleOrDefault();
+                        username = tok.UserName;
                     }
 
-                    var getUserDetailsByEmail = context.User.Where(u => u.UserName == username).SingleOrDefault();
+                    var user = context.User.Where(u => u.UserName == username).SingleOrDefault();
 
 
                     using (SqlConnection myConnection = new SqlConnection(ConfigurationManager.ConnectionStrings["conStr"].ConnectionString))
@@ -590,10 +585,10 @@ namespace BradaBex
                             ds = new DataSet("Data");
                             myCommand.CommandType = CommandType.StoredProcedure;
                             myCommand.Parameters.Clear();
-                            myCommand.Parameters.AddWithValue("@Company", getUserDetailsByEmail.Company);
-                            myCommand.Parameters.AddWithValue("@Branch", ((object)o["Branch"]).ToString());
-                            myCommand.Parameters.AddWithValue("@FromDate", Convert.ToDateTime(((object)o["DateFrom"]).ToString()));
-                            myCommand.Parameters.AddWithValue("@ToDate", Convert.ToDateTime(((object)o["DateTo"]).ToString()));
+                            myCommand.Parameters.AddWithValue("@Company", user.Company);
+                            myCommand.Parameters.AddWithValue("@Branch", o["Branch"].ToString());
+                            myCommand.Parameters.AddWithValue("@FromDate", Convert.ToDateTime(o["DateFrom"].ToString()));
+                            myCommand.Parameters.AddWithValue("@ToDate", Convert.ToDateTime(o["DateTo"].ToString()));
 
 
                             myCommand.CommandTimeout = 600000000;
@@ -644,11 +639,11 @@ namespace BradaBex
                     string token = WebOperationContext.Current.IncomingRequest.Headers["Token"];
                     if (token != null)
                     {
-                        var getid = context.Tokens.Where(u => u.Text == token).SingleOrDefault();
-                        username = getid.UserName;
+                        var tok = context.Tokens.Where(u => u.Text == token).SingleOrDefault();
+                        username = tok.UserName;
                     }
 
-                    var getUserDetailsByEmail = context.User.Where(u => u.UserName == username).SingleOrDefault();
+                    var user = context.User.Where(u => u.UserName == username).SingleOrDefault();
 
 
 
@@ -659,7 +654,7 @@ namespace BradaBex
                            
                             myCommand.CommandType = CommandType.StoredProcedure;
                             myCommand.Parameters.Clear();
-                            myCommand.Parameters.AddWithValue("@Company", getUserDetailsByEmail.Company);
+                            myCommand.Parameters.AddWithValue("@Company", user.Company);
                             myCommand.Parameters.AddWithValue("@Branch", body.Branch);
                             myCommand.Parameters.AddWithValue("@FromDate", Convert.ToDateTime(body.FromDate));
                             myCommand.Parameters.AddWithValue("@ToDate", Convert.ToDateTime(body.ToDate));
@@ -671,33 +666,31 @@ namespace BradaBex
                                 myConnection.Open();
                             }
 
-                            SqlDataReader dr_ = null;
-
-                            dr_ = myCommand.ExecuteReader();
+                            SqlDataReader dr = myCommand.ExecuteReader();
 
                            
-                            while (dr_.Read())
+                            while (dr.Read())
                             {
 
-                                PurchasesList _p = new PurchasesList();
-                                _p.Supplier = dr_["Supplier"].ToString();
-                                _p.InvoiceNo = dr_["InvoiceNo"].ToString();
-                                _p.ApprovalStatus = dr_["ApprovalStatus"].ToString();
-                                _p.InvoiceDate = Convert.ToDateTime(dr_["InvoiceDate"].ToString()).ToString("dd-MMM-yyyy");
-                                _p.PartNumber = dr_["PartNumber"].ToString();
-                                _p.ItemCode = dr_["ItemCode"].ToString();
-                                _p.ItemDescription = dr_["ItemDescription"].ToString();
-                                _p.UOM = dr_["UOM"].ToString();
-                                _p.Quantity = Convert.ToSingle(dr_["Quantity"]);
-                                _p.UnitCost = Convert.ToDecimal(dr_["UnitCost"]);
-                                _p.ExtendedCost = Convert.ToDecimal(dr_["ExtendedCost"]);
-                                _p.SpotDiscount = Convert.ToDecimal(dr_["SpotDiscount"]);
-                                _p.NetCost = Convert.ToDecimal(dr_["NetCost"]);
-                                _p.Tax = Convert.ToDecimal(dr_["Tax"]);
-                                _p.Discount = Convert.ToDecimal(dr_["Discount"]);
-                                _p.LastInvoiceNo = dr_["LastInvoiceNo"].ToString();
+                                PurchasesList purchase = new PurchasesList();
+                                purchase.Supplier = dr["Supplier"].ToString();
+                                purchase.InvoiceNo = dr["InvoiceNo"].ToString();
+                                purchase.ApprovalStatus = dr["ApprovalStatus"].ToString();
+                                purchase.InvoiceDate = Convert.ToDateTime(dr["InvoiceDate"].ToString()).ToString("dd-MMM-yyyy");
+                                purchase.PartNumber = dr["PartNumber"].ToString();
+                                purchase.ItemCode = dr["ItemCode"].ToString();
+                                purchase.ItemDescription = dr["ItemDescription"].ToString();
+                                purchase.UOM = dr["UOM"].ToString();
+                                purchase.Quantity = Convert.ToSingle(dr["Quantity"]);
+                                purchase.UnitCost = Convert.ToDecimal(dr["UnitCost"]);
+                                purchase.ExtendedCost = Convert.ToDecimal(dr["ExtendedCost"]);
+                                purchase.SpotDiscount = Convert.ToDecimal(dr["SpotDiscount"]);
+                                purchase.NetCost = Convert.ToDecimal(dr["NetCost"]);
+                                purchase.Tax = Convert.ToDecimal(dr["Tax"]);
+                                purchase.Discount = Convert.ToDecimal(dr["Discount"]);
+                                purchase.LastInvoiceNo = dr["LastInvoiceNo"].ToString();
 
-                                list.Add(_p);
+                                list.Add(purchase);
                             }
                         }
                     }

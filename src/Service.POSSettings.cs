@@ -26,12 +26,12 @@ namespace BradaBex
                     var token = System.ServiceModel.Web.WebOperationContext.Current.IncomingRequest.Headers["Token"];
                     if (token != null)
                     {
-                        var item = _context.Tokens.SingleOrDefault(u => u.Text == token);
+                        var tok = _context.Tokens.SingleOrDefault(u => u.Text == token);
 
-                        username = item.UserName;
+                        username = tok.UserName;
                     }
-                    var tuser = _context.User.SingleOrDefault(u => u.UserName == username);
-                    var company = tuser.Company;
+                    var user = _context.User.SingleOrDefault(u => u.UserName == username);
+                    var company = user.Company;
                     var config = _context.POSConfiguration.Where(u => u.Company == company).FirstOrDefault();
                     if (config != null)
                     {
@@ -51,7 +51,7 @@ namespace BradaBex
                             ds = new DataSet("Data");
                             Command.CommandType = CommandType.StoredProcedure;
                             Command.Parameters.Clear();
-                            Command.Parameters.AddWithValue("@Company", tuser.Company);
+                            Command.Parameters.AddWithValue("@Company", user.Company);
                             Command.Parameters.AddWithValue("@Condition", body.Condition1);
                             Command.Parameters.AddWithValue("@UserID", username);
                             Command.Parameters.AddWithValue("@WorkStation", Environment.MachineName);
@@ -68,7 +68,7 @@ namespace BradaBex
                             ds = new DataSet("Data");
                             Command.CommandType = CommandType.StoredProcedure;
                             Command.Parameters.Clear();
-                            Command.Parameters.AddWithValue("@Company", tuser.Company);
+                            Command.Parameters.AddWithValue("@Company", user.Company);
                             Command.Parameters.AddWithValue("@Condition", body.Condition2);
                             Command.Parameters.AddWithValue("@UserID", username);
                             Command.Parameters.AddWithValue("@WorkStation", Environment.MachineName);
@@ -85,7 +85,7 @@ namespace BradaBex
                             ds = new DataSet("Data");
                             Command.CommandType = CommandType.StoredProcedure;
                             Command.Parameters.Clear();
-                            Command.Parameters.AddWithValue("@Company", tuser.Company);
+                            Command.Parameters.AddWithValue("@Company", user.Company);
                             Command.Parameters.AddWithValue("@Condition", body.Condition3);
                             Command.Parameters.AddWithValue("@UserID", username);
                             Command.Parameters.AddWithValue("@WorkStation", Environment.MachineName);
@@ -103,7 +103,7 @@ namespace BradaBex
                             ds = new DataSet("Data");
                             Command.CommandType = CommandType.StoredProcedure;
                             Command.Parameters.Clear();
-                            Command.Parameters.AddWithValue("@Company", tuser.Company);
+                            Command.Parameters.AddWithValue("@Company", user.Company);
                             Command.Parameters.AddWithValue("@Condition", body.InvoiceFooter);
                             Command.Parameters.AddWithValue("@UserID", username);
                             Command.Parameters.AddWithValue("@WorkStation", Environment.MachineName);
@@ -145,9 +145,9 @@ namespace BradaBex
                     var token = System.ServiceModel.Web.WebOperationContext.Current.IncomingRequest.Headers["Token"];
                     if (token != null)
                     {
-                        var item = _context.Tokens.SingleOrDefault(u => u.Text == token);
+                        var tok = _context.Tokens.SingleOrDefault(u => u.Text == token);
 
-                        username = item.UserName;
+                        username = tok.UserName;
                     }
                     var user = _context.User.SingleOrDefault(u => u.UserName == username);
                     using (var connection = new SqlConnection(ConfigurationManager.ConnectionStrings["conStr"].ConnectionString))
@@ -223,9 +223,9 @@ namespace BradaBex
                     var token = System.ServiceModel.Web.WebOperationContext.Current.IncomingRequest.Headers["Token"];
                     if (token != null)
                     {
-                        var item = _context.Tokens.SingleOrDefault(u => u.Text == token);
+                        var tok = _context.Tokens.SingleOrDefault(u => u.Text == token);
 
-                        username = item.UserName;
+                        username = tok.UserName;
                     }
                     var user = _context.User.SingleOrDefault(u => u.UserName == username);
                     using (var connection = new SqlConnection(ConfigurationManager.ConnectionStrings["conStr"].ConnectionString))
@@ -293,7 +293,7 @@ namespace BradaBex
         {
 
             byte[] fileBytes = null;
-            string filename4 = null;
+            string logoFileName = null;
             Response response = new Response();
             string username = "";
             try
@@ -304,11 +304,11 @@ namespace BradaBex
                     var token = System.ServiceModel.Web.WebOperationContext.Current.IncomingRequest.Headers["Token"];
                     if (token != null)
                     {
-                        var item = _context.Tokens.SingleOrDefault(u => u.Text == token);
+                        var tok = _context.Tokens.SingleOrDefault(u => u.Text == token);
 
-                        username = item.UserName;
+                        username = tok.UserName;
                     }
-                    var tuser = _context.User.SingleOrDefault(u => u.UserName == username);
+                    var user = _context.User.SingleOrDefault(u => u.UserName == username);
 
                     var parser = new MultipartParser(body);
 
@@ -321,14 +321,14 @@ namespace BradaBex
                         if (fileExt == ".pdf")
                         {
                             fileBytes = parser.FileContents;
-                            filename4 = tuser.Company + "#logo.pdf";
+                            logoFileName = user.Company + "#logo.pdf";
                         }
                         else
                         {
                             fileBytes = GlobalMethod.ConvertImageToTiff(parser.FileContents);
-                            filename4 = Path.GetFileNameWithoutExtension(filename[0]);
+                            logoFileName = Path.GetFileNameWithoutExtension(filename[0]);
 
-                            filename4 = tuser.Company + "#logo.tiff";
+                            logoFileName = user.Company + "#logo.tiff";
                         }
 
 
@@ -338,7 +338,7 @@ namespace BradaBex
                             Directory.CreateDirectory(path);
                         }
                         // combine the path and filename to create an absolute path
-                        var combinedPath = Path.Combine(path, filename4);
+                        var combinedPath = Path.Combine(path, logoFileName);
                         // check file does not exist before writing it
                         if (!File.Exists(combinedPath))
                         {
@@ -349,7 +349,7 @@ namespace BradaBex
                             var docParams = new DeleteDocumentFromFolderParameters()
                             {
                                 Path = path,
-                                DocumentName = filename4
+                                DocumentName = logoFileName
                             };
                             string deleted = DeleteDocumentFromFolder(docParams);
                             if (deleted == "1")
@@ -372,7 +372,7 @@ namespace BradaBex
                                     ds = new DataSet("Data");
                                     Command.CommandType = CommandType.StoredProcedure;
                                     Command.Parameters.Clear();
-                                    Command.Parameters.AddWithValue("@AdminCode", tuser.Company);
+                                    Command.Parameters.AddWithValue("@AdminCode", user.Company);
                                     Command.Parameters.AddWithValue("@Logo", fileBytes);
                                     Command.Parameters.AddWithValue("@UserID", username);
                                     Command.Parameters.AddWithValue("@WorkStation", Environment.MachineName);
@@ -448,9 +448,9 @@ namespace BradaBex
                     var token = System.ServiceModel.Web.WebOperationContext.Current.IncomingRequest.Headers["Token"];
                     if (token != null)
                     {
-                        var item = _context.Tokens.SingleOrDefault(u => u.Text == token);
+                        var tok = _context.Tokens.SingleOrDefault(u => u.Text == token);
 
-                        username = item.UserName;
+                        username = tok.UserName;
                     }
                     var user = _context.User.SingleOrDefault(u => u.UserName == username);
                     using (var connection = new SqlConnection(ConfigurationManager.ConnectionStrings["conStr"].ConnectionString))
@@ -519,9 +519,9 @@ namespace BradaBex
                     var token = System.ServiceModel.Web.WebOperationContext.Current.IncomingRequest.Headers["Token"];
                     if (token != null)
                     {
-                        var item = _context.Tokens.SingleOrDefault(u => u.Text == token);
+                        var tok = _context.Tokens.SingleOrDefault(u => u.Text == token);
 
-                        username = item.UserName;
+                        username = tok.UserName;
                     }
                     var user = _context.User.SingleOrDefault(u => u.UserName == username);
                     using (var connection = new SqlConnection(ConfigurationManager.ConnectionStrings["conStr"].ConnectionString))

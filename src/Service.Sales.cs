@@ -45,8 +45,8 @@ namespace BradaBex
                     // also throws there.
                     if (tokenvalue != null)                        
                     {
-                        var to = DB.Tokens.Where(u => u.Text == tokenvalue).SingleOrDefault();
-                        username = to.UserName;
+                        var tok = DB.Tokens.Where(u => u.Text == tokenvalue).SingleOrDefault();
+                        username = tok.UserName;
                     }
 
                     // The user record supplies Company for the procedure. If no user matches, user
@@ -150,8 +150,8 @@ namespace BradaBex
                     string tokenvalue = WebOperationContext.Current.IncomingRequest.Headers["Token"];
                     if (tokenvalue != null)
                     {
-                        var to = DB.Tokens.Where(u => u.Text == tokenvalue).SingleOrDefault();
-                        username = to.UserName;
+                        var tok = DB.Tokens.Where(u => u.Text == tokenvalue).SingleOrDefault();
+                        username = tok.UserName;
                     }
 
                     var user = DB.User.Where(u => u.UserName == username).SingleOrDefault();
@@ -213,8 +213,8 @@ namespace BradaBex
                     string tokenvalue = WebOperationContext.Current.IncomingRequest.Headers["Token"];
                     if (tokenvalue != null)
                     {
-                        var to = DB.Tokens.Where(u => u.Text == tokenvalue).SingleOrDefault();
-                        username = to.UserName;
+                        var tok = DB.Tokens.Where(u => u.Text == tokenvalue).SingleOrDefault();
+                        username = tok.UserName;
                     }
 
                     var user = DB.User.Where(u => u.UserName == username).SingleOrDefault();
@@ -303,8 +303,8 @@ namespace BradaBex
                     string tokenvalue = WebOperationContext.Current.IncomingRequest.Headers["Token"];
                     if (tokenvalue != null)
                     {
-                        var to = DB.Tokens.Where(u => u.Text == tokenvalue).SingleOrDefault();
-                        username = to.UserName;
+                        var tok = DB.Tokens.Where(u => u.Text == tokenvalue).SingleOrDefault();
+                        username = tok.UserName;
                     }
 
                     var user = DB.User.Where(u => u.UserName == username).SingleOrDefault();
@@ -436,8 +436,8 @@ namespace BradaBex
                     string tokenvalue = WebOperationContext.Current.IncomingRequest.Headers["Token"];
                     if (tokenvalue != null)
                     {
-                        var to = DB.Tokens.Where(u => u.Text == tokenvalue).SingleOrDefault();
-                        username = to.UserName;
+                        var tok = DB.Tokens.Where(u => u.Text == tokenvalue).SingleOrDefault();
+                        username = tok.UserName;
                     }
 
                     var user = DB.User.Where(u => u.UserName == username).SingleOrDefault();
@@ -513,8 +513,8 @@ namespace BradaBex
                     string tokenvalue = WebOperationContext.Current.IncomingRequest.Headers["Token"];
                     if (tokenvalue != null)
                     {
-                        var to = DB.Tokens.Where(u => u.Text == tokenvalue).SingleOrDefault();
-                        username = to.UserName;
+                        var tok = DB.Tokens.Where(u => u.Text == tokenvalue).SingleOrDefault();
+                        username = tok.UserName;
                     }
 
                     var user = DB.User.Where(u => u.UserName == username).SingleOrDefault();
@@ -590,8 +590,8 @@ namespace BradaBex
                     string tokenvalue = WebOperationContext.Current.IncomingRequest.Headers["Token"];
                     if (tokenvalue != null)
                     {
-                        var to = DB.Tokens.Where(u => u.Text == tokenvalue).SingleOrDefault();
-                        username = to.UserName;
+                        var tok = DB.Tokens.Where(u => u.Text == tokenvalue).SingleOrDefault();
+                        username = tok.UserName;
                     }
 
                     var user = DB.User.Where(u => u.UserName == username).SingleOrDefault();

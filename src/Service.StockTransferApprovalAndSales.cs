@@ -58,8 +58,8 @@ namespace BradaBex
                     {
                         // SingleOrDefault throws if more than one token row has the same text. The
                         // catch turns that into a "200" response.
-                        Token token2 = context.Tokens.Where(u => u.Text == token).SingleOrDefault();
-                        username = token2.UserName;
+                        Token tok = context.Tokens.Where(u => u.Text == token).SingleOrDefault();
+                        username = tok.UserName;
                     }
                     // Every stored procedure below is scoped by this user's Company, so the caller
                     // only sees its own company's rows.
@@ -150,8 +150,8 @@ namespace BradaBex
                     var token = WebOperationContext.Current.IncomingRequest.Headers["Token"];
                     if (token != null)
                     {
-                        Token token2 = context.Tokens.Where(u => u.Text == token).SingleOrDefault();
-                        username = token2.UserName;
+                        Token tok = context.Tokens.Where(u => u.Text == token).SingleOrDefault();
+                        username = tok.UserName;
                     }
                     User user = context.User.Where(u => u.UserName == username).SingleOrDefault();
 
@@ -241,8 +241,8 @@ namespace BradaBex
                     {
                         // FirstOrDefault is used here, unlike the other methods, so duplicate
                         // token rows do not throw.
-                        Token tokens = context.Tokens.Where(u => u.Text == token).FirstOrDefault();
-                        username = tokens.UserName;
+                        Token tok = context.Tokens.Where(u => u.Text == token).FirstOrDefault();
+                        username = tok.UserName;
                     }
                     User user = context.User.Where(u => u.UserName == username).FirstOrDefault();
                     var approvers = context.Approvers
@@ -270,9 +270,7 @@ namespace BradaBex
                     {
                         throw new ArgumentException("Approver for the Process All Transactions is not set.");
                     }
-                    BradaBex.Models.SMSEmailAndCompanyDetailsResponse smssettings = new BradaBex.Models.SMSEmailAndCompanyDetailsResponse();
-
-                    smssettings = SMSEmailAndCompanyDetails(user.Company);
+                    BradaBex.Models.SMSEmailAndCompanyDetailsResponse smssettings = SMSEmailAndCompanyDetails(user.Company);
 
                     // A ResponseCode other than "1" aborts before any mail or SMS is sent, and its
                     // description becomes the reply.
@@ -371,8 +369,7 @@ namespace BradaBex
                                     document.Branch = ds.Tables["Data"].Rows[0]["BranchFromCode"].ToString();
                                     document.DocNo = body.ReferenceNo;
                                     BradaBex.sharedapi.Service sharedmethod = new BradaBex.sharedapi.Service();
-                                    BradaBex.sharedapi.ReportResponseInSharedAPI pdf = new BradaBex.sharedapi.ReportResponseInSharedAPI();
-                                    pdf = sharedmethod.PrintStockTransferNote(document);
+                                    BradaBex.sharedapi.ReportResponseInSharedAPI pdf = sharedmethod.PrintStockTransferNote(document);
                                     if (pdf.ResponseCode == "1")
                                     {
                                         // StampDocument returns base64, which is decoded back to
@@ -509,8 +506,8 @@ namespace BradaBex
                     var token = WebOperationContext.Current.IncomingRequest.Headers["Token"];
                     if (token != null)
                     {
-                        Token tokens = context.Tokens.Where(u => u.Text == token).SingleOrDefault();
-                        username = tokens.UserName;
+                        Token tok = context.Tokens.Where(u => u.Text == token).SingleOrDefault();
+                        username = tok.UserName;
                     }
                     User user = context.User.Where(u => u.UserName == username).SingleOrDefault();
 
@@ -540,10 +537,9 @@ namespace BradaBex
 
 
 
-                            SqlDataReader reader = null;
                             // The reader is closed when the connection is disposed at the end of
                             // the using block.
-                            reader = cmd.ExecuteReader();
+                            SqlDataReader reader = cmd.ExecuteReader();
                             while (reader.Read())
                             {
                                 BradaBex.Models.SalesList itemsdetails = new BradaBex.Models.SalesList();
@@ -610,10 +606,10 @@ namespace BradaBex
                     var token = WebOperationContext.Current.IncomingRequest.Headers["Token"];
                     if (token != null)
                     {
-                        Token tokens = context.Tokens.Where(u => u.Text == token).SingleOrDefault();
+                        Token tok = context.Tokens.Where(u => u.Text == token).SingleOrDefault();
                         // username here is not a local declared in this method, so it keeps
                         // whatever value it already holds when no Token header arrives.
-                        username = tokens.UserName;
+                        username = tok.UserName;
                     }
                     User user = context.User.Where(u => u.UserName == username).SingleOrDefault();
                     
