@@ -56,32 +56,28 @@ namespace BradaBex
                         username = tk.UserName;
                     }
 
-                    User to = db.User.Where(u => u.UserName == username).SingleOrDefault();
+                    User user = db.User.Where(u => u.UserName == username).SingleOrDefault();
 
-                    SMSEmailAndCompanyDetailsResponse details = new SMSEmailAndCompanyDetailsResponse();
-                    details = SMSEmailAndCompanyDetails(to.Company);
+                    SMSEmailAndCompanyDetailsResponse details = SMSEmailAndCompanyDetails(user.Company);
                     if (details.Response.ResponseCode != "1")
                     {
                         throw new ArgumentException(details.Response.ResponseDesc);
                     }
 
                     //pass company,branch, document no.
-                    CompanyBranchDocNoParametersInSharedAPI server = new CompanyBranchDocNoParametersInSharedAPI
+                    CompanyBranchDocNoParametersInSharedAPI documentParameters = new CompanyBranchDocNoParametersInSharedAPI
                     {
-                        Company = to.Company,
-                        Branch = to.Branch,
+                        Company = user.Company,
+                        Branch = user.Branch,
                         DocNo = args["ReferenceNo"].ToString()
                     };
 
-                    sharedapi.Service sd = new sharedapi.Service();
-                    ReportResponseInSharedAPI result = new ReportResponseInSharedAPI();
-
-                    result = sd.PrintStockTransferNote(server);
+                    sharedapi.Service sharedService = new sharedapi.Service();
+                    ReportResponseInSharedAPI result = sharedService.PrintStockTransferNote(documentParameters);
                     if (result.ResponseCode == "1")
                     {
                         response.ResponseCode = "1";
-                        byte[] ReportByte = result.byteArray;
-                        response.ResponseDesc = Convert.ToBase64String(ReportByte);
+                        response.ResponseDesc = Convert.ToBase64String(result.byteArray);
                     }
                     else
                     {
@@ -106,8 +102,8 @@ namespace BradaBex
 
         public SMSEmailAndCompanyDetailsResponse SMSEmailAndCompanyDetails(string Company)
         {
-            string logo2 = "";
-            string stampe2 = "";
+            string logo = "";
+            string stamp = "";
             DateTime now = TimeZoneInfo.ConvertTimeBySystemTimeZoneId(DateTime.Now, TimeZoneInfo.Local.Id, GlobalMethod.timezone);
 
             SMSEmailAndCompanyDetailsResponse details = new SMSEmailAndCompanyDetailsResponse();
@@ -118,10 +114,10 @@ namespace BradaBex
                     string token = WebOperationContext.Current.IncomingRequest.Headers["Token"];
                     if (token != null)
                     {
-                        var to = db.Tokens.FirstOrDefault(u => u.Text == token);
-                        username = to.UserName;
+                        var tk = db.Tokens.FirstOrDefault(u => u.Text == token);
+                        username = tk.UserName;
                     }
-                    User x = db.User.Where(u => u.UserName == username).FirstOrDefault();
+                    User user = db.User.Where(u => u.UserName == username).FirstOrDefault();
                     var companyins = db.Company.Where(u => u.AdminCode.ToLower() == Company.ToLower()).FirstOrDefault();
 
                     SMSSetting smsSetting = db.SMSSetting.Where(u => u.Company.ToLower() == Company.ToLower()).FirstOrDefault();
@@ -135,7 +131,7 @@ namespace BradaBex
                     {
                         smtpServers = db.SMTPServer.Where(u => u.Company.ToLower() == MainCompany.ToLower()).FirstOrDefault();
                     }
-                    SMSSettingsParameters smspase = new SMSSettingsParameters
+                    SMSSettingsParameters smsParameters = new SMSSettingsParameters
                     {
                         SMSURL = smsSetting.SMSURL,
                         UserName = smsSetting.UserName,
@@ -143,7 +139,7 @@ namespace BradaBex
                         SenderID = smsSetting.SenderID
                     };
 
-                    smtpServerParameters tmtpp = new smtpServerParameters
+                    smtpServerParameters smtpParameters = new smtpServerParameters
                     {
                         ServerName = smtpServers.ServerName,
                         Sender = smtpServers.Sender,
@@ -157,45 +153,45 @@ namespace BradaBex
 
                     string dirpath = documentsPath + "Logos";
 
-                    string rfilename = Path.Combine(dirpath, x.Company + "#logo.tiff");
+                    string rfilename = Path.Combine(dirpath, user.Company + "#logo.tiff");
                     if (File.Exists(rfilename))
                     {
-                        logo2 = rfilename;
+                        logo = rfilename;
                     }
                     else
                     {
 
-                        logo2 = Path.Combine(dirpath, MainCompany + "#logo.tiff");
+                        logo = Path.Combine(dirpath, MainCompany + "#logo.tiff");
                     }
-                    Response response2 = new Response()
+                    Response response = new Response()
                     {
                         ResponseCode = "1",
                         ResponseDesc = SuccessMessage
                     };
 
-                    string fileName = logo2;
+                    string fileName = logo;
                     if (File.Exists(fileName))
                     {
-                        logo2 = Convert.ToBase64String(File.ReadAllBytes(fileName));
+                        logo = Convert.ToBase64String(File.ReadAllBytes(fileName));
                     }
 
 
 
-                    stampe2 = x.UserID.ToString();
-                    stampe2 = stampe2 + ":" + x.UserName + ":" + GlobalMethod.GetFirstName(companyins.AdminName.ToUpper());
-                    stampe2 = stampe2 + ":" + now.ToString("ddMMyyyyHHmmss");
+                    stamp = user.UserID.ToString();
+                    stamp = stamp + ":" + user.UserName + ":" + GlobalMethod.GetFirstName(companyins.AdminName.ToUpper());
+                    stamp = stamp + ":" + now.ToString("ddMMyyyyHHmmss");
 
                     details = new SMSEmailAndCompanyDetailsResponse
                     {
-                        Response = response2,
+                        Response = response,
                         url = systemurl,
-                        logourl = "data:image/png;base64,"+logo2,
+                        logourl = "data:image/png;base64,"+logo,
                         CompanyEmail = companyins.Email,
                         CompanyMobileNo = companyins.Mobile,
                         companyname = companyins.AdminName.ToUpper(),
-                        stamp = stampe2,
-                        SMSSettings = smspase,
-                        smtpServer = tmtpp
+                        stamp = stamp,
+                        SMSSettings = smsParameters,
+                        smtpServer = smtpParameters
                     };
 
                 }
@@ -273,13 +269,13 @@ namespace BradaBex
                         username = db.User.SingleOrDefault(u => u.UserName == tokenindb.UserName).UserName;
                     }
 
-                    AuditTrail app = new AuditTrail
+                    AuditTrail auditEntry = new AuditTrail
                     {
                         UserID = username,
                         Action = ActivityLog,
                         Date = now,
                     };
-                    db.AuditTrail.Add(app);
+                    db.AuditTrail.Add(auditEntry);
                     db.SaveChanges();
                 }
             }
@@ -299,10 +295,10 @@ namespace BradaBex
                 string Finaltransaction = body.TransactionFirstName + "#FinalStep";
                 string URLfinalStep = "";
 
-                string f = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(Transactionname));
-                string g = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(Finaltransaction));
+                string encodedTransaction = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(Transactionname));
+                string encodedFinalTransaction = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(Finaltransaction));
 
-                URLConfirmationIds info1 = new URLConfirmationIds
+                URLConfirmationIds finalStepInfo = new URLConfirmationIds
                 {
                     ReferenceNo = body.ReferenceNo,
                     UserName = body.UserName,
@@ -310,10 +306,10 @@ namespace BradaBex
                     CompanyMobileNo = body.CompanyMobileNo,
                     CompanyName = body.CompanyName
                 };
-                string jinfo1 = JsonConvert.SerializeObject(info1);
-                string fcode = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(jinfo1));
+                string finalStepJson = JsonConvert.SerializeObject(finalStepInfo);
+                string finalStepCode = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(finalStepJson));
 
-                URLfinalStep = TransactionConfirmationLink + "?id=" + Uri.EscapeDataString(fcode) + "&transaction=" + Uri.EscapeDataString(g);
+                URLfinalStep = TransactionConfirmationLink + "?id=" + Uri.EscapeDataString(finalStepCode) + "&transaction=" + Uri.EscapeDataString(encodedFinalTransaction);
 
 
                 URLConfirmationIds info = new URLConfirmationIds
@@ -329,17 +325,17 @@ namespace BradaBex
                 string jinfo = JsonConvert.SerializeObject(info);
                 string code = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(jinfo));
 
-                url = TransactionConfirmationLink + "?id=" + Uri.EscapeDataString(code) + "&transaction=" + Uri.EscapeDataString(f);
+                url = TransactionConfirmationLink + "?id=" + Uri.EscapeDataString(code) + "&transaction=" + Uri.EscapeDataString(encodedTransaction);
 
                 response.ResponseCode = "1";
                 response.ResponseDesc = url;
             }
-            catch (Exception ss)
+            catch (Exception ex)
             {
                 response.ResponseCode = "200";
-                response.ResponseDesc = ss.Message;
+                response.ResponseDesc = ex.Message;
 
-                LogError("ConfirmationURL", ss.Message);
+                LogError("ConfirmationURL", ex.Message);
             }
             return response;
         }
@@ -357,10 +353,10 @@ namespace BradaBex
                 }
 
                 DataTable dt1 = new DataTable("Data");
-                DataColumn param1 = new DataColumn("Key", typeof(System.String));
-                dt1.Columns.Add(param1);
-                DataColumn param2 = new DataColumn("Records", typeof(System.String));
-                dt1.Columns.Add(param2);
+                DataColumn keyColumn = new DataColumn("Key", typeof(System.String));
+                dt1.Columns.Add(keyColumn);
+                DataColumn recordsColumn = new DataColumn("Records", typeof(System.String));
+                dt1.Columns.Add(recordsColumn);
                 dt1.Rows.Add(args["Key"].ToString(), args["Records"].ToString());
                 ds = new DataSet("Data");
                 ds.Tables.Add(dt1);
@@ -370,8 +366,8 @@ namespace BradaBex
                     throw new ArgumentException("UnAuthorized");
                 }
 
-                string a1 = (MibeviaCryptoEngine.Decrypt(ds.Tables["Data"].Rows[0]["Records"].ToString(), true));
-                string decr = Encoding.UTF8.GetString(Convert.FromBase64String(a1));
+                string decryptedBase64 = (MibeviaCryptoEngine.Decrypt(ds.Tables["Data"].Rows[0]["Records"].ToString(), true));
+                string decr = Encoding.UTF8.GetString(Convert.FromBase64String(decryptedBase64));
                 response.ResponseCode = "1";
                 response.ResponseDesc = decr.ToString();
 

@@ -63,15 +63,15 @@ namespace BradaBex
                                     password = "L" + GlobalMethod.RandomNumberOnLogin().ToString() + "@s";
                                     res.ResponseCode = "1";
                                     res.ResponseDesc = lst.ToList()[1];
-                                    dynamic SMSSettings = JsonConvert.DeserializeObject(lst.ToList()[2]);
+                                    dynamic smsServerSettings = JsonConvert.DeserializeObject(lst.ToList()[2]);
                                     dynamic smtpServerSettings = JsonConvert.DeserializeObject(lst.ToList()[3]);
 
                                     SMSSettingsParameters smsSettings = new SMSSettingsParameters()
                                     {
-                                        SMSURL = SMSSettings.smsurl,
-                                        UserName = SMSSettings.username,
-                                        APIKey = SMSSettings.apikey,
-                                        SenderID = SMSSettings.senderid
+                                        SMSURL = smsServerSettings.smsurl,
+                                        UserName = smsServerSettings.username,
+                                        APIKey = smsServerSettings.apikey,
+                                        SenderID = smsServerSettings.senderid
                                     };
                                     smtpServerParameters smtpServer = new smtpServerParameters()
                                     {
@@ -95,10 +95,10 @@ namespace BradaBex
                                         smtpServer = smtpServer
                                     };
 
-                                    Leads User = dbContext.Leads.Where(u => u.Email == body.Email).SingleOrDefault();
-                                    if (User != null)
+                                    Leads lead = dbContext.Leads.Where(u => u.Email == body.Email).SingleOrDefault();
+                                    if (lead != null)
                                     {
-                                        User.Password = MibeviaCryptoEngine.Encrypt(password, true);
+                                        lead.Password = MibeviaCryptoEngine.Encrypt(password, true);
                                         dbContext.SaveChanges();
                                     }
                                     Response sent = SendNotificationToLeadOnEmailRegistration(parm);

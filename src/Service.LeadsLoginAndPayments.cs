@@ -42,11 +42,9 @@ namespace BradaBex
         public Response AuthentificationLeads(AuthentificationParameters body)
         {
             Response response = new Response();
-            LeadsQuotationDropdownValuesResponse response1 = new LeadsQuotationDropdownValuesResponse();
 
             byte[] keyByte = Base64UrlDecode(keyEncoded);
-            var datetime2 = DateTime.Now;
-            var DateDone = System.TimeZoneInfo.ConvertTimeBySystemTimeZoneId(datetime2, TimeZoneInfo.Local.Id, GlobalMethod.timezone);
+            var DateDone = System.TimeZoneInfo.ConvertTimeBySystemTimeZoneId(DateTime.Now, TimeZoneInfo.Local.Id, GlobalMethod.timezone);
 
             try
             {
@@ -64,13 +62,13 @@ namespace BradaBex
                     ICredentialsValidator credentialsValidator = new DraranixCredentialsValidator();
                     if (credentialsValidator.IsValid(credentials))
                     {
-                        var employee = entity.Leads.Where(u => u.Email.ToLower() == credentials.Username.ToLower()).SingleOrDefault();
-                        if (employee.ImmediateChange == true)
+                        var lead = entity.Leads.Where(u => u.Email.ToLower() == credentials.Username.ToLower()).SingleOrDefault();
+                        if (lead.ImmediateChange == true)
                         {
-                            if ((DateDone - employee.DateModified.Value).TotalHours > 24)
+                            if ((DateDone - lead.DateModified.Value).TotalHours > 24)
                             {
-                                string remainingDays = Jose.JWT.Encode(new TokenList { ResponseCode = "200", ResponseDesc = "Your password has expired, kindly use forgot password link to reset your password" }, keyByte, Jose.JwsAlgorithm.HS256);
-                                response.ResponseDesc = remainingDays;
+                                string expiredToken = Jose.JWT.Encode(new TokenList { ResponseCode = "200", ResponseDesc = "Your password has expired, kindly use forgot password link to reset your password" }, keyByte, Jose.JwsAlgorithm.HS256);
+                                response.ResponseDesc = expiredToken;
                                 return response;
                             }
                         }
@@ -95,8 +93,8 @@ namespace BradaBex
                         }
                         string Token = usertoken(body.UserName, body.Password);
 
-                        response1 = GetDropdownValuesLeadsQuotation();
-                        TokenList token = new TokenList
+                        LeadsQuotationDropdownValuesResponse dropdownValues = GetDropdownValuesLeadsQuotation();
+                        TokenList payload = new TokenList
                         {
                             ResponseCode = "1",
                             ResponseDesc = "Login Successful",
@@ -105,18 +103,18 @@ namespace BradaBex
                             IsGeneralMemberUser = "No",
                             ViewMemberRegistration = "No",
                             Company = null,
-                            CompanyName = employee.CompanyName,
-                            UserName = employee.Email,
-                            UserNameDesc = employee.Username,
-                            CompanyType = employee.CompanyType,
+                            CompanyName = lead.CompanyName,
+                            UserName = lead.Email,
+                            UserNameDesc = lead.Username,
+                            CompanyType = lead.CompanyType,
                             Branch = "001",
                             AccountStatus = "Active",
                             Invoice = "None",
                             SMsSenderID = string.IsNullOrEmpty(sms.SenderID) ? "undefined" : sms.SenderID,
                             SMsUserName = string.IsNullOrEmpty(sms.UserName) ? "undefined" : sms.UserName,
                             SMsURL = string.IsNullOrEmpty(sms.SMSURL) ? "undefined" : sms.SMSURL,
-                            MobileNo = employee.MobileNo,
-                            Email = employee.Email,
+                            MobileNo = lead.MobileNo,
+                            Email = lead.Email,
                             ServerName = string.IsNullOrEmpty(smtpserver.ServerName) ? "undefined" : smtpserver.ServerName,
                             Port = string.IsNullOrEmpty(smtpserver.Port) ? "undefined" : smtpserver.Port,
                             Sender = string.IsNullOrEmpty(smtpserver.Sender) ? "undefined" : smtpserver.Sender,
@@ -126,7 +124,7 @@ namespace BradaBex
                             AutomateInterest = false,
                             Menu = MenuList(body.UserName),
                             Token = Token,
-                            leadsQuotationDropdownsResponse = response1
+                            leadsQuotationDropdownsResponse = dropdownValues
                         };
 
                         var verifytoken = entity.TokenLeads.Where(u => u.Text == Token).SingleOrDefault();
@@ -143,24 +141,24 @@ namespace BradaBex
                             entity.SaveChanges();
                         }
 
-                        string newToken = Jose.JWT.Encode(token, keyByte, Jose.JwsAlgorithm.HS256);
+                        string newToken = Jose.JWT.Encode(payload, keyByte, Jose.JwsAlgorithm.HS256);
                         response.ResponseDesc = newToken;
-                        employee.DateModified = DateDone;
-                        employee.LoginTrials = 0;
+                        lead.DateModified = DateDone;
+                        lead.LoginTrials = 0;
                         entity.SaveChanges();
                         SendOTPPParameters request = new SendOTPPParameters
                         {
                             Otp = RandomNo,
-                            Email = employee.Email,
-                            MobileNo = GeneratePhoneNumber(employee.MobileNo),
-                            UserName = employee.Username,
+                            Email = lead.Email,
+                            MobileNo = GeneratePhoneNumber(lead.MobileNo),
+                            UserName = lead.Username,
                         };
                         SendOTPLeads(request);
                     }
                     else
                     {
-                        var employee = entity.Leads.Where(u => u.Email.ToLower() == credentials.Username.ToLower()).SingleOrDefault();
-                        if (employee == null)
+                        var lead = entity.Leads.Where(u => u.Email.ToLower() == credentials.Username.ToLower()).SingleOrDefault();
+                        if (lead == null)
                         {
 
                             string encoded = Jose.JWT.Encode(new TokenList { ResponseCode = "200", ResponseDesc = "Invalid Credentials" }, keyByte, Jose.JwsAlgorithm.HS256);
@@ -168,21 +166,21 @@ namespace BradaBex
                             return response;
                         }
 
-                        if (employee.IsActive == false)
+                        if (lead.IsActive == false)
                         {
-                            string response2 = Jose.JWT.Encode(new TokenList { ResponseCode = "200", ResponseDesc = "Your account is locked, please use forgot password url below to reset your password." }, keyByte, Jose.JwsAlgorithm.HS256);
-                            response.ResponseDesc = response2;
+                            string lockedToken = Jose.JWT.Encode(new TokenList { ResponseCode = "200", ResponseDesc = "Your account is locked, please use forgot password url below to reset your password." }, keyByte, Jose.JwsAlgorithm.HS256);
+                            response.ResponseDesc = lockedToken;
                             return response;
 
                         }
                         int tries = 0;
-                        if (employee.LoginTrials == null)
+                        if (lead.LoginTrials == null)
                         {
                             tries = 0;
                         }
                         else
                         {
-                            tries = Convert.ToInt32(employee.LoginTrials);
+                            tries = Convert.ToInt32(lead.LoginTrials);
                         }
                         tries = (4 - (tries + 1));
                         if (tries < 0)
@@ -208,19 +206,19 @@ namespace BradaBex
                         }
                         string encoded1 = Jose.JWT.Encode(new TokenList { ResponseCode = "200", LoginTrials = tries, ResponseDesc = attempts }, keyByte, Jose.JwsAlgorithm.HS256);
                         response.ResponseDesc = encoded1;
-                        if (employee != null)
+                        if (lead != null)
                         {
                             if (tries <= 0)
                             {
-                                employee.IsActive = false;
-                                employee.LoginTrials = employee.LoginTrials + 1;
-                                employee.DateModified = DateDone;
+                                lead.IsActive = false;
+                                lead.LoginTrials = lead.LoginTrials + 1;
+                                lead.DateModified = DateDone;
                                 entity.SaveChanges();
                             }
                             else
                             {
-                                employee.LoginTrials = employee.LoginTrials + 1;
-                                employee.DateModified = DateDone;
+                                lead.LoginTrials = lead.LoginTrials + 1;
+                                lead.DateModified = DateDone;
                                 entity.SaveChanges();
                             }
                         }
@@ -241,8 +239,7 @@ namespace BradaBex
             Response response = new Response();
             try
             {
-                var datetime2 = DateTime.Now;
-                var DateDone = System.TimeZoneInfo.ConvertTimeBySystemTimeZoneId(datetime2, TimeZoneInfo.Local.Id, GlobalMethod.timezone);
+                var DateDone = System.TimeZoneInfo.ConvertTimeBySystemTimeZoneId(DateTime.Now, TimeZoneInfo.Local.Id, GlobalMethod.timezone);
                 var token = WebOperationContext.Current.IncomingRequest.Headers["Token"];
                 using (var entity = new AppDbContext())
                 {
@@ -259,7 +256,7 @@ namespace BradaBex
                         }
                         long RandomNo = GlobalMethod.RandomNumberOnLogin();
                         var verifyrandomno = entity.RandomNumbersLeads.Where(u => u.RandomNumber == RandomNo).SingleOrDefault();
-                        var mobileno = entity.Leads.Where(u => u.Email == username).SingleOrDefault();
+                        var lead = entity.Leads.Where(u => u.Email == username).SingleOrDefault();
                         if (verifyrandomno == null)
                         {
                             RandomNumbersLeads saverandomnumber = new RandomNumbersLeads
@@ -276,7 +273,7 @@ namespace BradaBex
                         {
                             Otp = RandomNo,
                             Email = username,
-                            MobileNo = GeneratePhoneNumber(mobileno.MobileNo)
+                            MobileNo = GeneratePhoneNumber(lead.MobileNo)
                         };
                         SendOTPLeads(request);
                         response.ResponseCode = "1";
@@ -382,13 +379,13 @@ namespace BradaBex
                             response.ResponseDesc = "Your account is locked, kindly use forgot password link to reset your password.";
                             return response;
                         }
-                        RandomNumbersLeads randomnos = entity.RandomNumbersLeads.Where(u => u.Email == lead.Email && u.RandomNumber.ToString() == request.OTP && u.VStatus == "UnVerified").SingleOrDefault();
-                        var DateRegistered = DateTime.Now;
-                        if (randomnos != null)
+                        RandomNumbersLeads randomNumber = entity.RandomNumbersLeads.Where(u => u.Email == lead.Email && u.RandomNumber.ToString() == request.OTP && u.VStatus == "UnVerified").SingleOrDefault();
+                        var now = DateTime.Now;
+                        if (randomNumber != null)
                         {
-                            DateTime dt = Convert.ToDateTime(randomnos.CreatedDate);
-                            DateRegistered = TimeZoneInfo.ConvertTimeBySystemTimeZoneId(DateTime.Now, TimeZoneInfo.Local.Id, GlobalMethod.timezone);
-                            if (DateRegistered.Subtract(dt).TotalSeconds > 120)
+                            DateTime createdDate = Convert.ToDateTime(randomNumber.CreatedDate);
+                            now = TimeZoneInfo.ConvertTimeBySystemTimeZoneId(DateTime.Now, TimeZoneInfo.Local.Id, GlobalMethod.timezone);
+                            if (now.Subtract(createdDate).TotalSeconds > 120)
                             {
                                 response.ResponseCode = "200";
                                 response.ResponseDesc = "The otp has expired, please resend the otp and verify again";
@@ -396,7 +393,7 @@ namespace BradaBex
                             }
                             response.ResponseCode = "1";
                             response.ResponseDesc = SuccessMessage;
-                            randomnos.VStatus = "Verified";
+                            randomNumber.VStatus = "Verified";
                             entity.SaveChanges();
                         }
                         else
@@ -432,18 +429,18 @@ namespace BradaBex
             LeadsQuotationDropdownValuesResponse response = new LeadsQuotationDropdownValuesResponse();
             try
             {
-                using (SqlConnection SQConnection = new SqlConnection(ConfigurationManager.ConnectionStrings["conStr"].ConnectionString))
+                using (SqlConnection connection = new SqlConnection(ConfigurationManager.ConnectionStrings["conStr"].ConnectionString))
                 {
-                    using (SqlCommand SQCommand = new SqlCommand("spGetDropdownValuesLeadsQuotation", SQConnection))
+                    using (SqlCommand command = new SqlCommand("spGetDropdownValuesLeadsQuotation", connection))
                     {
                         ds = new DataSet("Data");
-                        SQCommand.CommandType = CommandType.StoredProcedure;
-                        SQCommand.Parameters.Clear();
-                        if (SQConnection.State == ConnectionState.Closed)
+                        command.CommandType = CommandType.StoredProcedure;
+                        command.Parameters.Clear();
+                        if (connection.State == ConnectionState.Closed)
                         {
-                            SQConnection.Open();
+                            connection.Open();
                         }
-                        SQAdapter.SelectCommand = SQCommand;
+                        SQAdapter.SelectCommand = command;
                         SQAdapter.Fill(ds, "Data");
                         if (ds.Tables["Data"].Rows.Count > 0)
                         {
@@ -471,15 +468,15 @@ namespace BradaBex
         public Response PaymentConfirmation()
         {
             Response response = new Response();
-            string Data = "MPesaConfirmation";
-            AddActivityLogByNameOnly(Data);
+            string activity = "MPesaConfirmation";
+            AddActivityLogByNameOnly(activity);
             return response;
         }
         public Response PaymentValidation()
         {
             Response response = new Response();
-            string Data = "MPesaValidation";
-            AddActivityLogByNameOnly(Data);
+            string activity = "MPesaValidation";
+            AddActivityLogByNameOnly(activity);
             return response;
         }
 

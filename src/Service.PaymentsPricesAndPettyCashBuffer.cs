@@ -181,7 +181,7 @@ namespace BradaBex
                             sqlCommand.CommandType = CommandType.StoredProcedure;
                             sqlCommand.Parameters.Clear();
                             sqlCommand.Parameters.AddWithValue("@CompCode", user.Company);
-                            sqlCommand.Parameters.AddWithValue("@Branch", (json["Branch"]).ToString());
+                            sqlCommand.Parameters.AddWithValue("@Branch", json["Branch"].ToString());
                             sqlCommand.Parameters.AddWithValue("@UserID", user.UserName);
                             sqlCommand.Parameters.AddWithValue("@IsOnline", true);
 

@@ -36,10 +36,10 @@ namespace BradaBex
                     var token = WebOperationContext.Current.IncomingRequest.Headers["Token"];
                     if (token != null)
                     {
-                        var validotoken = generalAppDbContext.Tokens.Where(u => u.Text == token).SingleOrDefault();
-                        username = validotoken.UserName;
+                        var validToken = generalAppDbContext.Tokens.Where(u => u.Text == token).SingleOrDefault();
+                        username = validToken.UserName;
                     }
-                    var companydetails = generalAppDbContext.User.Where(u => u.UserName == username).SingleOrDefault();
+                    var user = generalAppDbContext.User.Where(u => u.UserName == username).SingleOrDefault();
 
                     using (SqlConnection con = new SqlConnection(ConfigurationManager.ConnectionStrings["conStr"].ConnectionString))
                     {
@@ -49,7 +49,7 @@ namespace BradaBex
 
                             cmd.CommandType = CommandType.StoredProcedure;
                             cmd.Parameters.Clear();
-                            cmd.Parameters.AddWithValue("@Company", companydetails.Company);
+                            cmd.Parameters.AddWithValue("@Company", user.Company);
                             cmd.Parameters.AddWithValue("@Branch", body.Branch);
                             cmd.Parameters.AddWithValue("@TransDate", body.TransDate);
                             cmd.Parameters.AddWithValue("@Descriptions", body.Descriptions);
@@ -112,10 +112,10 @@ namespace BradaBex
                     var token = WebOperationContext.Current.IncomingRequest.Headers["Token"];
                     if (token != null)
                     {
-                        var validotoken = generalAppDbContext.Tokens.Where(u => u.Text == token).SingleOrDefault();
-                        username = validotoken.UserName;
+                        var validToken = generalAppDbContext.Tokens.Where(u => u.Text == token).SingleOrDefault();
+                        username = validToken.UserName;
                     }
-                    var companydetails = generalAppDbContext.User.Where(u => u.UserName == username).SingleOrDefault();
+                    var user = generalAppDbContext.User.Where(u => u.UserName == username).SingleOrDefault();
 
                     using (SqlConnection con = new SqlConnection(ConfigurationManager.ConnectionStrings["conStr"].ConnectionString))
                     {
@@ -125,7 +125,7 @@ namespace BradaBex
 
                             cmd.CommandType = CommandType.StoredProcedure;
                             cmd.Parameters.Clear();
-                            cmd.Parameters.AddWithValue("@Company", companydetails.Company);
+                            cmd.Parameters.AddWithValue("@Company", user.Company);
                             cmd.Parameters.AddWithValue("@RefNo", RefNo);
                             cmd.Parameters.AddWithValue("@UserID", username);
                             cmd.Parameters.AddWithValue("@WorkStation", Environment.MachineName);
@@ -186,10 +186,10 @@ namespace BradaBex
                     var token = WebOperationContext.Current.IncomingRequest.Headers["Token"];
                     if (token != null)
                     {
-                        var validotoken = generalAppDbContext.Tokens.Where(u => u.Text == token).SingleOrDefault();
-                        username = validotoken.UserName;
+                        var validToken = generalAppDbContext.Tokens.Where(u => u.Text == token).SingleOrDefault();
+                        username = validToken.UserName;
                     }
-                    var companydetails = generalAppDbContext.User.Where(u => u.UserName == username).SingleOrDefault();
+                    var user = generalAppDbContext.User.Where(u => u.UserName == username).SingleOrDefault();
 
                     using (SqlConnection con = new SqlConnection(ConfigurationManager.ConnectionStrings["conStr"].ConnectionString))
                     {
@@ -199,7 +199,7 @@ namespace BradaBex
 
                             cmd.CommandType = CommandType.StoredProcedure;
                             cmd.Parameters.Clear();
-                            cmd.Parameters.AddWithValue("@Company", companydetails.Company);
+                            cmd.Parameters.AddWithValue("@Company", user.Company);
                             cmd.Parameters.AddWithValue("@FromDate", Convert.ToDateTime(body.DateFrom));
                             cmd.Parameters.AddWithValue("@ToDate", Convert.ToDateTime(body.DateTo));
                             cmd.Parameters.AddWithValue("@UserID", username);
@@ -249,10 +249,10 @@ namespace BradaBex
                     var token = WebOperationContext.Current.IncomingRequest.Headers["Token"];
                     if (token != null)
                     {
-                        var validotoken = generalAppDbContext.Tokens.Where(u => u.Text == token).SingleOrDefault();
-                        username = validotoken.UserName;
+                        var validToken = generalAppDbContext.Tokens.Where(u => u.Text == token).SingleOrDefault();
+                        username = validToken.UserName;
                     }
-                    var companydetails = generalAppDbContext.User.Where(u => u.UserName == username).SingleOrDefault();
+                    var user = generalAppDbContext.User.Where(u => u.UserName == username).SingleOrDefault();
 
                     using (SqlConnection con = new SqlConnection(ConfigurationManager.ConnectionStrings["conStr"].ConnectionString))
                     {
@@ -262,7 +262,7 @@ namespace BradaBex
 
                             cmd.CommandType = CommandType.StoredProcedure;
                             cmd.Parameters.Clear();
-                            cmd.Parameters.AddWithValue("@Company", companydetails.Company);
+                            cmd.Parameters.AddWithValue("@Company", user.Company);
                             cmd.Parameters.AddWithValue("@Branch", body.Branch);
                             cmd.Parameters.AddWithValue("@TransDate", body.TransDate);
                             cmd.Parameters.AddWithValue("@Amount", body.Amount);
@@ -321,7 +321,7 @@ namespace BradaBex
             try
             {
                 DateTime currentDateTime = DateTime.Now;
-                string pongo = "";
+                string mailBody = "";
                 var estTime = TimeZoneInfo.ConvertTimeBySystemTimeZoneId(currentDateTime, TimeZoneInfo.Local.Id, GlobalMethod.timezone);
 
                 using (AppDbContext generalAppDbContext = new AppDbContext())
@@ -329,8 +329,8 @@ namespace BradaBex
                     var token = WebOperationContext.Current.IncomingRequest.Headers["Token"];
                     if (token != null)
                     {
-                        var validotoken = generalAppDbContext.Tokens.Where(u => u.Text == token).FirstOrDefault();
-                        username = validotoken.UserName;
+                        var validToken = generalAppDbContext.Tokens.Where(u => u.Text == token).FirstOrDefault();
+                        username = validToken.UserName;
                     }
                     var user = generalAppDbContext.User.Where(u => u.UserName == username).FirstOrDefault();
 
@@ -356,17 +356,16 @@ namespace BradaBex
                         throw new ArgumentException("Approver for the Process All Transactions is not set.");
                     }
 
-                    SMSEmailAndCompanyDetailsResponse SMSEmailAndCompanyDetailsResponse = new SMSEmailAndCompanyDetailsResponse();
-                    SMSEmailAndCompanyDetailsResponse = SMSEmailAndCompanyDetails(user.Company);
-                    if (SMSEmailAndCompanyDetailsResponse.Response.ResponseCode != "1")
+                    SMSEmailAndCompanyDetailsResponse companyDetails = SMSEmailAndCompanyDetails(user.Company);
+                    if (companyDetails.Response.ResponseCode != "1")
                     {
-                        throw new ArgumentException(SMSEmailAndCompanyDetailsResponse.Response.ResponseDesc);
+                        throw new ArgumentException(companyDetails.Response.ResponseDesc);
                     }
-                    if (SMSEmailAndCompanyDetailsResponse == null)
+                    if (companyDetails == null)
                     {
                         throw new ArgumentException("Empty SMS,Email and Company Details");
                     }
-                    if (SMSEmailAndCompanyDetailsResponse.smtpServer == null)
+                    if (companyDetails.smtpServer == null)
                     {
                         throw new ArgumentException("Empty SMTP Server");
                     }
@@ -392,54 +391,53 @@ namespace BradaBex
 
                             if (ds.Tables["Data"].Rows.Count > 0)
                             {
-                                foreach (var order in allapprovers)
+                                foreach (var approver in allapprovers)
                                 {
                                     var confirmurl = new ConfirmationURLParameters
                                     {
                                         ReferenceNo = body.ReferenceNo,
-                                        UserName = order.Approver,
+                                        UserName = approver.Approver,
                                         FirstStepTransactionName = "ConfirmationorRejection",
                                         TransactionFirstName = "PettyCashAllocation",
-                                        CompanyEmail = SMSEmailAndCompanyDetailsResponse.CompanyEmail,
-                                        CompanyMobileNo = SMSEmailAndCompanyDetailsResponse.CompanyMobileNo,
-                                        OtherNames = GlobalMethod.GetFirstName(order.FullName),
-                                        CompanyName = SMSEmailAndCompanyDetailsResponse.companyname
+                                        CompanyEmail = companyDetails.CompanyEmail,
+                                        CompanyMobileNo = companyDetails.CompanyMobileNo,
+                                        OtherNames = GlobalMethod.GetFirstName(approver.FullName),
+                                        CompanyName = companyDetails.companyname
                                     };
 
-                                    var transactionsConfirmationUrl = new Response();
-                                    transactionsConfirmationUrl = ConfirmationURL(confirmurl);
+                                    var transactionsConfirmationUrl = ConfirmationURL(confirmurl);
                                     if (transactionsConfirmationUrl.ResponseCode != "1")
                                     {
                                         throw new ArgumentException(transactionsConfirmationUrl.ResponseDesc);
                                     }
 
-                                    var BranchDetails = new SendPettyCashAllocationNotificationParameters
+                                    var approverNotification = new SendPettyCashAllocationNotificationParameters
                                     {
-                                        Email = order.Email,
+                                        Email = approver.Email,
                                         branch = ds.Tables["Data"].Rows[0]["Branch"].ToString(),
-                                        name = GlobalMethod.GetFirstName(order.FullName),
+                                        name = GlobalMethod.GetFirstName(approver.FullName),
                                         refno = body.ReferenceNo,
                                         amount = ds.Tables["Data"].Rows[0]["Currency"].ToString() + "." + Convert.ToDecimal(ds.Tables["Data"].Rows[0]["Amount"].ToString()).ToString("N"),
                                         date = ds.Tables["Data"].Rows[0]["TransDate"].ToString(),
                                         doneby = GlobalMethod.GetFirstName(ds.Tables["Data"].Rows[0]["DoneBy"].ToString()),
-                                        SMSEmailAndCompanyDetails = SMSEmailAndCompanyDetailsResponse,
+                                        SMSEmailAndCompanyDetails = companyDetails,
                                         transactionsConfirmationUrl = transactionsConfirmationUrl.ResponseDesc
                                     };
 
-                                    pongo = GlobalMethod.ProcessPettyCashAllocationToManagementNotification(BranchDetails, "PettyCashAllocationToManagement.html");
+                                    mailBody = GlobalMethod.ProcessPettyCashAllocationToManagementNotification(approverNotification, "PettyCashAllocationToManagement.html");
 
-                                    if (pongo != "2")
+                                    if (mailBody != "2")
                                     {
                                         EmailCredentialParameters emailCredentials = new EmailCredentialParameters();
-                                        emailCredentials.Sender = SMSEmailAndCompanyDetailsResponse.smtpServer.Sender;
-                                        emailCredentials.ServerName = SMSEmailAndCompanyDetailsResponse.smtpServer.ServerName;
-                                        emailCredentials.Port = SMSEmailAndCompanyDetailsResponse.smtpServer.Port;
-                                        emailCredentials.Password = SMSEmailAndCompanyDetailsResponse.smtpServer.Password;
-                                        emailCredentials.UserName = SMSEmailAndCompanyDetailsResponse.smtpServer.UserName;
-                                        emailCredentials.CompanyName = SMSEmailAndCompanyDetailsResponse.companyname;
+                                        emailCredentials.Sender = companyDetails.smtpServer.Sender;
+                                        emailCredentials.ServerName = companyDetails.smtpServer.ServerName;
+                                        emailCredentials.Port = companyDetails.smtpServer.Port;
+                                        emailCredentials.Password = companyDetails.smtpServer.Password;
+                                        emailCredentials.UserName = companyDetails.smtpServer.UserName;
+                                        emailCredentials.CompanyName = companyDetails.companyname;
                                         string TransName = ds.Tables["Data"].Rows[0]["Branch"].ToString() + "_Pettycash_request_" + body.ReferenceNo;
 
-                                        var designation = new BranchFromDateAndToDateParametersInSharedAPI
+                                        var reportParameters = new BranchFromDateAndToDateParametersInSharedAPI
                                         {
                                             Company = user.Company,
                                             Branch = ds.Tables["Data"].Rows[0]["Branch"].ToString(),
@@ -447,38 +445,37 @@ namespace BradaBex
                                             ToDate = ds.Tables["Data"].Rows[0]["ToDate"].ToString()
                                         };
                                         sharedapi.Service service = new sharedapi.Service();
-                                        var pdfmessage = new ReportResponseInSharedAPI();
-                                        pdfmessage = service.PrintPettyCash(designation);
+                                        var pdfmessage = service.PrintPettyCash(reportParameters);
 
                                         if (pdfmessage.ResponseCode == "1")
                                         {
-                                            file = Convert.FromBase64String(StampDocument(pdfmessage.byteArray, SMSEmailAndCompanyDetailsResponse.stamp, SMSEmailAndCompanyDetailsResponse.companyname));
+                                            file = Convert.FromBase64String(StampDocument(pdfmessage.byteArray, companyDetails.stamp, companyDetails.companyname));
                                         }
                                         else
                                         {
                                             file = null;
                                         }
-                                        GlobalMethod.SendEmail(emailCredentials, TransName, pongo, BranchDetails.Email, file, "PettyCashRequest#" + body.ReferenceNo + ".pdf");
+                                        GlobalMethod.SendEmail(emailCredentials, TransName, mailBody, approverNotification.Email, file, "PettyCashRequest#" + body.ReferenceNo + ".pdf");
 
                                     }
 
-                                    if (SMSEmailAndCompanyDetailsResponse.SMSSettings != null)
+                                    if (companyDetails.SMSSettings != null)
                                     {
                                         smslist sms = new smslist();
-                                        sms.SMsAPIKey = SMSEmailAndCompanyDetailsResponse.SMSSettings.APIKey;
-                                        sms.SMsSenderID = SMSEmailAndCompanyDetailsResponse.SMSSettings.SenderID;
-                                        sms.SMsUserName = SMSEmailAndCompanyDetailsResponse.SMSSettings.UserName;
-                                        sms.SMSText = "Petty cash request of reference no. " + body.ReferenceNo + " of " + ds.Tables["Data"].Rows[0]["Branch"].ToString() + " branch  is awating your confirmation. Please access email " + MaskEmail(BranchDetails.Email) + " to proceed.";
-                                        sms.SMSURL = SMSEmailAndCompanyDetailsResponse.SMSSettings.SMSURL;
-                                        sms.MobileNo = GeneratePhoneNumber(order.MobileNo);
+                                        sms.SMsAPIKey = companyDetails.SMSSettings.APIKey;
+                                        sms.SMsSenderID = companyDetails.SMSSettings.SenderID;
+                                        sms.SMsUserName = companyDetails.SMSSettings.UserName;
+                                        sms.SMSText = "Petty cash request of reference no. " + body.ReferenceNo + " of " + ds.Tables["Data"].Rows[0]["Branch"].ToString() + " branch  is awating your confirmation. Please access email " + MaskEmail(approverNotification.Email) + " to proceed.";
+                                        sms.SMSURL = companyDetails.SMSSettings.SMSURL;
+                                        sms.MobileNo = GeneratePhoneNumber(approver.MobileNo);
                                         sms.MemberName = "undefined";
-                                        SMSHandler SMSHandler = new SMSHandler();
-                                        SMSHandler.sendsms(sms);
+                                        SMSHandler smsHandler = new SMSHandler();
+                                        smsHandler.sendsms(sms);
                                     }
 
                                 }
 
-                                var branchdetails = new SendPettyCashAllocationNotificationParameters
+                                var requesterNotification = new SendPettyCashAllocationNotificationParameters
                                 {
                                     Email = ds.Tables["Data"].Rows[0]["Email"].ToString(),
                                     name = GlobalMethod.GetFirstName(ds.Tables["Data"].Rows[0]["DoneBy"].ToString()),
@@ -487,37 +484,37 @@ namespace BradaBex
                                     amount = ds.Tables["Data"].Rows[0]["Currency"].ToString() + "." + Convert.ToDecimal(ds.Tables["Data"].Rows[0]["Amount"].ToString()).ToString("N"),
                                     date = ds.Tables["Data"].Rows[0]["TransDate"].ToString(),
                                     doneby = ds.Tables["Data"].Rows[0]["DoneBy"].ToString(),
-                                    SMSEmailAndCompanyDetails = SMSEmailAndCompanyDetailsResponse,
+                                    SMSEmailAndCompanyDetails = companyDetails,
                                     transactionsConfirmationUrl = ""
                                 };
 
-                                pongo = GlobalMethod.ProcessPettyCashAllocationToRequesterNotification(branchdetails, "PettyCashAllocationToRequester.html");
+                                mailBody = GlobalMethod.ProcessPettyCashAllocationToRequesterNotification(requesterNotification, "PettyCashAllocationToRequester.html");
 
-                                if (pongo != "2")
+                                if (mailBody != "2")
                                 {
                                     EmailCredentialParameters emailCredentials = new EmailCredentialParameters();
-                                    emailCredentials.Sender = SMSEmailAndCompanyDetailsResponse.smtpServer.Sender;
-                                    emailCredentials.ServerName = SMSEmailAndCompanyDetailsResponse.smtpServer.ServerName;
-                                    emailCredentials.Port = SMSEmailAndCompanyDetailsResponse.smtpServer.Port;
-                                    emailCredentials.Password = SMSEmailAndCompanyDetailsResponse.smtpServer.Password;
-                                    emailCredentials.UserName = SMSEmailAndCompanyDetailsResponse.smtpServer.UserName;
-                                    emailCredentials.CompanyName = SMSEmailAndCompanyDetailsResponse.companyname;
+                                    emailCredentials.Sender = companyDetails.smtpServer.Sender;
+                                    emailCredentials.ServerName = companyDetails.smtpServer.ServerName;
+                                    emailCredentials.Port = companyDetails.smtpServer.Port;
+                                    emailCredentials.Password = companyDetails.smtpServer.Password;
+                                    emailCredentials.UserName = companyDetails.smtpServer.UserName;
+                                    emailCredentials.CompanyName = companyDetails.companyname;
                                     string TransName = "Pettycash_request_" + body.ReferenceNo;
-                                    GlobalMethod.SendEmail(emailCredentials, TransName, pongo, branchdetails.Email, null,"");
+                                    GlobalMethod.SendEmail(emailCredentials, TransName, mailBody, requesterNotification.Email, null,"");
 
                                 }
-                                if (SMSEmailAndCompanyDetailsResponse.SMSSettings != null)
+                                if (companyDetails.SMSSettings != null)
                                 {
                                     smslist sms = new smslist();
-                                    sms.SMsAPIKey = SMSEmailAndCompanyDetailsResponse.SMSSettings.APIKey;
-                                    sms.SMsSenderID = SMSEmailAndCompanyDetailsResponse.SMSSettings.SenderID;
-                                    sms.SMsUserName = SMSEmailAndCompanyDetailsResponse.SMSSettings.UserName;
+                                    sms.SMsAPIKey = companyDetails.SMSSettings.APIKey;
+                                    sms.SMsSenderID = companyDetails.SMSSettings.SenderID;
+                                    sms.SMsUserName = companyDetails.SMSSettings.UserName;
                                     sms.SMSText = "Dear " + GlobalMethod.GetFirstName(ds.Tables["Data"].Rows[0]["DoneBy"].ToString()) + ", your petty cash request of reference no. " + body.ReferenceNo + " has been notified to the approvers.";
-                                    sms.SMSURL = SMSEmailAndCompanyDetailsResponse.SMSSettings.SMSURL;
+                                    sms.SMSURL = companyDetails.SMSSettings.SMSURL;
                                     sms.MobileNo = GeneratePhoneNumber(ds.Tables["Data"].Rows[0]["MobileNo"].ToString());
                                     sms.MemberName = "undefined";
-                                    SMSHandler SMSHandler = new SMSHandler();
-                                    SMSHandler.sendsms(sms);
+                                    SMSHandler smsHandler = new SMSHandler();
+                                    smsHandler.sendsms(sms);
                                 }
                             }
                             else
@@ -531,11 +528,11 @@ namespace BradaBex
                     response.ResponseDesc = SuccessMessage;
                 }
             }
-            catch (Exception exx)
+            catch (Exception ex)
             {
-                GlobalMethod.LogError("SendPettyCashAllocationNotification", exx.Message);
+                GlobalMethod.LogError("SendPettyCashAllocationNotification", ex.Message);
                 response.ResponseCode = "200";
-                response.ResponseDesc = exx.Message; 
+                response.ResponseDesc = ex.Message; 
             }
             return response;
         }
@@ -552,10 +549,10 @@ namespace BradaBex
                     var token = WebOperationContext.Current.IncomingRequest.Headers["Token"];
                     if (token != null)
                     {
-                        var validotoken = generalAppDbContext.Tokens.Where(u => u.Text == token).SingleOrDefault();
-                        username = validotoken.UserName;
+                        var validToken = generalAppDbContext.Tokens.Where(u => u.Text == token).SingleOrDefault();
+                        username = validToken.UserName;
                     }
-                    var companydetails = generalAppDbContext.User.Where(u => u.UserName == username).SingleOrDefault();
+                    var user = generalAppDbContext.User.Where(u => u.UserName == username).SingleOrDefault();
 
                     using (SqlConnection con = new SqlConnection(ConfigurationManager.ConnectionStrings["conStr"].ConnectionString))
                     {
@@ -565,7 +562,7 @@ namespace BradaBex
 
                             cmd.CommandType = CommandType.StoredProcedure;
                             cmd.Parameters.Clear();
-                            cmd.Parameters.AddWithValue("@Company", companydetails.Company);
+                            cmd.Parameters.AddWithValue("@Company", user.Company);
                             cmd.Parameters.AddWithValue("@UserID", username);
                             cmd.CommandTimeout = 600000000;
 

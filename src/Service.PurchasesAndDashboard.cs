@@ -146,8 +146,7 @@ namespace BradaBex
                         }
 
 
-                        SqlDataReader dr = null;
-                        dr = command.ExecuteReader();
+                        SqlDataReader dr = command.ExecuteReader();
                         while (dr.Read())
                         {
                             PurchasesBufferList pdr = new PurchasesBufferList()
@@ -461,7 +460,6 @@ namespace BradaBex
                     throw new ArgumentException("UnAuthorized");
                 }
 
-                DashboardList dashboardSalesWeeks = new DashboardList();
                 DashboardParameters dashboardParametersSales = new DashboardParameters()
                 {
                     Company = body.Company,
@@ -470,7 +468,7 @@ namespace BradaBex
                     UserName =body.UserName
                 };
 
-                dashboardSalesWeeks = GetDashboard(dashboardParametersSales);
+                DashboardList dashboardSalesWeeks = GetDashboard(dashboardParametersSales);
                 
 
                 using (SqlConnection connection = new SqlConnection(ConfigurationManager.ConnectionStrings["conStr"].ConnectionString))
