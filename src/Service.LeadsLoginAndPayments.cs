@@ -161,8 +161,8 @@ namespace BradaBex
                         if (lead == null)
                         {
 
-                            string encoded = Jose.JWT.Encode(new TokenList { ResponseCode = "200", ResponseDesc = "Invalid Credentials" }, keyByte, Jose.JwsAlgorithm.HS256);
-                            response.ResponseDesc = encoded;
+                            string invalidCredentials = Jose.JWT.Encode(new TokenList { ResponseCode = "200", ResponseDesc = "Invalid Credentials" }, keyByte, Jose.JwsAlgorithm.HS256);
+                            response.ResponseDesc = invalidCredentials;
                             return response;
                         }
 
@@ -204,8 +204,8 @@ namespace BradaBex
                         {
                             attempts = "Sorry, your account has been locked";
                         }
-                        string encoded1 = Jose.JWT.Encode(new TokenList { ResponseCode = "200", LoginTrials = tries, ResponseDesc = attempts }, keyByte, Jose.JwsAlgorithm.HS256);
-                        response.ResponseDesc = encoded1;
+                        string failedLogin = Jose.JWT.Encode(new TokenList { ResponseCode = "200", LoginTrials = tries, ResponseDesc = attempts }, keyByte, Jose.JwsAlgorithm.HS256);
+                        response.ResponseDesc = failedLogin;
                         if (lead != null)
                         {
                             if (tries <= 0)

@@ -35,8 +35,8 @@ namespace BradaBex
 
                     if (token != null)
                     {
-                        var objs_token = context.Tokens.Where(u => u.Text == token).SingleOrDefault();
-                        username = objs_token.UserName;
+                        var tok = context.Tokens.Where(u => u.Text == token).SingleOrDefault();
+                        username = tok.UserName;
                     }
 
                     var user = context.User
@@ -122,8 +122,8 @@ namespace BradaBex
 
                     if (token != null)
                     {
-                        var objs_token = context.Tokens.Where(u => u.Text == token).SingleOrDefault();
-                        username = objs_token.UserName;
+                        var tok = context.Tokens.Where(u => u.Text == token).SingleOrDefault();
+                        username = tok.UserName;
                     }
 
                     var user = context.User
@@ -149,7 +149,7 @@ namespace BradaBex
                         SqlDataReader dr = command.ExecuteReader();
                         while (dr.Read())
                         {
-                            PurchasesBufferList pdr = new PurchasesBufferList()
+                            PurchasesBufferList purchase = new PurchasesBufferList()
                             {
                                 PartNumber = dr["PartNumber"].ToString(),
                                 ItemDescription = dr["ItemDescription"].ToString(),
@@ -166,7 +166,7 @@ namespace BradaBex
                                 TotalTax = Convert.ToDecimal(dr["TotalTax"]),
                                 OrderNo = dr["OrderNo"].ToString()
                             };
-                            result.Add(pdr);
+                            result.Add(purchase);
                         }
                     }
                 }
@@ -192,8 +192,8 @@ namespace BradaBex
 
                     if (token != null)
                     {
-                        var objs_token = context.Tokens.Where(u => u.Text == token).SingleOrDefault();
-                        username = objs_token.UserName;
+                        var tok = context.Tokens.Where(u => u.Text == token).SingleOrDefault();
+                        username = tok.UserName;
                     }
 
                     var user = context.User
@@ -267,8 +267,8 @@ namespace BradaBex
 
                     if (token != null)
                     {
-                        var objs_token = context.Tokens.Where(u => u.Text == token).SingleOrDefault();
-                        username = objs_token.UserName;
+                        var tok = context.Tokens.Where(u => u.Text == token).SingleOrDefault();
+                        username = tok.UserName;
                     }
 
                     var user = context.User
