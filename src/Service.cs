@@ -126,7 +126,7 @@ namespace BradaBex
           
         }
 
-        private void EncryptDescryptKey()
+        private void EncryptDecryptKey()
         {
             var Key = "SYSTEM_KEY_PLACEHOLDER" + Convert.ToString("KEY_SUFFIX_PLACEHOLDER");
 
