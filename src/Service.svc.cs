@@ -281,7 +281,7 @@ namespace BradaBex
         public Response AuthentificationTemp(AuthentificationParameters body)
         {
             Response o = new Response();
-            var KEY = Base64UrlDecode("YOUR_JWT_SIGNING_KEY");
+            var KEY = Base64UrlDecode(keyEncoded);
             DateTime DBServerDateTime = TimeZoneInfo.ConvertTimeBySystemTimeZoneId(DateTime.Now, TimeZoneInfo.Local.Id, GlobalMethod.timezone);
             try
             {
